@@ -1,0 +1,182 @@
+using System;
+using System.Runtime.InteropServices;
+using System.IO;
+using System.Reflection;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+
+namespace IxviVex
+{
+#pragma warning disable IDE1006 // Naming Styles
+    /// <summary>
+    /// Holds version details read from an assembly, or parsed from a bare version string.
+    /// </summary>
+    public class Assembly
+
+#pragma warning restore IDE1006 // Naming Styles
+    {
+
+        #region Properties
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int fi;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int fj;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private int fk;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string fl;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string fm;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private Guid fn;
+
+        public int Major { get => fi; [MethodImpl(MethodImplOptions.NoInlining)] private set => fi = value; }
+
+        public int Minor { get => fj; [MethodImpl(MethodImplOptions.NoInlining)] private set => fj = value; }
+
+        public int Revision { get => fk; [MethodImpl(MethodImplOptions.NoInlining)] private set => fk = value; }
+
+        public string Version { get => fl; [MethodImpl(MethodImplOptions.NoInlining)] private set => fl = value; }
+
+        public string Name { get => fm; [MethodImpl(MethodImplOptions.NoInlining)] private set => fm = value; }
+
+        public Guid Id { get => fn; [MethodImpl(MethodImplOptions.NoInlining)] private set => fn = value; }
+
+        private System.Reflection.Assembly myAssembly;
+
+        #endregion Properties
+
+        #region Methods
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string GetExecutingFilename()
+        {
+
+            // GetExecutingAssembly is the assembly holding this code, whichever assembly makes the
+            // call.
+            return System.Reflection.Assembly.GetExecutingAssembly().Location;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string GetExecutingPath() => (string)System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Assembly(string versionStr)
+        {
+
+
+            // Version must be set before SeparateVersion reads it. On this path Name stays null
+            // and Id stays Guid.Empty.
+            Version = versionStr;
+            SeparateVersion();
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Assembly(System.Reflection.Assembly assembly = null)
+        {
+            // Null selects the assembly holding this class, not the caller's.
+            myAssembly = assembly ?? System.Reflection.Assembly.GetExecutingAssembly();
+            Version = getFileVersion(myAssembly);
+            Name = getAssemblyName(myAssembly);
+            Id = getAssemblyGuid(myAssembly);
+            SeparateVersion();
+        }
+
+        /// <summary>
+        /// Each number splits Version again; a null Version throws here.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SeparateVersion()
+        {
+            Major = getVersion_Major(Version);
+            Minor = getVersion_Minor(Version);
+            Revision = getVersion_Release(Version);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private int getVersion_Major(string versionStr)
+        {
+            // RemoveEmptyEntries drops blank parts, so "1..2" splits to {"1","2"} and Minor
+            // becomes 2. An empty string gives no parts and all three numbers 0, while a
+            // non-numeric part makes int.Parse throw.
+            string[] subValue = versionStr.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+            if (subValue != null && subValue.Length > 0)
+            {
+                return int.Parse(subValue[0]);
+            }
+            return 0;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private int getVersion_Minor(string versionStr)
+        {
+            string[] subValue = versionStr.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+            if (subValue != null && subValue.Length > 1)
+            {
+                return int.Parse(subValue[1]);
+            }
+            return 0;
+        }
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private int getVersion_Release(string versionStr)
+        {
+            // Find "Build" value
+            string[] subValue = versionStr.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
+            if (subValue != null && subValue.Length > 2)
+            {
+                return int.Parse(subValue[2]);
+            }
+            return 0;
+        }
+
+
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string getAssemblyName(System.Reflection.Assembly assembly)
+        {
+            return assembly.GetName().Name;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Guid getAssemblyGuid(System.Reflection.Assembly assembly)
+        {
+            Guid guid;
+            // Find "Guid" attribute value
+            object[] customAttributes = (object[])assembly.GetCustomAttributes(typeof(GuidAttribute), false);
+            // Only the first GuidAttribute is used, and without one Id is Guid.Empty.
+            bool hasCustomAttributes = (customAttributes.Length > 0);
+            if (hasCustomAttributes)
+                guid = new Guid(((GuidAttribute)customAttributes[0]).Value);
+            else
+                guid = Guid.Empty;
+
+            return guid;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private string getFileVersion(System.Reflection.Assembly assembly)
+        {
+            Version version;
+
+            if (assembly != null)
+                version = assembly.GetName().Version;
+            else
+                return string.Empty;
+
+            return version.ToString(4);
+        }
+        #endregion Methods
+
+
+    }
+}

@@ -1,0 +1,32 @@
+using Newtonsoft.Json;
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Xml.Serialization;
+namespace IxviVex.Models
+{
+    #region SerialKey
+    public class Token
+    {
+        private const string PrivateKeyXml = "<RSAParameters>YOUR_RSA_PRIVATE_KEY_XML</RSAParameters>";
+
+        public string serialNumber { get; set; }
+        public string emailAddress { get; set; }
+        public DateTime? expiryDate { get; set; }
+        public static Token DecryptToken(string cypherText)
+        {
+            XmlSerializer xml;
+            string plainText;
+            StringReader reader;
+            RSACryptoServiceProvider rsa;
+            rsa = new RSACryptoServiceProvider(4096);
+            reader = new StringReader(PrivateKeyXml);
+            xml = new XmlSerializer(typeof(RSAParameters));
+            rsa.ImportParameters((RSAParameters)xml.Deserialize(reader));
+            plainText = Encoding.Unicode.GetString(rsa.Decrypt(Convert.FromBase64String(cypherText), false));
+            return (JsonConvert.DeserializeObject<Token>(plainText));
+        }
+    }
+    #endregion // SerialKey
+}

@@ -1,0 +1,99 @@
+using Act.Framework.MutableEntities;
+using System;
+using System.Diagnostics;
+using System.Runtime.CompilerServices;
+
+namespace IxviVex.OneClickMerge
+{
+
+    /// <summary>
+    /// Links a contact field to a related contact. Two instances count as equal when their labels
+    /// match, whatever their relationship or descriptor.
+    /// </summary>
+    public class RelatedContactField
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string label;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private string relationship;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private MutableEntityFieldDescriptor fieldDescriptor;
+
+        public string Label
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return this.label;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                this.label = value;
+            }
+        }
+
+        public string Relationship
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return this.relationship;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                this.relationship = value;
+            }
+        }
+
+        public MutableEntityFieldDescriptor FieldDescriptor
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                return this.fieldDescriptor;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            set
+            {
+                this.fieldDescriptor = value;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override string ToString()
+        {
+            // Returns null when no label has been set.
+            return Label;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override bool Equals(object obj)
+        {
+            // Subclasses of RelatedContactField pass this check too, so they can be compared by
+            // label.
+            if (obj != null && obj is RelatedContactField)
+            {
+                // Comparison is case-sensitive and ordinal. If this instance's Label is null, the
+                // call throws NullReferenceException. If only the other instance's Label is null,
+                // the result is false.
+                return Label.Equals(((RelatedContactField)obj).Label);
+            }
+
+            return false;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public override int GetHashCode()
+        {
+            return base.GetHashCode();
+        }
+    }
+
+}

@@ -1,0 +1,114 @@
+using System.IO;
+
+using Act.Framework;
+using Act.Framework.Messages;
+using Act.Framework.Search;
+
+using Act.UI;
+using Act.Framework.Contacts;
+using Act.Framework.Organizations;
+using Act.Framework.Groups;
+using Act.Framework.Opportunities;
+using Act.Framework.Lists;
+
+namespace IxviVex.OneClickMerge
+{
+    public partial class applicationState
+    {
+
+        /// <summary>
+        /// Builds the starting records for a merge from whichever list is active; an explicit view
+        /// name overrides the current view's display name.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public MergingRecords GetApplicationState(string viewName = null)
+        {
+
+            string tag = viewName;
+            if (string.IsNullOrWhiteSpace(viewName))
+            {
+                // Null or whitespace input falls back to the view the user is looking at now.
+                tag = ((IView)al.actapp.CurrentView).InterfaceDisplayName();
+            }
+            switch (tag)
+            {
+                 case "contactList":
+
+                      MergingRecords smc = new MergingRecords(al.actapp.ApplicationState.CurrentContact)
+                    { contactList = al.actapp.ApplicationState.CurrentContactList, emailFields = GetEmailFields() };
+                    return smc;
+
+                case "companyList":
+                       MergingRecords startingRecords = new MergingRecords(al.actapp.ApplicationState.CurrentCompany) { companyList = al.actapp.ApplicationState.CurrentCompanyList };
+
+                    return startingRecords;
+
+                // The group window and group list share one path, both seeded from the current
+                // group and group list.
+                case "groupWindow":
+                case "groupList":
+
+                    MergingRecords mr = new MergingRecords(al.actapp.ApplicationState.CurrentGroup) { groupList = (al.actapp.ApplicationState.CurrentGroupList) };
+                    return mr;
+
+
+                // Both opportunity views take the current opportunity and the current
+                // opportunities collection.
+                case "OpportunityAllList":
+                case "groupOpportunityList":
+                     MergingRecords oppRecords = new MergingRecords(al.actapp.ApplicationState.CurrentOpportunity)
+                    { opportunityList = al.actapp.ApplicationState.CurrentOpportunities};
+
+                    return oppRecords;
+
+
+            }
+
+            // Any view name not matched above is treated as a contact list, so callers always get
+            // a result, never null.
+            return new MergingRecords(al.actapp.ApplicationState.CurrentContact) { contactList = al.actapp.ApplicationState.CurrentContactList, emailFields = GetEmailFields() };
+        }
+
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void SetSettingsTemplatesFolder()
+        {
+            // The preset folder sits under the template path with a trailing separator, so callers
+            // can append a file name directly.
+            string TemplateFolder = al.templatepath + "\\1clickmerge\\";
+            // CreateDirectory also builds missing parent folders; the check only skips the call
+            // when the folder exists.
+            if (!Directory.Exists(TemplateFolder))
+            {
+                var dirInfo = Directory.CreateDirectory(TemplateFolder);
+            }
+            DefaultPresetFolder = TemplateFolder;
+        }
+
+
+        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
+        private static string pb;
+
+        static applicationState()
+        {
+            // Empty until the settings folder has been set.
+            pb = "";
+        }
+
+        public static string DefaultPresetFolder
+        {
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            get
+            {
+                return pb;
+            }
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            set
+            {
+                pb = value;
+            }
+        }
+
+        private ActUI al;
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace IxviVex
+{
+    /// <summary>
+    /// Orders files oldest change first by UTC last write time; nulls sort before any file.
+    /// </summary>
+    class SortFileInfo_ByModifiedDate : IComparer<FileInfo>
+    {
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public int Compare(FileInfo x, FileInfo y)
+        {
+            int _ret = 0;
+            // This starting value is always overwritten before use, and only when both files are
+            // present.
+            var dt_x = new DateTime(1900, 1, 1);
+
+            if (x != null)
+            {
+
+                if (y != null)
+                {
+                    // UTC is used so daylight-saving shifts cannot reorder files.
+                    dt_x = x.LastWriteTimeUtc;
+                    _ret = dt_x.CompareTo(y.LastWriteTimeUtc);/* Expected to get the increasing dates. */
+                }
+                else
+                {
+                    _ret = 1;
+                }
+
+            }
+            else
+            {
+                if (y == null)
+                {
+                    _ret = 0;
+                }
+                else
+                {
+                    _ret = -1;
+                }
+            }
+
+
+            return _ret;
+        }
+    }
+}
