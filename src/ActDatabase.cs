@@ -1,5 +1,4 @@
 using Act.Framework.Event;
-using ActUpdater;
 using System;
 
 namespace IxviVex

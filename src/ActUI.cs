@@ -92,6 +92,13 @@ namespace IxviVex
 
         public Act.UI.ActApplication actapp;
 
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public ActUI(Act.UI.ActApplication actApplication) : base(actApplication.ActFramework)
+        {
+            actapp = actApplication;
+            CurrentApplication = this;
+        }
+
         public static ActUI CurrentApplication
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

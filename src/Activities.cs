@@ -31,6 +31,12 @@ namespace IxviVex
         ActLibrary ac;
         ActFramework actfwk;
 
+        public Activities(ActLibrary actLibrary)
+        {
+            ac = actLibrary;
+            actfwk = ac.actfwk;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityType GetActivityType(string activityTypeName)
         {

@@ -25,7 +25,6 @@ namespace IxviVex
 	using Act.Framework.MutableEntities;
 	using Act.Framework.Addresses;
 	using Act.Framework.Lookups;
-	using IxviVex.Email;
 	using Act.Framework.Attachments;
 	
 	

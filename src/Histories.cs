@@ -35,6 +35,12 @@ namespace IxviVex
 
         private Act.Framework.ActFramework actfwk;
 
+        public Histories(ActLibrary actLibrary)
+        {
+            act = actLibrary;
+            actfwk = actLibrary.actfwk;
+        }
+
         public ActLibrary act
         {
             [MethodImpl(MethodImplOptions.NoInlining)]

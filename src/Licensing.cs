@@ -361,7 +361,7 @@ namespace IxviVex
 
 			// The assembly GUID is what the licence file is matched against; only the first
 			// GuidAttribute is read.
-			object[] attributes = Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false);
+			object[] attributes = System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false);
 
 			bool attributesFound = attributes.Length > 0;
 			if (attributesFound)
@@ -379,7 +379,7 @@ namespace IxviVex
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private string GetCurrentAssemblyName()
 		{
-			AssemblyName execName = Assembly.GetExecutingAssembly().GetName();
+			AssemblyName execName = System.Reflection.Assembly.GetExecutingAssembly().GetName();
 			return execName.Name;
 		}
 
@@ -388,7 +388,7 @@ namespace IxviVex
 		{
 			// The default licence sits next to the add-in DLL with the same base name; for
 			// example, X.dll becomes X.ATL.
-			var path = Assembly.GetExecutingAssembly().Location;
+			var path = System.Reflection.Assembly.GetExecutingAssembly().Location;
 			return Path.ChangeExtension(path, ".ATL");
 		}
 

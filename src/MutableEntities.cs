@@ -34,6 +34,10 @@ namespace IxviVex
         
 		public RecordType recordType { get; private set; }
 
+		public MutableEntities(ActLibrary actlibrary) : this(actlibrary, RecordType.Contacts)
+		{
+		}
+
 		public MutableEntities(ActLibrary actlibrary, RecordType rt)
 		{
 			ac = actlibrary;

@@ -25,6 +25,12 @@ namespace IxviVex
 {
     public class Opportunities : MutableEntities
     {
+        public const string NEW_LINE_BREAK = "\n";
+
+        public Opportunities(ActLibrary actLibrary) : base(actLibrary, RecordType.Opportunities)
+        {
+        }
+
         #region Func - TotalDiscount
 
         /// <summary>

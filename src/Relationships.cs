@@ -14,7 +14,12 @@ namespace IxviVex
     /// </summary>
     public class Relationships
     {
-        private readonly ActLibrary al_dw = new ActLibrary();
+        private readonly ActLibrary al_dw;
+
+        public Relationships(ActLibrary actLibrary)
+        {
+            al_dw = actLibrary;
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool relationshipExists(Contact _Contact, string _Role)

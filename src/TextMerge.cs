@@ -24,6 +24,13 @@ namespace IxviVex
         public char OpenBracket { get { return openBracket; } set { openBracket = value; } }
         public char CloseBracket { get { return closeBracket; } set { closeBracket = value; } }
 
+        public TextMerge(ActLibrary actLibrary)
+        {
+            ac = actLibrary;
+            FieldSeparator = '.';
+            UseSquareBrackets();
+        }
+
         /// <summary>
         /// configures merge codes inside curly brackets
         /// </summary>

@@ -57,6 +57,21 @@ namespace IxviVex
             try { while (Marshal.ReleaseComObject(wordApp.Documents) > 0); } catch { }
         }
 
+        /// <summary>
+        /// Starts Word, or attaches to a running one, with no document open.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public WordPIA(bool visible, bool newApplication)
+        {
+            TypeMissing = System.Type.Missing;
+            missing = System.Type.Missing;
+            NewWordApplication(newApplication);
+            if (!visible)
+            {
+                try { SetAsBackgroundProcess(); } catch { }
+            }
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetAsBackgroundProcess()
         {

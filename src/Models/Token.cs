@@ -4,7 +4,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Xml.Serialization;
-namespace IxviVex.Models
+namespace IxviVex.Register
 {
     #region SerialKey
     public class Token
@@ -26,6 +26,29 @@ namespace IxviVex.Models
             rsa.ImportParameters((RSAParameters)xml.Deserialize(reader));
             plainText = Encoding.Unicode.GetString(rsa.Decrypt(Convert.FromBase64String(cypherText), false));
             return (JsonConvert.DeserializeObject<Token>(plainText));
+        }
+
+        /// <summary>
+        /// The user's saved token, decrypted; null when none is saved or it does not decrypt.
+        /// </summary>
+        public static Token LoadToken(string productName)
+        {
+            try
+            {
+                return DecryptToken(File.ReadAllText(ActLibrary.getAppDataFileName(productName + ".token")));
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Saves the raw token for the user.
+        /// </summary>
+        public static void SaveToken(string productName, string token)
+        {
+            File.WriteAllText(ActLibrary.getAppDataFileName(productName + ".token"), token);
         }
     }
     #endregion // SerialKey

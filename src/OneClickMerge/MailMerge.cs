@@ -97,6 +97,16 @@ namespace IxviVex.OneClickMerge
         private static List<string> presetURNs;
         private static List<string> menus;
 
+        public MailMerge(ActUI actUI)
+        {
+            this.actUI = actUI;
+            mm = new MailMergeOpenXML(actUI);
+            appState = new applicationState(actUI);
+            textMerge = new TextMerge(actUI);
+            menuFileExtenstion = "*.ocm";
+            previousSettingsFilename = ActLibrary.getAppDataFileName(Path.GetFileNameWithoutExtension(actUI.actfwk.CurrentDatabase) + ".ocm");
+        }
+
         public void LoadPreviousSettings()
         {
             if (File.Exists(previousSettingsFilename))

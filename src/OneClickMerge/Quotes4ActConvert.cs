@@ -125,7 +125,7 @@ namespace IxviVex.OneClickMerge
                     {
                         // Only the extension changes; the base name is kept, so a preset with the
                         // same name in the target is overwritten.
-                        var newFile = oneClickFolder + @"\" + Path.GetFileNameWithoutExtension(file) + "." + MailMerge.menuFileExtenstion;
+                        var newFile = oneClickFolder + @"\" + Path.GetFileNameWithoutExtension(file) + MailMerge.menuFileExtenstion.TrimStart('*');
 
                         ToOneClickMergePreset(file, newFile);
                     }

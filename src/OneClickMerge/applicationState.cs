@@ -15,6 +15,19 @@ namespace IxviVex.OneClickMerge
 {
     public partial class applicationState
     {
+        public applicationState(ActUI actUI)
+        {
+            al = actUI;
+            SetSettingsTemplatesFolder();
+        }
+
+        /// <summary>
+        /// The contact e-mail fields, offered as the To and CC choices of a merge.
+        /// </summary>
+        public Act.Framework.MutableEntities.MutableEntityFieldDescriptor[] GetEmailFields()
+        {
+            return al.Contacts.getFieldDescriptors(new Act.Framework.Database.FieldDataType[] { Act.Framework.Database.FieldDataType.Email });
+        }
 
         /// <summary>
         /// Builds the starting records for a merge from whichever list is active; an explicit view

@@ -30,6 +30,17 @@ namespace IxviVex.OpenXML
 		public string openFilename { get; set; }
 
 		/// <summary>
+		/// With a save-as name, creates that document from the template and opens it for editing;
+		/// with null, opens the template itself. A file that is not a Word document throws.
+		/// </summary>
+		public WordXML(string templateFilename, string saveAsFilename)
+		{
+			openFilename = saveAsFilename == null ? templateFilename : NewDocumentFromTemplates(templateFilename, saveAsFilename);
+			doc = Open(openFilename);
+			docBody = doc.MainDocumentPart.Document.Body;
+		}
+
+		/// <summary>
 		/// Opens a Word document with the given filename
 		/// </summary>
 		/// <param name="filename"></param>
