@@ -505,7 +505,11 @@ namespace Act.Framework.MutableEntities
 
         public AttributeCollection Attributes
         {
-            get { return new AttributeCollection(new Attribute[] { new StringSizeAttribute(ACTFieldType == FieldDataType.Character ? 256 : 0) }); }
+            get
+            {
+                bool text = ACTFieldType == FieldDataType.Character || ACTFieldType == FieldDataType.InitialCaps || ACTFieldType == FieldDataType.Lowercase || ACTFieldType == FieldDataType.Uppercase;
+                return new AttributeCollection(text ? new Attribute[] { new StringSizeAttribute(256) } : new Attribute[0]);
+            }
         }
     }
 

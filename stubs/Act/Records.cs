@@ -384,13 +384,11 @@ namespace Act.Framework.Lookups
         internal CriteriaColumn(MutableEntityFieldDescriptor field) { this.field = field; }
     }
 
-#pragma warning disable CS0108
     public enum OperatorEnum
     {
         Equals, Equal, NotEqual, GreaterThan, GreaterThanEqualTo, GreaterThanOrEqual, LessThan, LessThanEqualTo, LessThanOrEqual,
         Matches, StartsWith, Contains, Replace
     }
-#pragma warning restore CS0108
 
     public enum LogicalOperator { None, And, Or }
     public enum ValueEnum { Replace, Add, Subtract }
