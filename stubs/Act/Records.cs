@@ -482,10 +482,13 @@ namespace Act.Framework.PickLists
 {
     public interface IPickListControlSupport { PickListFieldBindingInfo GetPickListBindingInfo(MutableEntityFieldDescriptor field); }
 
-    /// <summary>No field has a pick list in the stand-in.</summary>
+    /// <summary>No field has a pick list in the stand-in; named pick lists are kept by name.</summary>
     public class PickListManager : IPickListControlSupport
     {
+        readonly Dictionary<string, PickList> named = new Dictionary<string, PickList>(StringComparer.OrdinalIgnoreCase);
         public PickList GetPickList(MutableEntityFieldDescriptor field) { return null; }
+        public PickList GetPickList(string name) { return named.TryGetValue(name, out PickList p) ? p : null; }
+        public PickList CreatePickList(string name, string description, PickListType type) { return named[name] = new PickList(); }
         public PickListFieldBindingInfo GetPickListBindingInfo(MutableEntityFieldDescriptor field) { return new PickListFieldBindingInfo(); }
     }
 
@@ -498,6 +501,7 @@ namespace Act.Framework.PickLists
         readonly List<PickListItem> items = new List<PickListItem>();
         public IEnumerator GetEnumerator() { return items.GetEnumerator(); }
         public PickListItem FindByStringValue(string value, bool flag) { return items.FirstOrDefault(i => Convert.ToString(i.Value) == value); }
+        public void Add(PickListItem item) { items.Add(item); }
     }
 
     public class PickListItem { public string Description { get; set; } public object Value { get; set; } }
