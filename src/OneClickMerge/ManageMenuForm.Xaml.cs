@@ -13,6 +13,16 @@ namespace IxviVex.OneClickMerge
         string BaseFolder;
 
         MailMerge ocm;
+
+        public ManageMenuForm(MailMerge mailMerge)
+        {
+            InitializeComponent();
+            ocm = mailMerge;
+            BaseFolder = ocm.GetSettingsMenuItemsFolder();
+            DataContext = ManageMenuPreset.LoadFolderStructure(BaseFolder);
+            hasChanges = false;
+        }
+
         private void NewButton_Click(object sender, RoutedEventArgs e)
         {
             ocm.NewMenuPreset();

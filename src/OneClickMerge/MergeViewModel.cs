@@ -426,6 +426,23 @@ namespace IxviVex.OneClickMerge
         }
 
 
+        public MergeViewModel()
+        {
+        }
+
+        /// <summary>
+        /// Default settings, with every email field listed unticked in both the To and CC lists.
+        /// </summary>
+        public MergeViewModel(MutableEntityFieldDescriptor[] emailFields)
+        {
+            if (emailFields != null)
+                foreach (var field in emailFields)
+                {
+                    toEmailFields.Add(new CheckedListItem() { text = field.DisplayName, Selected = false, value = field });
+                    ccEmailFields.Add(new CheckedListItem() { text = field.DisplayName, Selected = false, value = field });
+                }
+        }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>

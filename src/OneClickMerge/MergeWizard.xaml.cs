@@ -28,6 +28,29 @@ namespace IxviVex.OneClickMerge {
 
         public MailMerge ocm { get; set; }
 
+        public MergeWizard(MergePreset preset, MergingRecords records, MailMerge mailMerge, bool isEditMode) {
+            InitializeComponent();
+
+            // A new preset has no To or CC lists, which Load cannot read.
+            if (preset.ToEmailFields == null) preset.ToEmailFields = new System.Collections.Generic.List<string>();
+            if (preset.CCEmailFields == null) preset.CCEmailFields = new System.Collections.Generic.List<string>();
+
+            mergeSettings = preset;
+            appState = records;
+            emailFields = records.emailFields;
+            ocm = mailMerge;
+
+            var vm = MergeViewModel.Load(preset, emailFields);
+            vm.IsEditMode = isEditMode;
+            this.DataContext = vm;
+
+            // Editing a preset only saves it, so there is nothing to merge or send.
+            if (isEditMode) {
+                MergeButton.Visibility = Visibility.Collapsed;
+                SendImmediatelyButton.Visibility = Visibility.Collapsed;
+            }
+        }
+
         private void CancelButton_Click(object sender, RoutedEventArgs e) {
             // A false result tells the owner that no merge was requested.
             DialogResult = false;

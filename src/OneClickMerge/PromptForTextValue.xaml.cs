@@ -10,6 +10,14 @@ namespace IxviVex.OneClickMerge
         /// it had before.
         /// </summary>
         public string newValueText { get; set; }
+
+        public PromptForTextValue(string label, string value)
+        {
+            InitializeComponent();
+            ValueLabel.Text = label;
+            ValueText.Text = value;
+        }
+
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
             newValueText = ValueText.Text;
