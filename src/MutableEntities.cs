@@ -1248,6 +1248,15 @@ namespace IxviVex
                 setField(entity, getFieldDescriptor(entity, fieldName), value, formatString);
             }
         }
+
+		/// <summary>
+		/// Writes the value through the field descriptor; with a format string, a formattable value
+		/// is written as that text.
+		/// </summary>
+		public void setField(MutableEntity entity, MutableEntityFieldDescriptor fd, object value, string formatString = null)
+		{
+			fd.SetValue(entity, formatString != null && value is IFormattable formattable ? formattable.ToString(formatString, null) : value);
+		}
 		
 		/// <summary>
 		/// Sets a field with a value, and does not save the value if the value is blank. This should only be used on Entity types that allow blank values.
