@@ -52,6 +52,9 @@ namespace Act.UI
         public void RegisterCommand(string urn, CommandHandler handler) { commands[urn] = handler; }
         public void RevokeCommand(string urn) { commands.Remove(urn); }
 
+        /// <summary>The URNs of the commands registered now.</summary>
+        public IEnumerable<string> RegisteredCommands { get { return commands.Keys; } }
+
         // ---- Host side: what Act! does around an add-on ----
 
         /// <summary>Logs on to the database held in the folder (created if missing; its name is the
