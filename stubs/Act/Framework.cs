@@ -238,7 +238,8 @@ namespace Act.Framework
             l.Add(Make(rt, "First name", "First Name", "FIRSTNAME", FieldDataType.Character, null, (e, v) => ((Contact)e).SetNamePart("FIRSTNAME", v as string)));
             l.Add(Make(rt, "Last name", "Last Name", "LASTNAME", FieldDataType.Character, null, (e, v) => ((Contact)e).SetNamePart("LASTNAME", v as string)));
             Add(l, rt, FieldDataType.Character, "Members Company", "Company", "COMPANYNAME", "Title", "Title", "JOBTITLE", "Department", "Department", "DEPARTMENT",
-                "Salutation", "Salutation", "SALUTATION", "Email", "E-mail", "EMAIL", "ID/Status", "ID/Status", "IDSTATUS");
+                "Salutation", "Salutation", "SALUTATION", "ID/Status", "ID/Status", "IDSTATUS");
+            Add(l, rt, FieldDataType.Email, "Email", "E-mail", "EMAIL", "Personal email", "Personal E-mail", "PERSONAL_EMAIL");
             Add(l, rt, FieldDataType.PhoneNumber, "Phone", "Phone", "PHONE", "Mobile", "Mobile Phone", "MOBILE_PHONE", "Fax", "Fax", "FAX");
             Address(l, rt);
             Common(l, rt);
@@ -246,7 +247,8 @@ namespace Act.Framework
             rt = RecordType.Companies;
             l = d[rt] = new List<MutableEntityFieldDescriptor>();
             l.Add(Make(rt, "Name", "Name", "NAME", FieldDataType.Character, e => ((Company)e).Name, (e, v) => ((Company)e).Name = v as string));
-            Add(l, rt, FieldDataType.Character, "Division", "Division", "DIVISION", "Industry", "Industry", "INDUSTRY", "Email", "E-mail", "EMAIL");
+            Add(l, rt, FieldDataType.Character, "Division", "Division", "DIVISION", "Industry", "Industry", "INDUSTRY");
+            Add(l, rt, FieldDataType.Email, "Email", "E-mail", "EMAIL");
             Add(l, rt, FieldDataType.PhoneNumber, "Phone", "Phone", "PHONE", "Fax", "Fax", "FAX");
             Address(l, rt);
             Common(l, rt);
