@@ -1,7 +1,5 @@
 using System.IO;
 using System.Linq;
-using Act.Framework;
-using Act.Framework.Database;
 using IxviVex.OneClickMerge;
 using Xunit;
 
@@ -12,8 +10,6 @@ namespace OneClickMerge.Tests
         // the e-mail fields the merge wizard offers as To and CC choices
         static Act.Framework.MutableEntities.MutableEntityFieldDescriptor[] EmailFields(ActSession s)
         {
-            s.Fw.Fields.Save(new FieldDescriptor("Home E-mail", null, RecordType.Contacts, FieldDataType.Email));
-            s.Fw.Fields.Save(new FieldDescriptor("Work E-mail", null, RecordType.Contacts, FieldDataType.Email));
             return s.Merge.GetDefaultApplicationState().emailFields;
         }
 
@@ -30,8 +26,8 @@ namespace OneClickMerge.Tests
                     EmailSubject = "Offer for [Contact.Company]", Bcc = "office@example.com", SendImmediately = true,
                     PdfAttachment = false, WordAttachment = true, TaxType = "VAT", TaxRate = 7.5m
                 };
-                vm.toEmailFields.First(f => f.text == "Work E-mail").Selected = true;
-                vm.ccEmailFields.First(f => f.text == "Home E-mail").Selected = true;
+                vm.toEmailFields.First(f => f.text == "E-mail").Selected = true;
+                vm.ccEmailFields.First(f => f.text == "Personal E-mail").Selected = true;
                 string file = Path.Combine(s.Merge.GetSettingsMenuItemsFolder(), "Offer.ocm");
 
                 Assert.Equal("", vm.ValidateSettings());
@@ -42,8 +38,8 @@ namespace OneClickMerge.Tests
                 Assert.Equal(new object[] { true, true, template, "Offer for [Contact.Company]", "office@example.com", true, false, true, "VAT", 7.5m, file },
                     new object[] { back.MergeToEmail, back.MergeLookup, back.EmailTemplate, back.EmailSubject, back.Bcc,
                         back.SendImmediately, back.PdfAttachment, back.WordAttachment, back.TaxType, back.TaxRate, back.LoadedPreset });
-                Assert.Equal(new[] { "Work E-mail" }, back.SelectedToEmail.Select(f => f.text));
-                Assert.Equal(new[] { "Home E-mail" }, back.SelectedCCEmail.Select(f => f.text));
+                Assert.Equal(new[] { "E-mail" }, back.SelectedToEmail.Select(f => f.text));
+                Assert.Equal(new[] { "Personal E-mail" }, back.SelectedCCEmail.Select(f => f.text));
             }
         }
 
