@@ -475,7 +475,7 @@ namespace IxviVex.OneClickMerge
                                 if (!string.IsNullOrWhiteSpace(tmpEmailMaterFilename) && File.Exists(tmpEmailMaterFilename))
                                     File.Delete(tmpEmailMaterFilename);
 
-                                if (!string.IsNullOrWhiteSpace(tmpEmailMaterFilename) && File.Exists(tmpEmailAttachmentFilename))
+                                if (!string.IsNullOrWhiteSpace(tmpEmailAttachmentFilename) && File.Exists(tmpEmailAttachmentFilename))
                                     File.Delete(tmpEmailAttachmentFilename);
                             }
                             catch { }
@@ -1377,12 +1377,9 @@ namespace IxviVex.OneClickMerge
 
                 FieldCode fieldCode;
 
-                while (fieldCodes != null && fieldCodes.Count() > 0)
+                foreach (FieldCode fc in fieldCodes.ToList())
                 {
-                    // Descendants is re-evaluated on every pass. Each replaced field leaves the
-                    // header tree, so taking element 0 moves on to the next field still in the
-                    // header.
-                    fieldCode = fieldCodes.ElementAt(0);  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
+                    fieldCode = fc;  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
 
                     Logging.Write("Field Codes: " + fieldCode.InnerText);
 
@@ -1399,9 +1396,9 @@ namespace IxviVex.OneClickMerge
 
                 simpleFields = header.RootElement.Descendants<SimpleField>();
 
-                while (simpleFields != null && simpleFields.Count() > 0)
+                foreach (SimpleField sf in simpleFields.ToList())
                 {
-                    simpleField = simpleFields.ElementAt(0);
+                    simpleField = sf;
 
                     Logging.Write("Simple Fields: " + simpleField.InnerText);
 
@@ -1468,9 +1465,9 @@ namespace IxviVex.OneClickMerge
 
             simpleFields = wordDoc.GetDocumentSimpleFields();
 
-            while (simpleFields != null && simpleFields.Count() > 0)
+            foreach (SimpleField sf in simpleFields.ToList())
             {
-                simpleField = simpleFields.ElementAt(0);
+                simpleField = sf;
 
                 Logging.Write("Simple Fields: " + simpleField.InnerText);
 
@@ -1503,9 +1500,9 @@ namespace IxviVex.OneClickMerge
 
                 FieldCode fieldCode;
 
-                while (fieldCodes != null && fieldCodes.Count() > 0)
+                foreach (FieldCode fc in fieldCodes.ToList())
                 {
-                    fieldCode = fieldCodes.ElementAt(0);  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
+                    fieldCode = fc;  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
 
                     Logging.Write("Documents Fields: " + fieldCode.InnerText);
 
@@ -1522,9 +1519,9 @@ namespace IxviVex.OneClickMerge
 
                 simpleFields = footer.RootElement.Descendants<SimpleField>();
 
-                while (simpleFields != null && simpleFields.Count() > 0)
+                foreach (SimpleField sf in simpleFields.ToList())
                 {
-                    simpleField = simpleFields.ElementAt(0);
+                    simpleField = sf;
 
                     Logging.Write("Simple Fields: " + simpleField.InnerText);
 
@@ -1642,10 +1639,10 @@ namespace IxviVex.OneClickMerge
             //add rows
             if (products != null && products.Count > 0)
             {
-                // The template's second row is the first data row, so only Count - 1 rows are
-                // appended. For example, 3 products append 2 rows and fill rows 1 to 3; row 0
+                // The template's second row is the first data row, so only Count - 1 copies of it
+                // are appended. For example, 3 products append 2 rows and fill rows 1 to 3; row 0
                 // stays the header.
-                wordDoc.AppendTableRows(table, products.Count - 1, 2);
+                wordDoc.AppendTableRows(table, products.Count - 1, 1);
 
                 int row = 1;
 

@@ -521,14 +521,15 @@ namespace IxviVex.OpenXML
 			// The instruction and begin runs are removed. The separator and result runs stay.
 			runPrevious.Remove();
 
-			List<Run> filedSeparateTypes = new List<Run>() { fieldEndRun };
-			Run fieldBeginType = fieldEndRun;
+			List<Run> filedSeparateTypes = new List<Run>();
+			Run fieldBeginType = BeginField;
 			var breakOut = false;
 
 			try
 			{
-				// The loop collects runs after the result up to and including the first one
-				// holding an End field char. If the siblings run out first, it stops at the null.
+				// The loop collects the runs after the result up to and including the first one
+				// holding an End field char, so text after the field stays. If the siblings run out
+				// first, it stops at the null.
 				while (!breakOut)
 				{
 					if (fieldBeginType != null)
