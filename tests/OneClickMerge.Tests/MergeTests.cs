@@ -78,8 +78,8 @@ namespace OneClickMerge.Tests
         }
 
         static string DocumentTemplate(ActSession s) => Save(Path.Combine(s.Folder, "Letter.docx"),
-            P("To {CONTACT;Contact} at {COMPANY;Name} (header)"),
-            P("{CONTACT;City} page {PAGE} of {NUMPAGES}"),
+            P("To {CONTACT;Contact} at <COMPANY;Name> on {DATE}"),
+            P("{CONTACT;City} page {PAGE} of <NUMPAGES>"),
             P("Dear {CONTACT;Contact}, your offer {OPPORTUNITY;Source} from {COMPANY;Name}."),
             P("Deliver to <CONTACT;City> by post."),
             Table("{PRODUCT;Name}|{PRODUCT;Quantity}", "|"));
@@ -112,7 +112,7 @@ namespace OneClickMerge.Tests
                     .Select(h => Read(h.AttachmentFileName)).OrderBy(t => t).ToList();
                 Assert.Equal(2, docs.Count);
                 Assert.Equal(string.Join("\n", "Dear Ann Smith, your offer Big from Acme.", "Deliver to Leeds by post.",
-                    "", "", "Widget", "2", "Gadget", "3", "Sprocket", "1", "To Ann Smith at Acme (header)", "Leeds page PAGE1 of NUMPAGES1"), docs[0]);
+                    "", "", "Widget", "2", "Gadget", "3", "Sprocket", "1", "To Ann Smith at Acme on DATE1", "Leeds page PAGE1 of 1"), docs[0]);
                 Assert.Contains("Dear Ann Smith, your offer Small from Acme.\n", docs[1]);
                 Assert.Contains("Bolt\n7\n", docs[1]);
                 Assert.DoesNotContain("MAIL MERGE", docs[0] + docs[1]);

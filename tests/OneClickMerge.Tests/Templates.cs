@@ -21,16 +21,19 @@ namespace OneClickMerge.Tests
         {
             var p = new Paragraph();
             foreach (Match m in Regex.Matches(text, @"\{([^}]*)\}|<([^>]*)>|[^{<]+"))
+            {
+                string shown = m.Value.Contains(";") ? "«field»" : "1";
                 if (m.Groups[1].Success)
                     p.Append(new Run(new FieldChar { FieldCharType = FieldCharValues.Begin }),
                         new Run(new FieldCode(Code(m.Groups[1].Value)) { Space = SpaceProcessingModeValues.Preserve }),
                         new Run(new FieldChar { FieldCharType = FieldCharValues.Separate }),
-                        T(m.Groups[1].Value.Contains(";") ? "«field»" : "1"),
+                        T(shown),
                         new Run(new FieldChar { FieldCharType = FieldCharValues.End }));
                 else if (m.Groups[2].Success)
-                    p.Append(new SimpleField(T("«field»")) { Instruction = Code(m.Groups[2].Value) });
+                    p.Append(new SimpleField(T(shown)) { Instruction = Code(m.Groups[2].Value) });
                 else
                     p.Append(T(m.Value));
+            }
             return p;
         }
 
