@@ -48,6 +48,7 @@ namespace OneClickMerge.Tests
             return o;
         }
 
+        /// <summary>Calls a private instance method (the add-on's WPF-free steps) by name and argument types.</summary>
         public static T Call<T>(object target, string method, params object[] args) =>
             (T)target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, args.Select(a => a.GetType()).ToArray(), null).Invoke(target, args);
     }
