@@ -1,6 +1,7 @@
 // Office interop stand-in (not Microsoft's): the Outlook part. It holds only the types and members the
 // add-on calls to build an e-mail. A message keeps its To, CC, BCC, subject, the paths of its
-// attachments and of the files inserted into its body (through the inspector's Word document).
+// attachments and of the files inserted into its body (through the inspector's Word document), and,
+// as Outlook holds them in the message, the content those files had when they were added.
 // Display and Send send nothing: they add the message to Application.DisplayedItems or
 // Application.SentItems, where a test reads it.
 using System;
@@ -38,6 +39,8 @@ namespace Microsoft.Office.Interop.Outlook
         public Inspector GetInspector { get; } = new Inspector();
         /// <summary>Paths of the files inserted into the body through the inspector's Word document.</summary>
         public List<string> BodyFiles { get { return ((Word.Document)GetInspector.WordEditor).InsertedFiles; } }
+        /// <summary>The content of each file inserted into the body.</summary>
+        public List<byte[]> BodyContents { get { return ((Word.Document)GetInspector.WordEditor).InsertedContents; } }
 
         public void Display(object modal)
         {
@@ -56,12 +59,15 @@ namespace Microsoft.Office.Interop.Outlook
         public object WordEditor { get; } = new Word.Document(null);
     }
 
-    /// <summary>The attached files' paths, in order.</summary>
+    /// <summary>The attached files' paths, in order, and their content as it was when attached.</summary>
     public class Attachments : List<string>
     {
+        public List<byte[]> Contents { get; } = new List<byte[]>();
+
         public void Add(object source, object type, object position, object displayName)
         {
             Add(Convert.ToString(source));
+            Contents.Add(System.IO.File.ReadAllBytes(Convert.ToString(source)));
         }
     }
 }

@@ -1,8 +1,8 @@
 // Office interop stand-in (not Microsoft's): the Word part. It holds only the types and members the
 // add-on calls (WordPIA, MailMerge, frmInsertDocVariable and Outlook's message editor) and keeps each
 // document as plain text in memory: the selection types text into it, ranges read and replace it,
-// fields and tables are listed, and InsertFile lists the inserted file's path. Nothing is read
-// from or written to disk and no Word program is started.
+// fields and tables are listed, and InsertFile keeps the inserted file's path and content. Nothing
+// else is read from or written to disk and no Word program is started.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -113,6 +113,8 @@ namespace Microsoft.Office.Interop.Word
         public string Text { get { return text.ToString(); } }
         /// <summary>Paths of the files inserted through Range.InsertFile, in order.</summary>
         public List<string> InsertedFiles { get; } = new List<string>();
+        /// <summary>The content of each inserted file, as it was when inserted.</summary>
+        public List<byte[]> InsertedContents { get; } = new List<byte[]>();
         public Fields Fields { get; } = new Fields();
         public Tables Tables { get; } = new Tables();
         public Window ActiveWindow { get; }
@@ -180,6 +182,7 @@ namespace Microsoft.Office.Interop.Word
         public void InsertFile(string fileName, object arg2, object arg3, object arg4, object arg5)
         {
             doc.InsertedFiles.Add(fileName);
+            doc.InsertedContents.Add(System.IO.File.ReadAllBytes(fileName));
         }
     }
 

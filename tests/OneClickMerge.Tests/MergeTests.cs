@@ -59,7 +59,7 @@ namespace OneClickMerge.Tests
         /// Runs the private MergeWorker_DoWork as MergeDocument's ProgressForm does (a BackgroundWorker
         /// reporting progress, the record sets as argument) and returns the summary; fails after 60 s.
         /// </summary>
-        internal static string RunWorker(MailMerge merge, MergePreset preset, List<MergingRecords> sets, Action<Func<bool>> whileRunning = null)
+        internal static string RunWorker(MailMerge merge, MergePreset preset, List<MergingRecords> sets)
         {
             merge.mergeSettings = preset;
             var worker = new BackgroundWorker { WorkerReportsProgress = true, WorkerSupportsCancellation = true };
@@ -72,7 +72,6 @@ namespace OneClickMerge.Tests
             SynchronizationContext.SetSynchronizationContext(null); // completion on the thread pool, not the test's context
             try { worker.RunWorkerAsync(sets); }
             finally { SynchronizationContext.SetSynchronizationContext(context); }
-            whileRunning?.Invoke(() => finished.IsSet);
             Assert.True(finished.Wait(60000), "the merge did not finish within 60 s");
             Assert.Null(done.Error);
             return (string)done.Result;
@@ -135,58 +134,11 @@ namespace OneClickMerge.Tests
             }
         }
     
-        /// <summary>Notes each merged file as the merge logs it saved (its "Merging" line names it).</summary>
-        sealed class SavedFiles : StringWriter
-        {
-            string current;
-            public readonly List<string> Paths = new List<string>();
-
-            public override void WriteLine(string line)
-            {
-                if (line.StartsWith("---------- Merging ") && File.Exists(line.Substring(19)))
-                    current = line.Substring(19);
-                else if (line.StartsWith("---------- Saved Merged Document"))
-                    lock (Paths) Paths.Add(current);
-            }
-        }
-
-        /// <summary>
-        /// Runs an e-mail merge and returns copies of its merged files, taken while the worker waits to
-        /// hand the message to Outlook (its files are then closed, and removed once the message is built).
-        /// </summary>
-        static (string summary, List<string> copies) RunEmail(ActSession s, MergePreset preset, List<MergingRecords> sets, int files)
+        static string RunEmail(ActSession s, MergePreset preset, List<MergingRecords> sets)
         {
             Outlook.Application.SentItems.Clear();
             Outlook.Application.DisplayedItems.Clear();
-            var saved = new SavedFiles();
-            var copies = new List<string>();
-            TextWriter console = Console.Out;
-            IxviVex.Logging.WriteToConsole = true;
-            Console.SetOut(saved);
-            Monitor.Enter(Outlook.Application.SentItems); // the stand-in's Send and Display take these locks
-            Monitor.Enter(Outlook.Application.DisplayedItems);
-            try
-            {
-                return (RunWorker(s.Merge, preset, sets, done =>
-                {
-                    try
-                    {
-                        DateTime until = DateTime.Now.AddSeconds(30);
-                        while (saved.Paths.Count < files && !done() && DateTime.Now < until) Thread.Sleep(20);
-                        lock (saved.Paths)
-                            foreach (string path in saved.Paths)
-                                for (string copy = Path.Combine(s.Folder, copies.Count + ".docx"); ; Thread.Sleep(20))
-                                    try { File.Copy(path, copy); copies.Add(copy); break; }
-                                    catch (IOException) when (DateTime.Now < until) { }
-                    }
-                    finally
-                    {
-                        Monitor.Exit(Outlook.Application.DisplayedItems);
-                        Monitor.Exit(Outlook.Application.SentItems);
-                    }
-                }), copies);
-            }
-            finally { Console.SetOut(console); IxviVex.Logging.WriteToConsole = false; }
+            return RunWorker(s.Merge, preset, sets);
         }
 
         [Fact]
@@ -207,7 +159,7 @@ namespace OneClickMerge.Tests
                     emailSubject = "EMAIL_TEMPLATE for [Contact.Contact] of [Company.Name], MERGE_DATE"
                 };
 
-                var (summary, saved) = RunEmail(s, preset, sets, 2);
+                string summary = RunEmail(s, preset, sets);
 
                 Assert.Equal("Completed merge, producing 1 email from 1 record sets.", summary);
                 Outlook.MailItem mail = Assert.Single(Outlook.Application.SentItems);
@@ -215,7 +167,7 @@ namespace OneClickMerge.Tests
                 Assert.Equal(new[] { "ann@example.test;", null, "office@example.test" }, new[] { mail.To, mail.CC, mail.BCC });
                 Assert.Equal(new[] { Path.GetTempPath() + "aeak" }, mail.BodyFiles);
                 Assert.Equal(new[] { Path.GetTempPath() + "Quote Acmeak" }, mail.Attachments);
-                Assert.Equal(new[] { "Hello Ann Smith, see attached.", "Quote for Acme in Leeds" }, saved.Select(Read));
+                Assert.Equal(new[] { "Hello Ann Smith, see attached.", "Quote for Acme in Leeds" }, mail.BodyContents.Concat(mail.Attachments.Contents).Select(Read));
                 Assert.False(File.Exists(mail.BodyFiles[0]) || File.Exists(mail.Attachments[0]));
             }
         }
@@ -233,12 +185,12 @@ namespace OneClickMerge.Tests
                     attachmentTemplate = Save(Path.Combine(s.Folder, "Quote.docx"), null, null, P("Quote for {CONTACT;Contact}"))
                 };
 
-                var (summary, saved) = RunEmail(s, preset, new List<MergingRecords> { new MergingRecords(ann) }, 1);
+                string summary = RunEmail(s, preset, new List<MergingRecords> { new MergingRecords(ann) });
 
                 Assert.Equal("Completed merge, producing 1 email from 1 record sets.", summary);
                 Outlook.MailItem mail = Assert.Single(Outlook.Application.DisplayedItems);
                 Assert.Empty(mail.BodyFiles);
-                Assert.Equal("Quote for Ann Smith", Read(Assert.Single(saved)));
+                Assert.Equal("Quote for Ann Smith", Read(Assert.Single(mail.Attachments.Contents)));
                 Assert.False(File.Exists(Assert.Single(mail.Attachments)));
             }
         }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using DocumentFormat.OpenXml;
@@ -66,9 +67,11 @@ namespace OneClickMerge.Tests
         }
 
         /// <summary>The texts of the body's, headers' and footers' paragraphs (field codes included), one a line.</summary>
-        public static string Read(string path)
+        public static string Read(string path) => Read(File.ReadAllBytes(path));
+
+        public static string Read(byte[] content)
         {
-            using (var d = WordprocessingDocument.Open(path, false))
+            using (var d = WordprocessingDocument.Open(new MemoryStream(content), false))
             {
                 var main = d.MainDocumentPart;
                 var roots = new OpenXmlElement[] { main.Document }.Concat(main.HeaderParts.Select(h => (OpenXmlElement)h.Header))
