@@ -225,10 +225,10 @@ namespace IxviVex.OpenXML
 				return;
 
 			// Retrieve the run and text content of the field
-			Run oldContent = field.GetFirstChild<Run>();
+			Run oldContent = field.GetFirstChild<Run>() ?? field.AppendChild(new Run());
 			// Only the first text of the field's first run receives the value; any further runs
-			// keep their old text.
-			Text resultValue = oldContent.GetFirstChild<Text>();
+			// keep their old text. A field without a run or text gets one.
+			Text resultValue = oldContent.GetFirstChild<Text>() ?? oldContent.AppendChild(new Text());
 			resultValue.Text = fieldValue;
 		}
 
@@ -363,22 +363,21 @@ namespace IxviVex.OpenXML
 			// Between start and end cell inclusive, set horizontal merge settings
 			while (start <= endCellIdx)
 			{
-				TableCellProperties cellProperties = new TableCellProperties();
+				// The merge setting goes into the cell's own properties, which are added when it has none
+				TableCell cell = row.Elements<TableCell>().ElementAt(start);
+				TableCellProperties cellProperties = cell.TableCellProperties ?? (cell.TableCellProperties = new TableCellProperties());
 				// For start 1 and end 3, cell 1 gets Restart and cells 2 and 3 get Continue, so
 				// Word shows one cell spanning three.
 				if (start == startCellIdx)
 				{
 					// Set start cell to restart horizontal merge
-					cellProperties.Append(new HorizontalMerge() { Val = MergedCellValues.Restart });
+					cellProperties.HorizontalMerge = new HorizontalMerge() { Val = MergedCellValues.Restart };
 				}
 				else
 				{
 					// Set inner cells to continue with the horizontal merge
-					cellProperties.Append(new HorizontalMerge() { Val = MergedCellValues.Continue });
+					cellProperties.HorizontalMerge = new HorizontalMerge() { Val = MergedCellValues.Continue };
 				}
-
-				// Append the current property to the cell
-				row.Elements<TableCell>().ElementAt(start).Append(cellProperties);
 
 				start++;
 			}
@@ -410,9 +409,9 @@ namespace IxviVex.OpenXML
 			// if alignment flag is set, use it
 			if (alignment != null)
 			{
-				// The justification is added as a new properties element each time alignment is
-				// given.
-				ParagraphProperties property = paragraph.AppendChild(new ParagraphProperties(new Justification() { Val = alignment.Value }));
+				// The justification is set in the paragraph's properties, which are added when it has none
+				ParagraphProperties property = paragraph.ParagraphProperties ?? (paragraph.ParagraphProperties = new ParagraphProperties());
+				property.Justification = new Justification() { Val = alignment.Value };
 
 			}
 			//Check for an existent run in the paragraph returned
@@ -429,9 +428,9 @@ namespace IxviVex.OpenXML
 			//Check if format is needed
 			if (bold || underline)
 			{
-				// The formatting applies to the first run only, and new properties are added on
-				// each call that asks for bold or underline.
-				var currentRunProperties = existentRun.AppendChild(new RunProperties());
+				// The formatting applies to the first run only, set in its properties, which are added
+				// when it has none.
+				var currentRunProperties = existentRun.RunProperties ?? (existentRun.RunProperties = new RunProperties());
 
 				if (bold)
 				{
@@ -439,7 +438,7 @@ namespace IxviVex.OpenXML
 					var bld = new Bold();
 					bld.Val = OnOffValue.FromBoolean(true);
 
-					currentRunProperties.AppendChild(bld);
+					currentRunProperties.Bold = bld;
 				}
 
 				if (underline)
@@ -448,7 +447,7 @@ namespace IxviVex.OpenXML
 					var und = new Underline();
 					und.Val = new EnumValue<UnderlineValues>(UnderlineValues.Single);
 
-					currentRunProperties.AppendChild(und);
+					currentRunProperties.Underline = und;
 				}
 			}
 
@@ -479,19 +478,17 @@ namespace IxviVex.OpenXML
 			while (start <= endCellIdx)
 			{
 				// Get the cell to format/alter
-				TableCellProperties cellProperties =
-					new TableCellProperties(
+				TableCellBorders cellBorders =
 						new TableCellBorders(
 							new TopBorder() { Val = new EnumValue<BorderValues>(top),  Color = colour },
-							new BottomBorder() { Val = new EnumValue<BorderValues>(bottom),  Color = colour },
 							new LeftBorder() { Val = new EnumValue<BorderValues>(left), Color = colour },
+							new BottomBorder() { Val = new EnumValue<BorderValues>(bottom),  Color = colour },
 							new RightBorder() { Val = new EnumValue<BorderValues>(right), Color = colour },
 							new InsideVerticalBorder() { Val = new EnumValue<BorderValues>(inside), Color = colour }
-			   ));
-				// Append the property to the cell's properties
+			   );
+				// Set the borders in the cell's properties, which are added when it has none
 				TableCell cell = row.Elements<TableCell>().ElementAt(start);
-				// The borders go in a new properties element added to each cell in the range.
-				cell.AppendChild(cellProperties);
+				(cell.TableCellProperties ?? (cell.TableCellProperties = new TableCellProperties())).TableCellBorders = cellBorders;
 				start += 1;
 
 			}
