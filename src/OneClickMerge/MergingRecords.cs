@@ -188,15 +188,15 @@ namespace IxviVex.OneClickMerge
             {
                 // Initial sequence to check for existence for numbering
                 int fileVersion = 0;
-                bool fileExists = File.Exists(saveAsFilename + "aj") || File.Exists(saveAsFilename + "ak");
+                bool fileExists = File.Exists(saveAsFilename.Replace(fileVersionTag, "") + "aj") || File.Exists(saveAsFilename.Replace(fileVersionTag, "") + "ak");
                 while (fileExists)
                 {
                     fileVersion++;
-                    string iterator = path + "/" + saveAsFilename.Replace(fileVersionTag, fileVersion.ToString());
-                    if (File.Exists(iterator + "aj") || File.Exists(iterator + "ak"))
+                    string iterator = saveAsFilename.Replace(fileVersionTag, fileVersion.ToString());
+                    if (!(File.Exists(iterator + "aj") || File.Exists(iterator + "ak")))
                     {
                         saveAsFilename = iterator;
-                        fileExists = true;
+                        fileExists = false;
                     }
                 }
                 // Any tag still in the name is removed, so the tag is never written into the final

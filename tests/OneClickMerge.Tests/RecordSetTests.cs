@@ -96,5 +96,27 @@ namespace OneClickMerge.Tests
                 File.Delete(merged);
             }
         }
+
+        /// <summary>
+        /// A pattern with the version tag: no tag while the untagged name is free, then the first free
+        /// number in the same folder; each name is then taken by a merged file.
+        /// </summary>
+        [Fact]
+        public void SetSaveAsFilename_VersionTag_NumbersWhenNameTaken()
+        {
+            using (var s = new ActSession())
+            {
+                var ocm = new MergingRecords(Data.Contact(s, "Ann Smith", "Leeds", "ann@example.test"));
+                Func<string> next = () =>
+                {
+                    var run = System.Threading.Tasks.Task.Run(() => ocm.SetSaveAsFilename("Letter.docx", s.Folder + "/Mail/#mergeFileName #x%3"));
+                    Assert.True(run.Wait(10000), "numbering does not end");
+                    File.WriteAllText(run.Result, "");
+                    return run.Result.Substring(s.Folder.Length);
+                };
+
+                Assert.Equal(new[] { "/Mail/Letter ak", "/Mail/Letter 1ak", "/Mail/Letter 2ak" }, new[] { next(), next(), next() });
+            }
+        }
     }
 }
