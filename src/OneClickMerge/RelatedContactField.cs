@@ -80,10 +80,9 @@ namespace IxviVex.OneClickMerge
             // label.
             if (obj != null && obj is RelatedContactField)
             {
-                // Comparison is case-sensitive and ordinal. If this instance's Label is null, the
-                // call throws NullReferenceException. If only the other instance's Label is null,
+                // Comparison is case-sensitive and ordinal. If only one of the two Labels is null,
                 // the result is false.
-                return Label.Equals(((RelatedContactField)obj).Label);
+                return string.Equals(Label, ((RelatedContactField)obj).Label);
             }
 
             return false;
@@ -92,7 +91,8 @@ namespace IxviVex.OneClickMerge
         [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            // Equal labels give equal hash codes, as Equals compares by label.
+            return Label == null ? 0 : Label.GetHashCode();
         }
     }
 
