@@ -158,7 +158,7 @@ namespace IxviVex.OneClickMerge {
 		/// GetToFields uses only the MutableEntityFieldDescriptor and RelatedContactField items in
 		/// this list.
 		/// </summary>
-		[IgnoreDataMember()]		public List<object> ToEmailFieldDescriptors		{
+		[IgnoreDataMember(), XmlIgnore()]		public List<object> ToEmailFieldDescriptors		{
 			get { return this._ToEmailFieldDescriptors; }
 			set { this._ToEmailFieldDescriptors = value; }
 		}
@@ -166,7 +166,7 @@ namespace IxviVex.OneClickMerge {
 			get { return this._CCEmailFields; }
 			set { this._CCEmailFields = value; }
 		}
-		[IgnoreDataMember()]		public List<object> CCEmailFieldDescriptors		{
+		[IgnoreDataMember(), XmlIgnore()]		public List<object> CCEmailFieldDescriptors		{
 			get { return this._CCEmailFieldDescriptors; }
 			set { this._CCEmailFieldDescriptors = value; }
 		}
@@ -265,7 +265,7 @@ namespace IxviVex.OneClickMerge {
 		/// <summary>
 		/// The path and filename of the settings file
 		/// </summary>
-		[IgnoreDataMember()]	public string FileName	{
+		[IgnoreDataMember(), XmlIgnore()]	public string FileName	{
 			get { return this._FileName; }
 			set { this._FileName = value; }
 		}
@@ -403,7 +403,7 @@ namespace IxviVex.OneClickMerge {
 			try {
 				if (File.Exists(filename)) {
 					var serializer = new XmlSerializer(typeof(MergePreset));
-					using (Stream reader = new FileStream(filename, FileMode.Open)) {
+					using (Stream reader = new FileStream(filename, FileMode.Open, FileAccess.Read)) {
 						// The template fields must be localised after deserialising, because the
 						// file stores them in placeholder form.
 						var mp = (MergePreset)serializer.Deserialize(reader);
@@ -438,9 +438,6 @@ namespace IxviVex.OneClickMerge {
 				// again.
 				NormaliseTemplateNames();
 				var serializer = new XmlSerializer(typeof(MergePreset));
-				// The file is opened for overwrite before the branches below run, so when neither
-				// mergeToDocument nor mergeToEmail is true and saveAllSettings is false, the
-				// existing file is still truncated and nothing is written to it.
 				using (var writer = new StreamWriter(filename, false))
 				{
 					if (saveAllSettings)
@@ -508,16 +505,21 @@ namespace IxviVex.OneClickMerge {
 								};
 								serializer.Serialize(writer, p);
 							}
+							else
+							{
+								// With neither target chosen, every setting is written.
+								serializer.Serialize(writer, this);
+							}
 						}
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				// A save failure is reported only on standard error, and the caller gets no
-				// signal.
+				// A save failure is written to standard error and passed on to the caller.
 				string message = $"Failed to save mail merge settings to '{filename}'.\n\n{ex.Message}";
 				Console.Error.WriteLine(message);
+				throw;
 			}
 		}
 

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using IxviVex.OneClickMerge;
@@ -63,6 +65,41 @@ namespace OneClickMerge.Tests
                 Assert.Null(mp.emailSubject);
                 Assert.Empty(mp.ToEmailFields);
             }
+        }
+
+        /// <summary>
+        /// Saving all settings while the descriptor lists hold field objects writes a preset that loads
+        /// back; a save that cannot write reaches the caller (the wizard's message, the migration's error list).
+        /// </summary>
+        [Fact]
+        public void AllSettingsSave_WithFieldDescriptors_LoadsBack_FailureReachesCaller()
+        {
+            using (var s = new ActSession())
+            {
+                var email = EmailFields(s)[0];
+                var preset = new MergePreset
+                {
+                    mergeToEmail = true, bcc = "office@example.com", ToEmailFields = new List<string> { "E-mail" },
+                    ToEmailFieldDescriptors = new List<object> { email, new RelatedContactField { Label = "Manager", Relationship = "Manager", FieldDescriptor = email } }
+                };
+                string file = Path.Combine(s.Merge.GetSettingsMenuItemsFolder(), "All.ocm");
+
+                preset.save(file, true);
+                var back = MergePreset.load(file);
+
+                Assert.Equal(new object[] { true, "office@example.com", "E-mail" }, new object[] { back.mergeToEmail, back.bcc, back.ToEmailFields.Single() });
+                Assert.ThrowsAny<Exception>(() => preset.save(Path.Combine(s.Folder, "missing", "All.ocm"), true));
+            }
+        }
+
+        /// <summary>Related-contact fields with equal labels are one entry in a set or a distinct list.</summary>
+        [Fact]
+        public void RelatedContactField_EqualLabels_SameEntry()
+        {
+            var fields = new[] { new RelatedContactField { Label = "Manager", Relationship = "Manager" }, new RelatedContactField { Label = "Manager" } };
+
+            Assert.Single(new HashSet<RelatedContactField>(fields));
+            Assert.Single(fields.Distinct());
         }
 
         [Fact]
