@@ -116,31 +116,37 @@ namespace IxviVex.OneClickMerge
                 {
                     foreach (var mmp in checkedItems)
                     {
-                        // An entry is treated as a folder when its path has no extension and as a
-                        // preset file when it has one; a folder named with a dot would be handled
-                        // as a file.
-                        if (Path.HasExtension(mmp.FullPath) == false && Directory.Exists(mmp.FullPath))
+                        // An entry is treated as a folder or a preset file by what exists on
+                        // disk, so a folder named with a dot is still removed as a folder.
+                        if (Directory.Exists(mmp.FullPath))
                         {
                             // Recursive delete removes the folder together with every preset and
                             // subfolder inside it.
                             Directory.Delete(mmp.FullPath, true);
                         }
 
-                        if (Path.HasExtension(mmp.FullPath) && File.Exists(mmp.FullPath))
+                        if (File.Exists(mmp.FullPath))
                         {
                             File.Delete(mmp.FullPath);
                         }
 
                     }
 
-                    // The tree is rebuilt from disk after deletion so removed entries disappear;
-                    // any exception skips this reload and the hasChanges flag.
-                    DataContext = ManageMenuPreset.LoadFolderStructure(BaseFolder);
-
-                    hasChanges = true;
-
                 }
-                catch { }
+                catch (Exception exe)
+                {
+                    MessageBox.Show($"Could not remove the checked items.\n" +
+                        $"{exe.Message}",
+                        $"Remove failed.",
+                        MessageBoxButton.OK,
+                        MessageBoxImage.Error);
+                }
+
+                // The tree is rebuilt from disk after deletion, even a failed one, so removed
+                // entries disappear.
+                DataContext = ManageMenuPreset.LoadFolderStructure(BaseFolder);
+
+                hasChanges = true;
 
                 // Runs after the try, so the window is re-enabled even when a delete fails.
                 IsEnabled = true;
