@@ -225,7 +225,7 @@ namespace IxviVex
             }
             // The parent is found from the address itself, so the parent menu must already exist;
             // a null parent makes AddSubItem throw, which the catch below reports and turns into
-            // false.
+            // false after revoking the command it registered.
             CommandBarControl commandBarControl = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22110)].ControlCollection[GetParentURN(urn)];
             CommandBarControl.ItemDisplayStyle itemDisplayStyle = CommandBarControl.ItemDisplayStyle.TextOnly;
             if (icon != null)
@@ -259,6 +259,10 @@ namespace IxviVex
             }
             catch (Exception ex)
             {
+                if (onClick != null)
+                {
+                    actapp.RevokeCommand(urn);
+                }
                 MessageBox.Show(ex.Message, ex.GetType().ToString());
                 return false;
             }

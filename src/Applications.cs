@@ -28,10 +28,11 @@ namespace IxviVex
         public static void OpenFile_WithDefaultApplication(string _Filename)
         {
             // The lowercase copy makes the prefix check case-insensitive, so "FILE:" also matches.
-            // A null filename throws here.
+            // The prefix and the slashes after it are cut, so "file:C:\a", "file://C:/a" and
+            // "file:///C:/a" all open the same path. A null filename throws here.
             if (_Filename.ToLower().StartsWith("file:"))
             {
-                _Filename = _Filename.Substring(7);
+                _Filename = _Filename.Substring(5).TrimStart('/');
             }
 
             System.Diagnostics.Process.Start(_Filename);

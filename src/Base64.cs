@@ -12,9 +12,9 @@ namespace IxviVex
         /// </summary>
         public static string Encode(string Text)
         {
-            // Characters outside ASCII become '?', so decoding won't return the original text.
+            // The text is encoded as UTF-8, so any character survives a round trip.
             // Null throws ArgumentNullException.
-            var utf8ByteArray = System.Text.Encoding.ASCII.GetBytes(Text);
+            var utf8ByteArray = System.Text.Encoding.UTF8.GetBytes(Text);
             return System.Convert.ToBase64String(utf8ByteArray);
         }
 
@@ -23,9 +23,9 @@ namespace IxviVex
         /// </summary>
         public static string Decode(string Base64Text)
         {
-            // Malformed base64 throws FormatException. Bytes above 0x7F decode as '?'.
+            // Malformed base64 throws FormatException. The bytes are read as UTF-8.
             var bytes = System.Convert.FromBase64String(Base64Text);
-            return System.Text.Encoding.ASCII.GetString(bytes);
+            return System.Text.Encoding.UTF8.GetString(bytes);
         }
 
     }

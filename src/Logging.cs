@@ -34,7 +34,7 @@ namespace IxviVex
                 // Each line break becomes a list-item boundary; the result is built from raw text,
                 // so markup characters in messages pass through unescaped.
                 return ErrorLog?.Length > 0
-                    ? "<ul>" + ErrorLog.ToString().Replace("\n", "</li><li>") + "</ul>"
+                    ? "<ul><li>" + ErrorLog.ToString().TrimEnd().Replace("\n", "</li><li>") + "</li></ul>"
                     : "";
             }
         }
@@ -51,7 +51,7 @@ namespace IxviVex
         {
             string extension = Path.GetExtension(filename);
             string justFileName = Path.GetFileNameWithoutExtension(filename);
-            string directory = Path.GetDirectoryName(filename);
+            string directory = Path.GetDirectoryName(Path.GetFullPath(filename));
 
             var dirInfo = new DirectoryInfo(directory);
             if (!dirInfo.Exists)
@@ -192,11 +192,11 @@ namespace IxviVex
 
             string s = formatText(text, timestamped);
             if (storeErrorLog && ErrorLog != null)
-                ErrorLog.AppendLine(text);
+                ErrorLog.AppendLine(s);
             if (WriteToConsole)
                 Console.Out.WriteLine("ERROR: " + text);
             if (wtrError != null)
-                wtrError.WriteLine(text);
+                wtrError.WriteLine(s);
         }
 
         public static void Write(string text, bool? timestamped = null, bool? isError = false)

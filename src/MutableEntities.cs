@@ -229,9 +229,7 @@ namespace IxviVex
 					return x;
 			}
 
-			// The message names this instance's recordType, not the rt that was searched, so it
-			// can name the wrong type when rt differs.
-			throw new Exception(string.Format("Could not find the {0} field '{1}'.", recordType, fieldName));
+			throw new Exception(string.Format("Could not find the {0} field '{1}'.", rt, fieldName));
 		}
         
 
@@ -523,12 +521,11 @@ namespace IxviVex
                 {
 					bool boolResult;
 					// bool.TryParse handles "true" and "false" in any case. Other text must match
-					// a TrueValues entry exactly, with case, so "Yes" is true but "yes" and "YES"
-					// are false.
+					// a TrueValues entry ignoring case, so "Yes", "yes" and "YES" are true.
 					if (bool.TryParse(fieldValue.ToString(), out boolResult))
 						retVal = boolResult;
 					else
-						retVal = TrueValues.Contains((string)fieldValue);
+						retVal = TrueValues.Contains((string)fieldValue, StringComparer.OrdinalIgnoreCase);
                 }
 				else if (isInt) {
 					// Only positive numbers count as true: 1 gives true, while 0 and -1 give
@@ -666,10 +663,10 @@ namespace IxviVex
 		public Guid getField_Guid(MutableEntity entity, string fieldName, string stringFormat = null)
 		{
 			Guid retVal;
-			// The name "Manager", in any case, returns the entity's own ID instead of reading a
-			// field.
+			// The name "Manager", in any case, returns the record manager's ID instead of reading
+			// a field.
 			if (fieldName.Equals("Manager", StringComparison.CurrentCultureIgnoreCase))
-				retVal = entity.ID;
+				retVal = entity.RecordManagerID;
 			else
 				retVal = getField_Guid(entity, getFieldDescriptor(fieldName), stringFormat);
 
@@ -1528,15 +1525,14 @@ namespace IxviVex
 		/// <param name="defaultValue">The default value of the field.</param>
 		public void addField_Currency(string fieldName, bool allowBlank = true, bool isPrimaryField = false, bool generateHistory = false, decimal defaultValue = decimal.Zero)
 		{
-			// allowBlank, isPrimaryField and generateHistory are not passed on; the currency field
-			// is always blank-allowed, not primary and untracked. Precision is fixed at 16.2.
+			// Precision is fixed at 16.2.
 			this.addField_Decimal(
 							fieldName: fieldName,
 							fieldAlias: fieldName,
 							fieldType: FieldDataType.Currency, 
-							allowBlank: true,
-							isPrimaryField: false,
-							generateHistory: false,
+							allowBlank: allowBlank,
+							isPrimaryField: isPrimaryField,
+							generateHistory: generateHistory,
 							defaultValue: defaultValue,
 							leftPrecision: 16,
 							rightPrecision: 2,

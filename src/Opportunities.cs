@@ -101,12 +101,11 @@ namespace IxviVex
                     if (bColRefMatch)
                     {
                         // The cast throws if the matching descriptor is not a
-                        // CustomEntityFieldDescriptor; the catch below swallows that and the
-                        // method reports the field as not found.
+                        // CustomEntityFieldDescriptor; the catch below passes that error on.
                         return (CustomEntityFieldDescriptor)field;
                     }
 
-                    bool bFieldMatch = _FieldName.ToLower() == field.DisplayName.ToLower();
+                    bool bFieldMatch = field.DisplayName != null && _FieldName.ToLower() == field.DisplayName.ToLower();
 
                     if (bFieldMatch)
                     {
@@ -114,12 +113,12 @@ namespace IxviVex
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new Exception($"Field {_FieldName} could not be looked up: {ex.Message}", ex);
             }
 
-            // Reached whenever no descriptor matches or any step above throws, so every failure is
-            // reported as a missing field.
+            // Reached when no descriptor matches.
             throw new Exception($"Field {_FieldName} not found.");
         }
         #endregion
@@ -268,12 +267,11 @@ namespace IxviVex
                     else if ((fd.ACTFieldType == FieldDataType.Date || fd.ACTFieldType == FieldDataType.AnnualEvent) && value.GetType() == typeof(DateTime))
                     {
                         DateTime date;
-                        // With _LongDateFormat set, only the time part ("hh:mm tt") is returned
-                        // and the date is dropped.
+                        // With _LongDateFormat set, the date is written in the long date format.
                         if (_LongDateFormat)
                         {
                             date = (DateTime)value;
-                            result = date.ToString("hh:mm tt");
+                            result = date.ToLongDateString();
                         }
                         else
                         {
@@ -773,9 +771,8 @@ namespace IxviVex
                 }
                 else
                 {
-                    // Every "." is removed as well as "%", so a string such as "12.50" is stored
-                    // as 1250; only decimal and double inputs keep their fraction.
-                    var value = property2.Replace("%", "").Replace(".", "").TrimEnd('%');
+                    // "%" signs are removed, so "12.50%" is stored as 12.50.
+                    var value = property2.Replace("%", "").TrimEnd('%');
                     _FieldDescriptor.SetValue(_Product, Convert.ToDecimal(value));
                 }
             }
@@ -783,8 +780,7 @@ namespace IxviVex
                 _FieldDescriptor.ACTFieldType == FieldDataType.DateTime ||
                 _FieldDescriptor.ACTFieldType == FieldDataType.AnnualEvent)
             {
-                // Any failure while converting or writing a date is swallowed, so the field keeps
-                // its previous value and the caller is not told.
+                // Any failure while converting or writing a date is passed on to the caller.
                 try
                 {
                     // A DateTime equal to DateTime.MinValue is not written as is; it falls through
@@ -817,8 +813,9 @@ namespace IxviVex
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
+                    throw new Exception($"Could not set the date field {_FieldDescriptor.DisplayName}: {ex.Message}", ex);
                 }
             }
 
