@@ -122,7 +122,7 @@ namespace IxviVex
             }            
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Open(string filename, bool visible = true, bool editTemplate = false, bool readOnly = false)
+        public void Open(string filename, bool visible = true, bool editTemplate = false, bool readOnly = false, bool retry = true)
         {
             try
             {
@@ -144,13 +144,13 @@ namespace IxviVex
             }
             catch
             {
-                // On any failure the method reattaches to Word, forces it visible with all alerts,
-                // and calls itself again with the same arguments; a failure that persists recurses
-                // with no limit.
+                // On a first failure the method reattaches to Word, forces it visible with all
+                // alerts, and tries once more with the same arguments; a second failure is thrown.
+                if (!retry) throw;
                 NewWordApplication(newApplication: false);
                 wordApp.Visible = true;
                 wordApp.DisplayAlerts = Microsoft.Office.Interop.Word.WdAlertLevel.wdAlertsAll;
-                Open(filename, visible, editTemplate, readOnly);
+                Open(filename, visible, editTemplate, readOnly, false);
             }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -184,12 +184,12 @@ namespace IxviVex
         [MethodImpl(MethodImplOptions.NoInlining)]
         public string CloseAs(string newFilename, bool quit = true)
         {
-            // The suffix checks are case sensitive; a name ending ".DOCX" or any other suffix
-            // keeps the default wdFormatDocument format.
-            bool trueWordDocument = newFilename.EndsWith(".docx");
+            // The template suffix checks are case sensitive, the document and PDF ones are not; any
+            // other suffix keeps the default wdFormatDocument format.
+            bool trueWordDocument = newFilename.EndsWith(".docx", StringComparison.OrdinalIgnoreCase);
             bool trueWordTemplate = newFilename.EndsWith(".dotx");
             bool crapWordTemplate = newFilename.EndsWith(".caddot");
-            bool crapPDF = newFilename.EndsWith(".pdf");
+            bool crapPDF = newFilename.EndsWith(".pdf", StringComparison.OrdinalIgnoreCase);
             var newDocFormat = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatDocument;
             if (crapWordTemplate == true)
             {
@@ -210,7 +210,7 @@ namespace IxviVex
                 {
                     if (trueWordDocument == true)
                     {
-                        newDocFormat = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatDocument;
+                        newDocFormat = Microsoft.Office.Interop.Word.WdSaveFormat.wdFormatXMLDocument;
                     }
                     else
                     {

@@ -12,7 +12,7 @@ namespace Microsoft.Office.Interop.Word
     public enum WdAlertLevel { wdAlertsNone, wdAlertsAll }
     public enum WdNewDocumentType { wdNewBlankDocument }
     public enum WdSaveOptions { wdDoNotSaveChanges }
-    public enum WdSaveFormat { wdFormatDocument, wdFormatTemplate, wdFormatPDF, wdFormatXMLTemplate }
+    public enum WdSaveFormat { wdFormatDocument, wdFormatTemplate, wdFormatPDF, wdFormatXMLTemplate, wdFormatXMLDocument }
     public enum WdUnderline { wdUnderlineNone, wdUnderlineSingle }
     public enum WdBreakType { wdPageBreak }
     public enum WdDefaultTableBehavior { wdWord9TableBehavior }
