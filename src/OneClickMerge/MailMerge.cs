@@ -1091,7 +1091,26 @@ namespace IxviVex.OneClickMerge
                 }
             }
             else if (lists.contactList != null && lists.contactList.Count > 0
-                && (lists.companyList == null || lists.companyList.Count > 0)
+                && lists.companyList != null && lists.companyList.Count > 0
+                && (lists.groupList == null || lists.groupList.Count == 0)
+                && (lists.opportunityList == null || lists.opportunityList.Count == 0))
+            {
+                //contact / company
+                foreach (Contact contact in (DataList) lists.contactList)
+                {
+                    foreach (Company tmpCompany in (DataList) lists.companyList)
+                    {
+                        ocms.Add(
+                            new MergingRecords(primaryRecord)
+                            {
+                                contact = contact,
+                                company = tmpCompany
+                            });
+                    }
+                }
+            }
+            else if (lists.contactList != null && lists.contactList.Count > 0
+                && (lists.companyList == null || lists.companyList.Count == 0)
                 && lists.groupList != null && lists.groupList.Count > 0
                 && lists.opportunityList != null && lists.opportunityList.Count > 0)
             {
@@ -1115,7 +1134,7 @@ namespace IxviVex.OneClickMerge
             }
 
             else if (lists.contactList != null && lists.contactList.Count > 0
-                && (lists.companyList == null || lists.companyList.Count > 0)
+                && (lists.companyList == null || lists.companyList.Count == 0)
                 && lists.groupList != null && lists.groupList.Count > 0
                 && (lists.opportunityList == null || lists.opportunityList.Count == 0))
             {
@@ -1134,7 +1153,7 @@ namespace IxviVex.OneClickMerge
                 }
             }
             else if (lists.contactList != null && lists.contactList.Count > 0
-                && (lists.companyList == null || lists.companyList.Count > 0)
+                && (lists.companyList == null || lists.companyList.Count == 0)
                 && (lists.groupList == null || lists.groupList.Count == 0)
                 && lists.opportunityList != null && lists.opportunityList.Count > 0)
             {
@@ -1153,7 +1172,7 @@ namespace IxviVex.OneClickMerge
                 }
             }
             else if ((lists.contactList == null || lists.contactList.Count == 0)
-                && (lists.companyList == null || lists.companyList.Count > 0)
+                && (lists.companyList == null || lists.companyList.Count == 0)
                 && lists.groupList != null && lists.groupList.Count > 0
                 && lists.opportunityList != null && lists.opportunityList.Count > 0)
             {
@@ -1172,7 +1191,7 @@ namespace IxviVex.OneClickMerge
                 }
             }
             else if (lists.contactList != null && lists.contactList.Count > 0
-                && (lists.companyList == null || lists.companyList.Count > 0)
+                && (lists.companyList == null || lists.companyList.Count == 0)
                 && (lists.groupList == null || lists.groupList.Count == 0)
                 && (lists.opportunityList == null || lists.opportunityList.Count == 0))
             {
@@ -1202,7 +1221,7 @@ namespace IxviVex.OneClickMerge
                 }
             }
             else if ((lists.contactList == null || lists.contactList.Count == 0)
-                && (lists.companyList == null || lists.companyList.Count > 0)
+                && (lists.companyList == null || lists.companyList.Count == 0)
                 && lists.groupList != null && lists.groupList.Count > 0
                 && (lists.opportunityList == null || lists.opportunityList.Count == 0))
             {
@@ -1217,7 +1236,7 @@ namespace IxviVex.OneClickMerge
                 }
             }
             else if ((lists.contactList == null || lists.contactList.Count == 0)
-                && (lists.companyList == null || lists.companyList.Count > 0)
+                && (lists.companyList == null || lists.companyList.Count == 0)
                 && (lists.groupList == null || lists.groupList.Count == 0)
                 && lists.opportunityList != null && lists.opportunityList.Count > 0)
             {

@@ -184,7 +184,13 @@ namespace IxviVex.OneClickMerge {
 
                         break;
                     }
-                case CONST_ALIAS_FREIGHT:
+                case CONST_ALIAS_FREIGHT: {
+                        if (ocm.opportunity != null) {
+                            s = GetFreight(ocm.opportunity).ToString("C2");
+                        }
+
+                        break;
+                    }
                 case CONST_ALIAS_SUBTOTAL: {
                         if (ocm.opportunity != null) {
                             decValue = ocm.opportunity.ProductTotal + GetFreight(ocm.opportunity);

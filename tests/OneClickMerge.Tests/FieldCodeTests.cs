@@ -50,7 +50,7 @@ namespace OneClickMerge.Tests
                     (ocm, "CONTACT", "City", "Leeds"), (ocm, "contact2", "E-mail", "ann@example.test"), (ocm, "COMPANY", "Name", "Acme"),
                     (ocm, "Group", "Name", "Team"), (ocm, "OPPORTUNITY2", "Source", "Big"), (ocm, "MYRECORD", "City", "York"),
                     (bare, "COMPANY", "Name", ""), (bare, "OPPORTUNITY", "Source", ""), (ocm, "PRODUCT", "Name", ""), (ocm, null, "City", ""), (ocm, "CONTACT", " ", ""),
-                    (ocm, "CUSTOM", "mail_merge_opportunity_subtotal", 45m.ToString("C2")),
+                    (ocm, "CUSTOM", "mail_merge_opportunity_subtotal", 45m.ToString("C2")), (ocm, "CUSTOM", "mail_merge_total_freight", 10m.ToString("C2")),
                     (ocm, "CUSTOM", "mail_merge_tax_amount", 9m.ToString("C2")),
                     (ocm, "CUSTOM2", "mail_merge_total_with_tax", 54m.ToString("C2")),
                     (ocm, "CUSTOM", "mail_merge_included_tax", 7.5m.ToString("C2")),

@@ -81,7 +81,7 @@ namespace OneClickMerge.Tests
             P("To {CONTACT;Contact} at <COMPANY;Name> on {DATE}"),
             P("{CONTACT;City} page {PAGE} of <NUMPAGES>"),
             P("Dear {CONTACT;Contact}, your offer {OPPORTUNITY;Source} from {COMPANY;Name}."),
-            P("Deliver to <CONTACT;City> by post."),
+            P("Deliver to <CONTACT;City> by post on <DATE>."),
             Table("{PRODUCT;Name}|{PRODUCT;Quantity}", "|"));
 
         /// <summary>
@@ -111,7 +111,7 @@ namespace OneClickMerge.Tests
                 var docs = s.Fw.Histories.GetHistories(null, ann, null, false).Cast<Act.Framework.Histories.History>()
                     .Select(h => Read(h.AttachmentFileName)).OrderBy(t => t).ToList();
                 Assert.Equal(2, docs.Count);
-                Assert.Equal(string.Join("\n", "Dear Ann Smith, your offer Big from Acme.", "Deliver to Leeds by post.",
+                Assert.Equal(string.Join("\n", "Dear Ann Smith, your offer Big from Acme.", "Deliver to Leeds by post on 1.",
                     "", "", "Widget", "2", "Gadget", "3", "Sprocket", "1", "To Ann Smith at Acme on DATE1", "Leeds page PAGE1 of 1"), docs[0]);
                 Assert.Contains("Dear Ann Smith, your offer Small from Acme.\n", docs[1]);
                 Assert.Contains("Bolt\n7\n", docs[1]);

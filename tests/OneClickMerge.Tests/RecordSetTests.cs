@@ -16,7 +16,10 @@ namespace OneClickMerge.Tests
                 e is Contact c ? c.FullName : e is Act.Framework.Companies.Company co ? co.Name : e is Act.Framework.Groups.Group g ? g.Name
                 : e is Act.Framework.Opportunities.Opportunity o ? o.Name : "-"))));
 
-        /// <summary>A primary record with selected lists: one record set per combination of the selected records.</summary>
+        /// <summary>
+        /// A primary record with selected lists: one record set per combination of the selected records (an
+        /// opportunity's contacts with its companies too); an empty list counts as none selected.
+        /// </summary>
         [Fact]
         public void GetRecordCombinations_PrimaryRecord_OneSetPerCombination()
         {
@@ -37,9 +40,13 @@ namespace OneClickMerge.Tests
 
                 var sets = Data.Call<List<MergingRecords>>(s.Merge, "GetRecordCombinations", ann, lists);
                 var none = Data.Call<List<MergingRecords>>(s.Merge, "GetRecordCombinations", ann, new MergingRecords(ann));
+                Func<Act.Framework.Companies.CompanyList, string> withAnn = companies => Names(Data.Call<List<MergingRecords>>(s.Merge, "GetRecordCombinations",
+                    o1, new MergingRecords(o1) { contactList = s.Fw.Contacts.GetContactAsContactList(ann), companyList = companies }));
 
                 Assert.Equal("Ann Smith,Ann Smith,Acme,G1,O1; Ann Smith,Ann Smith,Acme,G1,O2; Ann Smith,Ann Smith,Acme,G2,O1; Ann Smith,Ann Smith,Acme,G2,O2", Names(sets));
                 Assert.Equal("Ann Smith,Ann Smith,-,-,-", Names(none));
+                Assert.Equal("O1,Ann Smith,Acme,-,O1", withAnn(lists.companyList));
+                Assert.Equal("O1,Ann Smith,-,-,O1", withAnn(s.Fw.Companies.GetCompaniesByID(null, new Guid[0])));
             }
         }
 
