@@ -415,8 +415,14 @@ namespace IxviVex.OneClickMerge
                                         // Word is started and closed for each attachment, because
                                         // the PDF conversion needs the instance in the word field.
                                         word = new WordPIA(false, true);
-                                        tmpEmailAttachmentFilename = ConvertToPDF(tmpEmailAttachmentFilename, true);
-                                        word.Close(false, true);
+                                        try
+                                        {
+                                            tmpEmailAttachmentFilename = ConvertToPDF(tmpEmailAttachmentFilename, true);
+                                        }
+                                        finally
+                                        {
+                                            word.Close(false, true);
+                                        }
                                     }
 
                                     // Only the merged attachment is passed on; when there is no
@@ -900,7 +906,8 @@ namespace IxviVex.OneClickMerge
                     }
                 }
 
-                // The scan copy is only closed and deleted when the template contained fields.
+                // The scan copy is closed and deleted once its fields are read; a template without
+                // fields does the same below.
                 wordDoc.Close();
 
                 try
@@ -962,6 +969,16 @@ namespace IxviVex.OneClickMerge
                         )
                         return null;
                 }
+            }
+            else
+            {
+                wordDoc.Close();
+
+                try
+                {
+                    File.Delete(temporaryWordXMLFilename);
+                }
+                catch { };
             }
 
             return ocms;
@@ -1331,29 +1348,34 @@ namespace IxviVex.OneClickMerge
             {
                 doc = new IxviVex.OpenXML.WordXML(ocm.templateFilename, ocm.saveAsFilename);
 
-                Logging.WriteLine("---------- Merging " + ocm.saveAsFilename);
+                try
+                {
+                    Logging.WriteLine("---------- Merging " + ocm.saveAsFilename);
 
-                Logging.WriteLine("---------- Merging Tables ----------");
+                    Logging.WriteLine("---------- Merging Tables ----------");
 
-                //tables merged with the document merge incase they are in a header
-                MergeTables(ref doc, ocm);
+                    //tables merged with the document merge incase they are in a header
+                    MergeTables(ref doc, ocm);
 
-                Logging.WriteLine("---------- Merging Document ----------");
+                    Logging.WriteLine("---------- Merging Document ----------");
 
-                MergeDocumentFields(ref doc, ocm);
+                    MergeDocumentFields(ref doc, ocm);
 
-                Logging.WriteLine("----------- Merging Headers ----------");
+                    Logging.WriteLine("----------- Merging Headers ----------");
 
-                MergeHeaderFields(ref doc, ocm);
+                    MergeHeaderFields(ref doc, ocm);
 
-                Logging.WriteLine("---------- Merging Footers ----------");
+                    Logging.WriteLine("---------- Merging Footers ----------");
 
-                MergeFooterFields(ref doc, ocm);
-                doc.Save();
+                    MergeFooterFields(ref doc, ocm);
+                    doc.Save();
 
-                Logging.WriteLine("---------- Saved Merged Document ----------");
-
-                doc.Close();
+                    Logging.WriteLine("---------- Saved Merged Document ----------");
+                }
+                finally
+                {
+                    doc.Close();
+                }
 
                 retVal = ocm.saveAsFilename;
             }
