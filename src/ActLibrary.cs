@@ -536,8 +536,8 @@ namespace IxviVex
                                                                                                       , "yy/MM/dd"
                                                                                                       , "yy-MM-dd"
                                                                                                       , "d/MM/yyyy"
-                                                                                                      , "d-MM-YYYY"
-                                                                                                      , "MM/d/YYYY"
+                                                                                                      , "d-MM-yyyy"
+                                                                                                      , "MM/d/yyyy"
                                                                                                       , "dd/MM/yyyy"
                                                                                                       , "MM/dd/yyyy"
                                                                                                       , "dd-MM-yyyy"
@@ -547,14 +547,11 @@ namespace IxviVex
                 DateTime                                            dte                         = DateTime.ParseExact(dateStr, dtFormats, culture, DateTimeStyles.AllowWhiteSpaces);
 
                 // A two-digit year can come back with a year earlier than 1754 (e.g. "0024" read
-                // as year 24). Such a year is rebuilt as "20" plus the digits from the third one
-                // on, so 0024 becomes 2024.
+                // as year 24). Such a year is rebuilt as "20" plus the last two digits of its
+                // four-digit text, so 0024 becomes 2024.
                 if ( dte.Year < ActLibrary.actMinDate.Year )
                 {
-                    // This takes Substring(2) of the year text, so it needs at least three digits.
-                    // A one-digit or two-digit year such as 24 throws here, and the catch turns
-                    // that into null.
-                    int                                             yr                          = Convert.ToInt32("20" + dte.Year.ToString().Substring(2));
+                    int                                             yr                          = Convert.ToInt32("20" + dte.Year.ToString("0000").Substring(2));
 
                     dte                                 = dte.AddYears(yr - dte.Year);
                 }
@@ -582,7 +579,7 @@ namespace IxviVex
                 // years the same way.
                 if ( dte.Year < ActLibrary.actMinDate.Year )
                 {
-                    int                               yr                  = Convert.ToInt32("20" + dte.Year.ToString().Substring(2));
+                    int                               yr                  = Convert.ToInt32("20" + dte.Year.ToString("0000").Substring(2));
 
                     dte                             = dte.AddYears(yr - dte.Year);
                 }
@@ -607,8 +604,8 @@ namespace IxviVex
                 string[]                            dtFormats                   = {
                                                                                      "h:mmtt",
                                                                                      "hh:mmtt",
-                                                                                     "hh:mm",
-                                                                                     "g:mm"
+                                                                                     "HH:mm",
+                                                                                     "H:mm"
                                                                                   };
 
                 DateTime                            dte                         = DateTime.ParseExact(dateStr, dtFormats, culture, DateTimeStyles.AllowWhiteSpaces);
@@ -631,11 +628,11 @@ namespace IxviVex
 
             tempDateTime        = startDateTime;
 
-            // Whole months are counted while another full month still fits before the end date.
+            // Whole months are counted while another full month still fits up to the end date.
             // The leftover days are then taken as a fraction of the month the end date falls in.
             // For 1 Jan to 16 Feb: one whole month reaches 1 Feb, plus 15 days out of 28 (non-leap
             // year), which gives about 1.54.
-            while ( endDateTime > tempDateTime.AddMonths(1) )
+            while ( endDateTime >= tempDateTime.AddMonths(1) )
             {
                 returnValue     += 1;
                 tempDateTime    = tempDateTime.AddMonths(1);
@@ -1178,6 +1175,7 @@ namespace IxviVex
                 {
                     startcopy                           = true;
                     txtdollarvalue                      = "";
+                    found_dot                           = false;
                 }
                 else if ( startcopy )
                 {
@@ -1303,7 +1301,7 @@ namespace IxviVex
         {
             // The local part and the domain must each start with a letter or digit and end with
             // one, and the top-level part is letters and dots ending with a letter.
-            string                      emailAddressPattern     = @"^[a-zA-Z][\w\.-]*[a-zA-Z0-9]@[a-zA-Z0-9][\w\.-]*[a-zA-Z0-9]\.[a-zA-Z][a-zA-Z\.]*[a-zA-Z]$";
+            string                      emailAddressPattern     = @"^[a-zA-Z0-9]([\w\.-]*[a-zA-Z0-9])?@[a-zA-Z0-9][\w\.-]*[a-zA-Z0-9]\.[a-zA-Z][a-zA-Z\.]*[a-zA-Z]$";
             bool                        validMatch              = false;
 
             // Check the pattern
@@ -1405,8 +1403,8 @@ namespace IxviVex
                 var          item     = strings[i];
                 // Each word is lower-cased and its first letter upper-cased. A trailing space
                 // always follows the last word.
-                string       temp     = item.Substring(1, item.Length - 1) + " ";
-                retVal = retVal + item.Substring(0, 1).ToUpper() + temp;
+                string       temp     = item.Substring(Math.Min(1, item.Length)) + " ";
+                retVal = retVal + item.Substring(0, Math.Min(1, item.Length)).ToUpper() + temp;
             }
 
             return retVal;
