@@ -47,10 +47,11 @@ namespace IxviVex
 
 		public string nextID(string fieldName, int defaultValue, int paddingCount, char paddingCharacter)
 		{
-			// Sorting descending means the first entry whose value parses as an integer is taken
-			// as the current highest; entries that fail to parse are skipped.
+			// The sort is on the field's stored text, where "9" comes before "10", so every entry
+			// that parses as an integer is compared; entries that fail to parse are skipped.
 			CompanyList list = actfwk.Companies.GetCompanies(new SortCriteria[] { new SortCriteria(ac.Companies.getCompanyFieldDescriptor(fieldName), System.ComponentModel.ListSortDirection.Descending), }) as CompanyList;
 			int id = defaultValue;
+			bool found = false;
 			if (list != null && list.Count > 0)
 			{
 				foreach (Company c in list)
@@ -60,7 +61,7 @@ namespace IxviVex
 						var s = ac.Companies.getField_String(c, fieldName);
 
 						int parsed;
-						if (int.TryParse(s, out parsed)) { id = parsed; break; }
+						if (int.TryParse(s, out parsed) && (!found || parsed > id)) { id = parsed; found = true; }
 					}
 					catch { }
 				}
@@ -191,13 +192,13 @@ namespace IxviVex
 				Criteria[] criteria = null;
 
 				// Only a start date gives one open-ended lower bound.
-				if (fromDate != null && !toDate.HasValue) criteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.And, 0, 0, col, OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString()), };
+				if (fromDate != null && !toDate.HasValue) criteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, col, OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString()), };
 				else if (!fromDate.HasValue && toDate != null) criteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, col, OperatorEnum.LessThanOrEqual, toDate.Value.ToString()), };
 				else if (fromDate != null && toDate != null)
 				{
-					// Dates on the same calendar day become a single Equal on fromDate, so
-					// toDate's time part is ignored.
-					if (fromDate.Value.Date == toDate.Value.Date) criteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, col, OperatorEnum.Equal, fromDate.Value.ToString()), };
+					// Equal dates become a single Equal on fromDate; any other range, even within
+					// one day, keeps both bounds.
+					if (fromDate.Value == toDate.Value) criteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, col, OperatorEnum.Equal, fromDate.Value.ToString()), };
 					else criteria = new Criteria[] { new Criteria(Act.Framework.Lookups.LogicalOperator.And, 0, 0, col, OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString()), new Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, col, OperatorEnum.LessThanOrEqual, toDate.Value.ToString()), };
 				}
 
@@ -215,7 +216,7 @@ namespace IxviVex
 		{
 			// Passes only a start date, so the range is open-ended: companies edited at or after
 			// editDate.
-			return lookupCompanies_DateRange(getCompanyFieldDescriptor("com.clarksnut.framework:field:Company.EditDate:c20b7cc8-98de-45f8-8603-a2aef184a8a3"), editDate, null, "EditDate ASC");
+			return lookupCompanies_DateRange(getCompanyFieldDescriptor("com.clarksnut.framework:field:Company.EditDate:c20b7cc8-98de-45f8-8603-a2aef184a8a3"), editDate, null, "Edit Date");
 		}
 
 		public Company new_Company(string _CompanyName)

@@ -171,6 +171,7 @@ namespace IxviVex
 		{
 			ContactList contacts;
 			int maxNumber = _Default;
+			bool found = false;
 
 			// Get all values, sorted by the last one
 			contacts = actfwk.Contacts.GetContacts(new Act.Shared.Collections.SortCriteria[] { new Act.Shared.Collections.SortCriteria(getFieldDescriptor(_FieldName), System.ComponentModel.ListSortDirection.Descending) });
@@ -185,16 +186,13 @@ namespace IxviVex
 						// Get String Field we are pulling the value
 						string fieldValue = base.getField_String(cont, _FieldName, null, "");
 
-						// The first number found is the highest value
 						int parsedNumber;
-						// Only the first parseable value is used, because the list is sorted
-						// descending on this field; non-numeric values are skipped. Sorting is on
-						// the field's stored text, so "9" comes before "10" and wins unless the
-						// values share the padded width.
-						if (int.TryParse(fieldValue, out parsedNumber))
+						// Every value is compared, because the sort is on the field's stored text,
+						// so "9" comes before "10"; non-numeric values are skipped.
+						if (int.TryParse(fieldValue, out parsedNumber) && (!found || parsedNumber > maxNumber))
 						{
 							maxNumber = parsedNumber;
-							break;
+							found = true;
 						}
 					}
 					catch
@@ -401,9 +399,9 @@ namespace IxviVex
 
 				if (fromDate != null && toDate == null)
 				{
-					// Only one criterion, so its And has nothing to join; the value is the "s"
-					// format, e.g. 2020-01-31T00:00:00.
-					lookupCriteria = new Criteria[] { new Criteria(LogicalOperator.And, 0, 0, cc, OperatorEnum.GreaterThanEqualTo, fromDate.Value.ToString("s")) };
+					// Only one criterion, so it carries None; the value is the "s" format, e.g.
+					// 2020-01-31T00:00:00.
+					lookupCriteria = new Criteria[] { new Criteria(LogicalOperator.None, 0, 0, cc, OperatorEnum.GreaterThanEqualTo, fromDate.Value.ToString("s")) };
 				}
 
 				else if (fromDate == null && toDate != null)
@@ -413,10 +411,9 @@ namespace IxviVex
 
 				else if (fromDate != null && toDate != null)
 				{
-					// Dates on the same calendar day collapse to one Equals test on the "s"
-					// sortable string of fromDate, so the time part of fromDate takes part in the
-					// match.
-					if (fromDate.Value.Date == toDate.Value.Date)
+					// Equal dates collapse to one Equals test on the "s" sortable string of
+					// fromDate; any other range, even within one day, keeps both bounds.
+					if (fromDate.Value == toDate.Value)
 						lookupCriteria = new Criteria[] { new Criteria(LogicalOperator.None, 0, 0, cc, OperatorEnum.Equals, fromDate.Value.ToString("s")) };
 					else
 						lookupCriteria = new Criteria[] { new Criteria(LogicalOperator.And, 0, 0, cc, OperatorEnum.GreaterThanEqualTo, fromDate.Value.ToString("s")),

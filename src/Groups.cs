@@ -46,6 +46,7 @@ namespace IxviVex
             bool groupsFound = groups.Count > 0;
 
             // get next(build) id
+            int highest = initialNumber - 1;
             if (groupsFound)
             {
                 foreach (Group grp in groups)
@@ -63,17 +64,14 @@ namespace IxviVex
                     if (!int.TryParse(tmpStr, out int i2))
                         continue;
 
-                    // Groups are sorted descending, so once a parsed value falls below
-                    // initialNumber no later one can exceed it. The sort is on the field's stored
-                    // value, so the first numeric value found is taken as the highest.
-                    if (i2 < initialNumber)
-                        break; // the highest value is below the initial number, keep the default id
+                    // The sort is on the field's stored text, where "9999" comes before "10000",
+                    // so every value is compared. Values below initialNumber keep the default id.
+                    if (i2 <= highest)
+                        continue;
 
                     // Increment and format the new value to a string
+                    highest = i2;
                     s = (i2 + 1).ToString().PadLeft(valueLength, padChar);
-
-                    // Only the first parseable value counts; later groups are never inspected.
-                    break;  // if we've reach this far, we've found our increment value
                 }
             }
 
@@ -96,12 +94,13 @@ namespace IxviVex
 
             // Start the default number, then override it with the highest value found
             int i = defaultValue;
+            bool found = false;
 
             // Find the next code
             if (groups != null && groups.Count > 0)
             {
-                // The first parseable value in descending order is taken as the highest; the loop
-                // stops there.
+                // The sort is on the field's stored text, where "9" comes before "10", so every
+                // parseable value is compared.
                 IEnumerator GroupsEnum = groups.GetEnumerator();
 
                 // Loop through the groups, until we find the highest one
@@ -111,20 +110,20 @@ namespace IxviVex
 
                     // Only care if the group has only numeric id fields (otherwise don't worry about it)
                     bool i_Success;
+                    int parsed;
                     // Reading the field may throw for some groups; those are skipped like
                     // non-numeric values.
                     try
                     {
                         string tmpStr = getField_String(grp, fieldName, null, "");
-                        // A failed TryParse sets i to 0, so if no group parses the result is 1,
-                        // not defaultValue + 1.
-                        i_Success = int.TryParse(tmpStr, out i);
+                        i_Success = int.TryParse(tmpStr, out parsed);
                     }
                     catch { continue; }
                     if (!i_Success) continue;
 
                     // Compare and get the higher vallue
-                    break; // ....(The first one we hit, will have the highest value)
+                    if (!found || parsed > i) i = parsed;
+                    found = true;
                 }
             }
 

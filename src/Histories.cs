@@ -111,9 +111,9 @@ namespace IxviVex
         }
 
         /// <summary>
-        /// Creates a history only if the contact has none of the same type and the exact same
-        /// regarding text on the calendar day of _StartTime. It returns null when one already
-        /// exists, so callers must handle null as "already logged today".
+        /// Creates a history only if the contact has fewer than _DailyLimit of the same type and the
+        /// exact same regarding text on the calendar day of _StartTime. It returns null when the
+        /// limit is reached, so callers must handle null as "already logged today".
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public History NewHistory_DailyLimit(int _DailyLimit, HistoryType _HistoryType, DateTime _StartTime, double _DurationMinutes = 0, string _Regarding = "", string _Details = "", bool _IsPrivate = false, string _AttachmentFilename = null, bool _AttachAsShortcut = false, Contact _Contact = null, Guid? _RecordManagerID = null)
@@ -122,7 +122,7 @@ namespace IxviVex
             // 14:30 start on some day searches 00:00 that day to 00:00 the day after.
             HistoryList histories = GetContactHistories(_Contact, new List<HistoryType>() { _HistoryType }, _Regarding, _StartTime.Date, _StartTime.Date.AddDays(1));
 
-            if (histories != null && histories.Count > 0)
+            if (histories != null && histories.Count >= _DailyLimit)
             {
                 return null;
             }

@@ -22,12 +22,12 @@ namespace IxviVex
         public Contact GetMyRecord(User user = null)
         {
             // Recurses once with the current user, so a null argument resolves to the signed-in
-            // user's own contact record.
-            if (user==null)
+            // user's own contact record, or to null when no user is signed in.
+            if (user==null && actfwk.CurrentUser != null)
             {
                 return GetMyRecord((User)actfwk.CurrentUser);
             }
-            return user.Contact;
+            return user?.Contact;
         }
 
         public User getUser(Guid userId)
