@@ -125,7 +125,7 @@ namespace IxviVex
             // some offered by GetActivityFieldnames, returns an empty string.
             switch (fieldName)
             {
-                // This case and the "Adjusted" cases below dereference myTimezone directly, so
+                // This case and the time zone cases below dereference myTimezone directly, so
                 // they need a non-null zone even though the parameter defaults to null.
                 case "Timezone Offset":
                     ts = myTimezone.GetUtcOffset(activity.OccurTime);
@@ -207,6 +207,7 @@ namespace IxviVex
                     returnValue = activity.Priority.Name;
                     break;
 
+                case "Timezone Name":
                 case "Timezone Name (Adjusted)":
                     // Daylight saving is judged at the activity's start time, so an activity on
                     // the other side of a DST change gets the other zone name.
@@ -214,11 +215,16 @@ namespace IxviVex
                     returnValue = isDSTThis ? (string)myTimezone.DaylightName : (string)myTimezone.StandardName;
                     break;
 
+                case "Timezone Abbreviation":
                 case "Timezone Abbreviation (Adjusted)":
                     isDSTThis = myTimezone.IsDaylightSavingTime(activity.OccurTime);
                     // Abbreviation is the initials of the chosen zone name, as produced by
                     // Converters.ToInitials.
                     returnValue = isDSTThis ? Converters.ToInitials((string)myTimezone.DaylightName) : Converters.ToInitials((string)myTimezone.StandardName);
+                    break;
+
+                case "Is Daylight Savings Time":
+                    returnValue = myTimezone.IsDaylightSavingTime(activity.OccurTime).ToString();
                     break;
 
                 default:
@@ -239,8 +245,8 @@ namespace IxviVex
                 foreach (ActivityType type in activityTypes) typeIds.Add(type.ActivityTypeId);
             }
 
-            // With no start date, the query runs from the current moment to the framework's
-            // maximum date. Any scheduledTo is ignored on this path.
+            // With no start date, the query runs from the current moment to scheduledTo, or to the
+            // framework's maximum date when that is null too.
             if (scheduledFrom == null)
             {
                 IActivityFilterCriteria[] filters = typeIds.Count > 0
@@ -248,7 +254,7 @@ namespace IxviVex
                     : new IActivityFilterCriteria[] { }
                     ;
 
-                return actfwk.Activities.GetActivityList(new ActivitySortCriteria(Activity.FieldDescriptors.OccurTime, ListSortDirection.Ascending), filters, DateTime.Now, actfwk.Activities.MAX_SMALL_DATE_TIME);
+                return actfwk.Activities.GetActivityList(new ActivitySortCriteria(Activity.FieldDescriptors.OccurTime, ListSortDirection.Ascending), filters, DateTime.Now, scheduledTo ?? actfwk.Activities.MAX_SMALL_DATE_TIME);
             }
             else
             {
@@ -292,9 +298,10 @@ namespace IxviVex
                 }
                 ;
 
-            // The calendar window is the 24 hours of endDateStart's calendar day. For example,
-            // endDateStart 2:30 PM gives a window from midnight to the next midnight.
-            return actfwk.Activities.GetActivitiesForCalendar(filters, activityAccessors, false, endDateStart.Date, endDateStart.Date.AddHours(24));
+            // The calendar window runs from midnight of endDateStart's day to the midnight after
+            // endDateEnd's day. For example, 2:30 PM on one day to 9:00 AM the next gives a
+            // window of those two whole days.
+            return actfwk.Activities.GetActivitiesForCalendar(filters, activityAccessors, false, endDateStart.Date, endDateEnd.Date.AddHours(24));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -406,8 +413,8 @@ namespace IxviVex
 
             if (opportunity != null)
             {
-                // Failures while linking the opportunity are swallowed. The activity stays saved
-                // without the link and is still returned.
+                // Failures while linking the opportunity are passed on to the caller. The activity
+                // stays saved without the link.
                 try
                 {
                     ActivityList list = this.actfwk.Activities.GetActivityInstancesByActivityId(new Guid[] { Activity.ActivityId });
@@ -420,6 +427,7 @@ namespace IxviVex
                 }
                 catch (Exception)
                 {
+                    throw;
                 }
             }
 
@@ -582,9 +590,7 @@ namespace IxviVex
             Activity.Regarding = _Regarding;
             Activity.Details = _Details;
 
-            // Always saved as timeless. The _isTimeless argument is not read in this overload or
-            // in the timeless overloads below.
-            Activity.IsTimeless = true;
+            Activity.IsTimeless = _isTimeless;
             Activity.IsAlarmed = _hasAlarm;
 
             if (_hasAlarm)
@@ -625,7 +631,7 @@ namespace IxviVex
             Activity.Regarding	=	_Regarding;
             Activity.Details	=	_Details;
 
-            Activity.IsTimeless	=	true;
+            Activity.IsTimeless	=	_isTimeless;
             Activity.IsAlarmed	=	_hasAlarm;
 
             if (_hasAlarm)
@@ -649,7 +655,7 @@ namespace IxviVex
             Activity.Regarding = _Regarding;
             Activity.Details = _Details;
 
-            Activity.IsTimeless = true;
+            Activity.IsTimeless = _isTimeless;
             Activity.IsAlarmed = _hasAlarm;
 
             if (_hasAlarm)
@@ -676,7 +682,7 @@ namespace IxviVex
             Activity.Regarding = _Regarding;
             Activity.Details = _Details;
 
-            Activity.IsTimeless = true;
+            Activity.IsTimeless = _isTimeless;
             Activity.IsAlarmed = _hasAlarm;
 
             if (_hasAlarm)
@@ -714,7 +720,7 @@ namespace IxviVex
 
             Activity.Details = _Details;
 
-            Activity.IsTimeless = true;
+            Activity.IsTimeless = _isTimeless;
             Activity.IsAlarmed = _hasAlarm;
 
             if (_hasAlarm)
@@ -745,7 +751,7 @@ namespace IxviVex
             Activity.Regarding	=	_Regarding;
             Activity.Details	=	_Details;
 
-            Activity.IsTimeless	=	true;
+            Activity.IsTimeless	=	_isTimeless;
             Activity.IsAlarmed	=	_hasAlarm;
 
             if (_hasAlarm)
@@ -774,7 +780,7 @@ namespace IxviVex
                 Activity.Regarding = _Regarding;
                 Activity.Details = _Details;
 
-                Activity.IsTimeless = true;
+                Activity.IsTimeless = _isTimeless;
                 Activity.IsAlarmed = _hasAlarm;
 
                 foreach (Contact Cnt in _Contacts)
@@ -789,7 +795,7 @@ namespace IxviVex
                 Activity.SetGroups(actfwk.Groups.GetGroupAsGroupList(_G));
                 Activity.Regarding = _Regarding;
                 Activity.Details = _Details;
-                Activity.IsTimeless = true;
+                Activity.IsTimeless = _isTimeless;
                 Activity.IsAlarmed = _hasAlarm;
 
                 Activity.ActivityContacts.Add(_ScheduleFor.Contact);
@@ -995,18 +1001,19 @@ namespace IxviVex
 
                     bool itemMatches = false;
 
-                    // Any open activity whose Regarding starts with "Series: " (and not "#") is
-                    // deleted, whatever its series ID.
+                    // An open activity whose Regarding starts with "Series: " (and not "#") is
+                    // deleted only when the series ID follows that prefix.
                     if (!Act.Regarding.StartsWith("#") && Act.Regarding.StartsWith("Series: "))
                     {
-                        itemMatches = true;
+                        itemMatches = !string.IsNullOrEmpty(_SeriesID) && Act.Regarding.StartsWith("Series: " + _SeriesID);
                     }
                     else
                     {
-                        // Otherwise, Regarding must start with the ID in brackets. For example,
-                        // with ID "S12", "[S12] Follow up" matches and "S12 Follow up" does not. A
-                        // null Regarding would throw on the StartsWith calls.
-                        itemMatches = Act.Regarding.StartsWith(string.Concat("[", _SeriesID, "]"));
+                        // Otherwise, Regarding must start with the ID as schedule_ActivitySeries
+                        // puts it there. For example, with ID "S12", "S12 Follow up" and "S12Call"
+                        // match. An empty ID matches nothing. A null Regarding would throw on the
+                        // StartsWith calls.
+                        itemMatches = !string.IsNullOrEmpty(_SeriesID) && Act.Regarding.StartsWith(_SeriesID);
                     }
 
                     if (itemMatches)
