@@ -1,9 +1,13 @@
 // Act! SDK stand-in (not the real Act! SDK). Written from the add-on's call sites only.
 // This file: the activity, activity-series and calendar-delegate types. No job of the add-on
-// reaches activities, so these members throw NotSupportedException; only the duration helpers work.
+// reaches activities, so most members throw NotSupportedException. What works: the duration
+// helpers, and activities held in memory: created from a template (Regarding, Details, contacts,
+// times, timeless), listed for a contact (open-only filter) and deleted.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using System.Drawing;
 using System.Text.RegularExpressions;
 using Act.Framework.ActivityAccessors;
@@ -19,6 +23,7 @@ namespace Act.Framework.Activities
 
     public class ActivityManager
     {
+        internal readonly List<Activity> activities = new List<Activity>();
         public ActivityType GetActivityType(string name) => throw Unsupported.E();
         public ActivityType GetActivityType(StandardActivityType type) => throw Unsupported.E();
         public ActivityType[] GetActivityTypes(bool includeAll) => throw Unsupported.E();
@@ -27,9 +32,21 @@ namespace Act.Framework.Activities
         public Activity[] GetActivitiesForCalendar(IActivityFilterCriteria[] filters, ActivityAccessor[] accessors, bool flag, DateTime start, DateTime end) => throw Unsupported.E();
         public ActivityList GetActivityInstancesByActivityId(Guid[] ids) => throw Unsupported.E();
         public ContactList ActivityContactsAsContactList(IActivity activity, SortCriteria[] sort) => throw Unsupported.E();
-        public ActivityTemplate CreateActivity(ActivityType type, DateTime start, DateTime end, Guid scheduleForUserId) => throw Unsupported.E();
-        public ActivityList GetActivitiesForContact(ActivitySortCriteria sort, IActivityFilterCriteria[] filters, Contact contact, FirstInstanceRestriction restriction) => throw Unsupported.E();
-        public void DeleteActivity(Activity activity, ActivityAccessor accessor, bool flag) => throw Unsupported.E();
+        public ActivityTemplate CreateActivity(ActivityType type, DateTime start, DateTime end, Guid scheduleForUserId)
+        {
+            return new ActivityTemplate { manager = this, occurTime = start, occurEndTime = end };
+        }
+
+        /// <summary>The contact's activities; the only filter supported is the open-only one (ActivityClearReasonId in {false}).</summary>
+        public ActivityList GetActivitiesForContact(ActivitySortCriteria sort, IActivityFilterCriteria[] filters, Contact contact, FirstInstanceRestriction restriction)
+        {
+            foreach (IActivityFilterCriteria f in filters ?? new IActivityFilterCriteria[0])
+                if (!(f is ActivityInFilterCriteria in1 && in1.field == Activity.FieldDescriptors.ActivityClearReasonId && in1.values is bool[] b && b.Length == 1 && !b[0]))
+                    throw Unsupported.E();
+            return new ActivityList(activities.Where(a => a.ActivityContacts.contacts.Contains(contact)).ToList());
+        }
+
+        public void DeleteActivity(Activity activity, ActivityAccessor accessor, bool flag) { activities.Remove(activity); }
     }
 
     public interface IActivity
@@ -53,9 +70,11 @@ namespace Act.Framework.Activities
 
     public abstract class ActivityBase : IActivity
     {
+        internal ActivityManager manager;
+        internal DateTime occurTime, occurEndTime;
         internal ActivityBase() { }
-        public DateTime OccurTime => throw Unsupported.E();
-        public DateTime OccurEndTime => throw Unsupported.E();
+        public DateTime OccurTime => occurTime;
+        public DateTime OccurEndTime => occurEndTime;
         public string ScheduledWith => throw Unsupported.E();
         public string ScheduledWithPhone => throw Unsupported.E();
         public string ScheduledWithCompany => throw Unsupported.E();
@@ -64,13 +83,22 @@ namespace Act.Framework.Activities
         public string TimeAndDurationString => throw Unsupported.E();
         public ActivityType Type => throw Unsupported.E();
         public string Duration => throw Unsupported.E();
-        public string Regarding { get => throw Unsupported.E(); set => throw Unsupported.E(); }
-        public string Details { get => throw Unsupported.E(); set => throw Unsupported.E(); }
-        public string Location { get => throw Unsupported.E(); set => throw Unsupported.E(); }
+        public string Regarding { get; set; } = "";
+        public string Details { get; set; } = "";
+        public string Location { get; set; }
         public ActivityPriority Priority { get => throw Unsupported.E(); set => throw Unsupported.E(); }
-        public ActivityContactCollection ActivityContacts => throw Unsupported.E();
+        public ActivityContactCollection ActivityContacts { get; } = new ActivityContactCollection();
+        public bool IsTimeless { get; set; }
         public void SetOpportunities(OpportunityList list) => throw Unsupported.E();
-        public void Update() => throw Unsupported.E();
+
+        /// <summary>Saves a template as a new activity of its manager; a saved activity stays as it is.</summary>
+        public void Update()
+        {
+            if (!(this is ActivityTemplate)) return;
+            var a = new Activity { manager = manager, occurTime = occurTime, occurEndTime = occurEndTime, Regarding = Regarding, Details = Details, Location = Location, IsTimeless = IsTimeless };
+            a.ActivityContacts.contacts.AddRange(ActivityContacts.contacts);
+            manager.activities.Add(a);
+        }
     }
 
     public class Activity : ActivityBase
@@ -80,7 +108,7 @@ namespace Act.Framework.Activities
         public DateTime CreateDate => throw Unsupported.E();
         public string ExternalId { set => throw Unsupported.E(); }
         public DateTime StartTime { set => throw Unsupported.E(); }
-        public bool IsCleared => throw Unsupported.E();
+        public bool IsCleared => false;
         public Guid ActivitySeriesAppliedId => throw Unsupported.E();
         public Guid OrganizeUserId => throw Unsupported.E();
     }
@@ -88,8 +116,7 @@ namespace Act.Framework.Activities
     public class ActivityTemplate : ActivityBase
     {
         internal ActivityTemplate() { }
-        public bool IsTimeless { set => throw Unsupported.E(); }
-        public bool IsAlarmed { set => throw Unsupported.E(); }
+        public bool IsAlarmed { get; set; }
         public int LeadMinutes { set => throw Unsupported.E(); }
         public Color BannerColor { set => throw Unsupported.E(); }
         public Guid ActivityId => throw Unsupported.E();
@@ -110,9 +137,10 @@ namespace Act.Framework.Activities
 
     public class ActivityContactCollection : IEnumerable
     {
+        internal readonly List<Contact> contacts = new List<Contact>();
         internal ActivityContactCollection() { }
-        public void Add(Contact contact) => throw Unsupported.E();
-        public void Clear() => throw Unsupported.E();
+        public void Add(Contact contact) { contacts.Add(contact); }
+        public void Clear() { contacts.Clear(); }
         public IEnumerator GetEnumerator() => throw Unsupported.E();
     }
 
@@ -123,17 +151,19 @@ namespace Act.Framework.Activities
 
     public class ActivityList : IEnumerable
     {
-        internal ActivityList() { }
-        public int Count => throw Unsupported.E();
-        public Activity this[int index] => throw Unsupported.E();
-        public IEnumerator GetEnumerator() => throw Unsupported.E();
+        readonly List<Activity> items;
+        internal ActivityList(List<Activity> items) { this.items = items; }
+        public int Count => items.Count;
+        public Activity this[int index] => items[index];
+        public IEnumerator GetEnumerator() => items.GetEnumerator();
     }
 
     public interface IActivityFilterCriteria { }
     public class ActivityInFilterCriteria : IActivityFilterCriteria
     {
-        public ActivityInFilterCriteria(ActivityFieldDescriptor field, int[] values) { }
-        public ActivityInFilterCriteria(ActivityFieldDescriptor field, bool[] values) { }
+        internal readonly ActivityFieldDescriptor field; internal readonly Array values;
+        public ActivityInFilterCriteria(ActivityFieldDescriptor field, int[] values) { this.field = field; this.values = values; }
+        public ActivityInFilterCriteria(ActivityFieldDescriptor field, bool[] values) { this.field = field; this.values = values; }
     }
     public class ActivityDateFilterCriteria : IActivityFilterCriteria { public ActivityDateFilterCriteria(ActivityFieldDescriptor field, DateTime from, DateTime to) { } }
     public class ActivityComparisonFilterCriteria : IActivityFilterCriteria { public ActivityComparisonFilterCriteria(ActivityFieldDescriptor field, ComparisonFilterCriteria.Operation op, object value) { } }
@@ -200,7 +230,7 @@ namespace Act.Framework.CalendarDelegates
         public UserCalendarDelegate[] UserDelegateList() => throw Unsupported.E();
         public void UpdateDelegateAccess(Guid userId, UserCalendarDelegate[] delegates) => throw Unsupported.E();
         public ActivityAccessor GetCalendarDelegateGrantorByAccessorId(Guid userId) => throw Unsupported.E();
-        public ActivityAccessor UserAsDelegationGrantor() => throw Unsupported.E();
+        public ActivityAccessor UserAsDelegationGrantor() { return new ActivityAccessor(); }
     }
 
     public class UserCalendarDelegate

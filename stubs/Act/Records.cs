@@ -353,29 +353,70 @@ namespace Act.Framework.Lookups
 {
     public class LookupManager
     {
-        internal LookupManager(ActFramework fw) { }
+        readonly ActFramework fw;
+        internal LookupManager(ActFramework fw) { this.fw = fw; }
         public CriteriaColumn GetCriteriaColumn(MutableEntityFieldDescriptor field) { return field == null ? null : new CriteriaColumn(field); }
-        public Lookup LookupContactsReplace(Criteria[] criteria, bool a, bool includeUsers) { throw new NotSupportedException(); }
+        public Lookup LookupContactsReplace(Criteria[] criteria, bool a, bool includeUsers) { return new Lookup(fw, Criteria.Filter(fw.All<Contact>(), criteria)); }
         public Lookup LookupCompaniesReplace(string value, OperatorEnum op, CompanyFieldDescriptor field) { throw new NotSupportedException(); }
-        public Lookup LookupCompaniesReplace(Criteria[] criteria) { throw new NotSupportedException(); }
+        public Lookup LookupCompaniesReplace(Criteria[] criteria) { return new Lookup(fw, Criteria.Filter(fw.All<Company>(), criteria)); }
         public Lookup LookupGroupsReplace(object value, OperatorEnum op, MutableEntityFieldDescriptor field) { throw new NotSupportedException(); }
         public Lookup LookupGroupsReplace(Criteria[] criteria) { throw new NotSupportedException(); }
         public Lookup LookupOpportunitiesReplace(Criteria[] criteria) { throw new NotSupportedException(); }
     }
 
+    /// <summary>The records a lookup found (only criteria lookups of contacts and companies are supported).</summary>
     public class Lookup
     {
-        public ContactList GetContacts(SortCriteria[] sort) { throw new NotSupportedException(); }
+        readonly ActFramework fw; readonly List<MutableEntity> found;
+        internal Lookup(ActFramework fw, IEnumerable<MutableEntity> found) { this.fw = fw; this.found = found.ToList(); }
+        public ContactList GetContacts(SortCriteria[] sort) { return fw.Contacts.List(found.OfType<Contact>(), sort); }
         public CompanyList GetCompanies() { throw new NotSupportedException(); }
-        public CompanyList GetCompanies(SortCriteria[] sort) { throw new NotSupportedException(); }
+        public CompanyList GetCompanies(SortCriteria[] sort) { return fw.Companies.List(found.OfType<Company>(), sort); }
         public GroupList GetGroups(SortCriteria[] sort) { throw new NotSupportedException(); }
         public OpportunityList GetOpportunities(SortCriteria[] sort) { throw new NotSupportedException(); }
     }
 
+    /// <summary>
+    /// One test of a lookup. Its LogicalOperator joins it to the next criterion, so the last one carries
+    /// None; a chain left open is refused. Parentheses are not supported.
+    /// </summary>
     public class Criteria
     {
-        public Criteria(LogicalOperator op, byte openParens, byte closeParens, CriteriaColumn column, OperatorEnum oper, object value) { LogicalOperator = op; }
+        readonly CriteriaColumn column; readonly OperatorEnum oper; readonly object value;
+        public Criteria(LogicalOperator op, byte openParens, byte closeParens, CriteriaColumn column, OperatorEnum oper, object value)
+        {
+            LogicalOperator = op; this.column = column; this.oper = oper; this.value = value;
+        }
         public LogicalOperator LogicalOperator { get; set; }
+
+        bool Matches(MutableEntity e)
+        {
+            object v = column.field.GetValue(e);
+            int c = v is DateTime ? ((DateTime)v).CompareTo(Convert.ToDateTime(value)) : FieldTable.CompareValues(v, value);
+            switch (oper)
+            {
+                case OperatorEnum.Equals: case OperatorEnum.Equal: return c == 0;
+                case OperatorEnum.NotEqual: return c != 0;
+                case OperatorEnum.GreaterThan: return c > 0;
+                case OperatorEnum.GreaterThanEqualTo: case OperatorEnum.GreaterThanOrEqual: return c >= 0;
+                case OperatorEnum.LessThan: return c < 0;
+                case OperatorEnum.LessThanEqualTo: case OperatorEnum.LessThanOrEqual: return c <= 0;
+                default: throw new NotSupportedException("Unsupported lookup operator " + oper + ".");
+            }
+        }
+
+        internal static IEnumerable<T> Filter<T>(IEnumerable<T> items, Criteria[] criteria) where T : MutableEntity
+        {
+            if (criteria.Length == 0 || criteria[criteria.Length - 1].LogicalOperator != LogicalOperator.None)
+                throw new ArgumentException("The last lookup criterion must carry LogicalOperator.None.");
+            return items.Where(e =>
+            {
+                bool result = criteria[0].Matches(e);
+                for (int i = 1; i < criteria.Length; i++)
+                    result = criteria[i - 1].LogicalOperator == LogicalOperator.Or ? result || criteria[i].Matches(e) : result && criteria[i].Matches(e);
+                return result;
+            }).ToList();
+        }
     }
 
     public class CriteriaColumn
