@@ -26,6 +26,9 @@ namespace IxviVex.OneClickMerge
         private void NewButton_Click(object sender, RoutedEventArgs e)
         {
             ocm.NewMenuPreset();
+            // A preset saved from the wizard is shown here and gets its menu item.
+            DataContext = ManageMenuPreset.LoadFolderStructure(BaseFolder);
+            hasChanges = true;
         }
 
         private void EditButton_Click(object sender, RoutedEventArgs e)
@@ -302,8 +305,9 @@ namespace IxviVex.OneClickMerge
             }
 
             // Reloaded after every attempt, including a refused name, because the selected entry
-            // may have moved on disk.
+            // may have moved on disk; the menus are rebuilt for the new name.
             DataContext = ManageMenuPreset.LoadFolderStructure(BaseFolder);
+            hasChanges = true;
 
         }
 
