@@ -11,7 +11,6 @@ using System.Globalization;
 using System.Linq;
 using System.Net.Mail;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -27,9 +26,7 @@ namespace IxviVex
 
         public static ActLibrary instance
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ActLibrary._instance; }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set { ActLibrary._instance = value; }
         }
 
@@ -67,7 +64,6 @@ namespace IxviVex
 
         #region Constructors
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActLibrary( String _PadFilename
                          , String _Username
                          , String _Password )
@@ -80,7 +76,6 @@ namespace IxviVex
             initialiseMembers();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActLibrary(Act.Framework.ActFramework _ActFramework)
         {
             // The caller keeps ownership of this framework object and is expected to have logged
@@ -90,7 +85,6 @@ namespace IxviVex
             initialiseMembers();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void initialiseMembers()
         {
             // Plugin is built around a null reflection assembly.
@@ -119,7 +113,6 @@ namespace IxviVex
 
         #region Public Members
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isLoggedIn()
         {
             // This either returns true or throws, so callers never see false.
@@ -135,7 +128,6 @@ namespace IxviVex
 
         #region Public Static Members
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string getExecutingPath()
         {
             // The current directory can differ from the executable's folder, because it follows
@@ -156,7 +148,6 @@ namespace IxviVex
 
         public string installpath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string installPath;
@@ -191,41 +182,34 @@ namespace IxviVex
 
         public string layoutpath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ( databasepath + @"Layouts\" ); }
         }
 
         public string reportpath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return (databasepath + @"Reports\"); }
         }
 
         public string templatepath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ( databasepath + @"Templates\" ); }
         }
 
         public string dashboardpath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ( databasepath + @"Dashboards\" ); }
         }
 
         public string attachmentpath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return ( databasepath + @"Attachments\" ); }
         }
 
         public string databasepath
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return actfwk.SupplementalFileManager.Workgroup.Path; }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetDatabaseFilesFolder(string SUBFOLDER)
         {
             // For example, SUBFOLDER "Export" gives <databasepath>DatabaseFiles\Export\ with a
@@ -236,7 +220,6 @@ namespace IxviVex
 
         public string PluginsFolder
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get { return string.Format(@"{0}Plugins\", installpath); }
         }
 
@@ -244,7 +227,6 @@ namespace IxviVex
 
         #region Basic Utilities
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string getAppDataFileName(string filename)
         {
             // Only the base AppData folder is created if it is missing. Any subfolder inside
@@ -261,35 +243,30 @@ namespace IxviVex
             return ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getDBFilesFileName(string filename)
         {
             string fullFilename                 = string.Format(@"{0}DatabaseFiles\{1}", this.databasepath, filename);
             return ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getTemplateFileName(string filename)
         {
             string fullFilename                 = string.Format(@"{0}{1}", this.templatepath, filename);
             return ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getReportFileName(string filename)
         {
             string fullFilename                 = string.Format(@"{0}{1}", this.reportpath, filename);
             return ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getAttachmentsFileName(string filename)
         {
             string fullFilename                 = String.Format(@"{0}{1}", this.attachmentpath, filename);
             return ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string getTempFileName(string filename)
         {
             // Characters that are invalid in file names, including path separators, are removed,
@@ -299,7 +276,6 @@ namespace IxviVex
             return                              ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getTemplateFileName(string filename, bool checkstartswith)
         {
             string fullFilename;
@@ -344,21 +320,18 @@ namespace IxviVex
             return ( null );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getPluginsFileName(string filename)
         {
             string fullFilename                 = string.Format(@"{0}{1}", this.installpath, filename);
             return ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getToolsFileName(string filename)
         {
             string fullFilename                 = string.Format(@"{0}Tools\{1}", this.installpath, filename);
             return ( fullFilename );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string getDesktopFileName(string filename)
         {
             System.String                   processedFilename       = String.Join("", filename.Split(System.IO.Path.GetInvalidFileNameChars()));
@@ -368,7 +341,6 @@ namespace IxviVex
             return fullFilename;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Format_Phone(string PHONE)
         {
             System.Text.StringBuilder               digits                      = new System.Text.StringBuilder();
@@ -412,7 +384,6 @@ namespace IxviVex
             return PHONE;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Act.Framework.Phones.PhoneNumber formatPhone(string rawNumber, string countryName, bool removeCountryCode)
         {
             Act.Framework.Phones.PhoneManager   pm                          = actfwk.PhoneManager;
@@ -443,7 +414,6 @@ namespace IxviVex
             return ( phoneNumber );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Act.Framework.Phones.PhoneNumber formatPhoneNumber(string rawNumber, string countryCodeString, bool removeCountryCode)
         {
             Act.Framework.Phones.PhoneManager                   pm                      = ((Act.Framework.ActFramework)actfwk).PhoneManager;
@@ -470,7 +440,6 @@ namespace IxviVex
             return phoneNumber;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static DateTime AddBusinessDays(DateTime STARTDATE, Int32 ADD_DAYS)
         {
             DateTime                    due                         = STARTDATE;
@@ -509,19 +478,16 @@ namespace IxviVex
             return( due );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static TimeSpan ParseDuration(string DURATION_STRING)
         {
             return Act.Framework.Activities.ActivityDateTimeUtilities.ParseDurationString(DURATION_STRING);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string Time_ToString(TimeSpan DURATION)
         {
             return Act.Framework.Activities.ActivityDateTimeUtilities.DurationString(DURATION, false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime? parseDate(string dateStr)
         {
             try
@@ -564,7 +530,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime? parseDate(string dateStr, string dateFormat)
         {
             try
@@ -592,7 +557,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime? parseTime(string dateStr)
         {
             try
@@ -618,7 +582,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static double ReturnDiffereceBetweenTwoDatesInMonths(DateTime startDateTime, DateTime endDateTime)
         {
             double                              returnValue                 = 0;
@@ -656,7 +619,6 @@ namespace IxviVex
             return ( remainingMonths );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isWeekend(System.DateTime _date)
         {
             bool weekend                        = (_date.DayOfWeek == DayOfWeek.Sunday);
@@ -664,13 +626,11 @@ namespace IxviVex
             return ( weekend || (_date.DayOfWeek == DayOfWeek.Saturday));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isWorkDay(System.DateTime _date)
         {
             return ( !isWeekend(_date) );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TimeUnits getTimeUnit(string _tu)
         {
             // An unknown unit name falls back to DAYS. A null name throws at ToUpper.
@@ -692,7 +652,6 @@ namespace IxviVex
             return ( tu );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Plural(int count, string singleSuffix = "", string puralSuffix = "s")
         {
             // With the defaults, a count of 1 gives "" and any other count, 0 included, gives "s".
@@ -704,7 +663,6 @@ namespace IxviVex
 
         #region Clean Utilities
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string CleanFilename(string FILENAME)
         {
             // GetInvalidPathChars does not contain '/', so '/' is added by hand. ':', '*' and '?'
@@ -726,7 +684,6 @@ namespace IxviVex
             return ( finalString );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string CleanFilename(string FILENAME, string REPLACE_CHAR)
         {
             System.Collections.Generic.List<char>                   invalidFilenameChars            = new System.Collections.Generic.List<char>(System.IO.Path.GetInvalidPathChars());
@@ -756,7 +713,6 @@ namespace IxviVex
             return ( finalString );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ListToString(List<String> OBJECTS)
         {
             StringBuilder                   retVal          = new StringBuilder();
@@ -772,7 +728,6 @@ namespace IxviVex
             return ( retVal.ToString().TrimEnd(';', ' ') );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static List<String> StringToList(string STRING)
         {
             List<string>                    retVal          = new List<string>();
@@ -789,7 +744,6 @@ namespace IxviVex
             return ( retVal );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string TrimToLength(string TEXT, int LENGTH)
         {
             string      retVal;
@@ -804,7 +758,6 @@ namespace IxviVex
             return ( retVal );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Format_ABN(string RAW_ABN)
         {
             string formattedABN;
@@ -823,7 +776,6 @@ namespace IxviVex
             return formattedABN;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string Get_AbbrieviatedState(string STATE)
         {
             // if we have an abbreviated state then just return it
@@ -871,7 +823,6 @@ namespace IxviVex
             return ( STATE );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Format_Address_SingleLine(string ADDRESS1, string ADDRESS2, string ADDRESS3, string SUBURB, string STATE, string POSTCODE, string COUNTRY)
         {
             System.Text.StringBuilder       sbAddress       = new System.Text.StringBuilder();
@@ -974,7 +925,6 @@ namespace IxviVex
             return ( sbAddress.ToString() );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string Format_Address_CommaSeparated(string ADDRESS1, string ADDRESS2, string ADDRESS3, string SUBURB, string STATE, string POSTCODE, string COUNTRY)
         {
             System.Text.StringBuilder   sbAddress       = new System.Text.StringBuilder();
@@ -1061,7 +1011,6 @@ namespace IxviVex
             return ( sbAddress.ToString() );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int convert_StringToInt(string _StringValue, int _DefaultValue)
         {
             int convertedValue;
@@ -1074,7 +1023,6 @@ namespace IxviVex
             return ( _DefaultValue );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Nullable<decimal> ExtractDollarValue(string STR)
         {
             string                                  txtdollarvalue          = string.Empty;
@@ -1117,7 +1065,6 @@ namespace IxviVex
             return ( retval );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Nullable<double> ExtractDollarValue_AsDouble(string STR)
         {
             string                                  txtdollarvalue              = string.Empty;
@@ -1158,7 +1105,6 @@ namespace IxviVex
             return ( retval );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static Nullable<decimal> ExtractDollarValue(string STR, out string STR_WITHOUTDOLLAR)
         {
             string                          txtdollarvalue              = STR_WITHOUTDOLLAR = string.Empty;
@@ -1208,7 +1154,6 @@ namespace IxviVex
             return ( retval );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static decimal convert_StringToDecimal(String _StringValue, decimal _DefaultValue)
         {
             decimal convertedValue;
@@ -1223,7 +1168,6 @@ namespace IxviVex
             return ( _DefaultValue );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object formatDecimalValue(decimal _Value)
         {
             // A zero value is shown as blank rather than as 0.
@@ -1233,7 +1177,6 @@ namespace IxviVex
             return ( retVal );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object formatDateValue(DateTime _Value)
         {
             object                      retVal;
@@ -1246,7 +1189,6 @@ namespace IxviVex
             return ( retVal );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object formatDateTimeValue(DateTime _Value)
         {
             object                      retVal                          = null;
@@ -1259,7 +1201,6 @@ namespace IxviVex
             return ( retVal );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object formatTimeValue(DateTime _Value)
         {
             bool                    ignoreTimeStamp             = _Value == DateTime.MinValue || _Value == DateTime.MaxValue;
@@ -1269,7 +1210,6 @@ namespace IxviVex
                       (object) _Value.ToShortTimeString();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string formatTimeValue(TimeSpan _Value)
         {
             string                      value                           = string.Empty;
@@ -1296,7 +1236,6 @@ namespace IxviVex
             return ( value );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool validate_EmailAddress(object _EmailAddress)
         {
             // The local part and the domain must each start with a letter or digit and end with
@@ -1324,7 +1263,6 @@ namespace IxviVex
             return ( true );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string clean_Details(string formattedText)
         {
             string                          result                          = formattedText;
@@ -1357,7 +1295,6 @@ namespace IxviVex
             return ( result );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool PlainTextDetails(string formattedText, out string plainText, out Nullable<bool> htmlRemoved)
         {
             bool                            canParse                        = !string.IsNullOrWhiteSpace(formattedText);
@@ -1390,7 +1327,6 @@ namespace IxviVex
 
         #region Utility Methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ToProperCase(string s)
         {
             string retVal = "";
@@ -1410,7 +1346,6 @@ namespace IxviVex
             return retVal;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string ToInitialCaps(string strText)
         {
             System.Globalization.TextInfo  textInfo  = new System.Globalization.CultureInfo("en-AU").TextInfo;
@@ -1418,7 +1353,6 @@ namespace IxviVex
             return textInfo.ToTitleCase(strText.ToLower());
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool UseHTMLDetails()
         {
             // Major version 22 and later of the database take notes as HTML; earlier versions take
@@ -1428,7 +1362,6 @@ namespace IxviVex
             return ( useHTML );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string FormatHTMLDetails(string plainText)
         {
             // Blank or whitespace-only text gives an empty string, not an empty div.
@@ -1468,7 +1401,6 @@ namespace IxviVex
 
         #region Calendar Access Utils
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void setCalendarPermissions(Act.Framework.Users.User USER, Act.Framework.CalendarDelegates.CalendarAccessLevel ACCESSLEVEL)
         {
             Act.Framework.CalendarDelegates.UserCalendarDelegate[]    currentCalendarDelegates;
@@ -1489,7 +1421,6 @@ namespace IxviVex
             actfwk.CalendarDelegates.UpdateDelegateAccess(USER.ID, currentCalendarDelegates);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void setCalendarPermissions(Act.Framework.Users.User USER, Act.Framework.CalendarDelegates.CalendarAccessLevel ACCESSLEVEL, Act.Framework.CalendarDelegates.UserCalendarDelegate[] DELEGATEARRAY)
         {
             Act.Framework.CalendarDelegates.UserCalendarDelegate[]    currentCalendarDelegates;
@@ -1506,7 +1437,6 @@ namespace IxviVex
             actfwk.CalendarDelegates.UpdateDelegateAccess(USER.ID, DELEGATEARRAY);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void grantCalendarPermissions(Act.Framework.Users.User[] USERS)
         {
             Act.Framework.CalendarDelegates.UserCalendarDelegate[]    currentCalendarDelegates;
@@ -1529,7 +1459,6 @@ namespace IxviVex
         [DllImport("kernel32.dll")]
         private static extern uint GetSystemDefaultLCID();
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static System.Globalization.CultureInfo getSystemRegionalSettings()
         {
             // The LCID comes from the system default locale, not the current user's locale.
@@ -1537,7 +1466,6 @@ namespace IxviVex
             return ( new System.Globalization.CultureInfo((int)mylcid) );
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static decimal MRound(decimal _Value, decimal _Multiple)
         {
             // Math.Round on a decimal uses banker's rounding: halves go to the even multiple. For
@@ -1553,7 +1481,6 @@ namespace IxviVex
         // ----------------------------------------------------------------------------
         // static constructors
         // ----------------------------------------------------------------------------
-        [MethodImpl(MethodImplOptions.NoInlining)]
         static ActLibrary()
         {
             MaximumCharacterFieldLength     = 450;

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using Act.Framework.MutableEntities;
 using Act.UI;
@@ -92,7 +91,6 @@ namespace IxviVex
 
         public Act.UI.ActApplication actapp;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActUI(Act.UI.ActApplication actApplication) : base(actApplication.ActFramework)
         {
             actapp = actApplication;
@@ -101,31 +99,26 @@ namespace IxviVex
 
         public static ActUI CurrentApplication
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
 			{
 				return currentApplication;
 			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
 				currentApplication = value;
 			}
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsEmailConfigured()
         {
             return actapp.UIEmailManager.IsSystemsSetup();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool EnsureEmailConfigured()
         {
             return actapp.UIEmailManager.ConfigurationVerification();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void EnableMenuItem(string urn, bool enabled = true)
         {
             // Looks the control up on one bar and then sets it through a second lookup by address,
@@ -137,7 +130,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void HideMenuItem(string urn, bool visible = false)
         {
             bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21830)].ControlCollection[urn] != null;
@@ -147,7 +139,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void TickMenuItem(string urn, bool isChecked = true)
         {
             bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21898)].ControlCollection[urn] != null;
@@ -157,7 +148,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetParentURN(string urn)
         {
             // Returns everything before the last separator, so the parent address excludes the
@@ -166,7 +156,6 @@ namespace IxviVex
             return urn.Substring(0, urn.LastIndexOf(Strings.e6ehhpDAp(21966)));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ExistsMenuItem(string urn)
         {
             // Any exception from the lookup, such as a missing bar or a malformed address, is
@@ -181,7 +170,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateMenu(string urn, string menuText, CommandHandler onClick = null, bool includeSeparator = false, Image icon = null, string menuCategory = "Contact")
         {
             // An existing item at the same address is removed first, so the bar never holds two
@@ -215,7 +203,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CreateMenuItem(string urn, string text, string tooltipText = "", CommandHandler onClick = null, bool hasSeparatorAbove = false, Image icon = null, bool isEnabled = true, int position = -1)
         {
             bool flag = ExistsMenuItem(urn);
@@ -268,7 +255,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RemoveMenuItem(string urn, string toolbarName = null)
         {
             bool flag = ExistsMenuItem(urn);
@@ -299,7 +285,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CommandBarControl GetMenuItemObject(string urn)
         {
             CommandBarControls commandBarControls = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22246)].ControlCollection;
@@ -323,7 +308,6 @@ namespace IxviVex
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private CommandBarControl GetMenuItemObject(string urn, CommandBarControl[] items)
         {
             if (items == null)
@@ -351,7 +335,6 @@ namespace IxviVex
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual CommandBarControl GetMenuItem(string urn)
         {
             bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22280)].ControlCollection[urn] != null;
@@ -362,7 +345,6 @@ namespace IxviVex
             return actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22314)].ControlCollection[urn];
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CommandBarControl GetMenuItem(string URN, CommandBarControl[] items)
         {
             if (items == null)
@@ -388,7 +370,6 @@ namespace IxviVex
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RenameMenuItem(string urn, string newText)
         {
             bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22348)].ControlCollection[urn] != null;
@@ -398,7 +379,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool ExistsToolbarItem(string urn, string toolbarName)
         {
             try
@@ -411,7 +391,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void EnableToolBarButton(string urn, string toolbarName, bool isEnabled = true)
         {
             bool flag = actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null;
@@ -421,7 +400,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RenameToolBarButton(string urn, string toolbarName, string newText)
         {
             try
@@ -437,7 +415,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void HideToolBarButton(string urn, string toolbarName, bool isVisible = false)
         {
             bool flag = actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null;
@@ -447,7 +424,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual void RenameToolbarItem(string urn, string toolbarName, string newText)
         {
             bool flag = actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null;
@@ -464,7 +440,6 @@ namespace IxviVex
             actapp.Explorer.CommandBarCollection[toolbarName].ResumeLayout();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CreateToolBarButton(string urn, string toolbarName, string text, string tooltipText, bool hasSeparatorOnLeft, string iconFilename, CommandBarControl.ItemDisplayStyle displayStyle)
         {
             // When the icon file is missing the button falls back to text only regardless of the
@@ -478,7 +453,6 @@ namespace IxviVex
             return CreateToolBarButton(urn, toolbarName, text, tooltipText, hasSeparatorOnLeft, (Image)null, CommandBarControl.ItemDisplayStyle.TextOnly);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool CreateToolBarButton(string urn, string toolbarName, string text, string tooltipText, bool hasSeparatorOnLeft = false, Image icon = null, CommandBarControl.ItemDisplayStyle displayStyle = CommandBarControl.ItemDisplayStyle.TextOnly)
         {
             CommandBar commandBar = actapp.Explorer.CommandBarCollection[toolbarName];
@@ -493,7 +467,6 @@ namespace IxviVex
             return true;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RemoveToolbarItem(string urn, string toolbarName, bool revokeCommand = false)
         {
             try
@@ -517,7 +490,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool IsCurrentView(string ViewName)
         {
             if (actapp.CurrentView != null)
@@ -527,13 +499,11 @@ namespace IxviVex
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddTabTo_CurrentView(TabPage _TabPage, int position = -1, bool setPageActive = false)
         {
             AddTabTo_View(actapp.CurrentView, _TabPage, position, null, setPageActive);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddTabTo_View(IView view, TabPage newTabPage, int position = -1, string afterTabNamed = null, bool setPageActive = false)
         {
             if (view == null)
@@ -577,7 +547,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void RemoveTabFrom_View(IView view, TabPage tabPage)
         {
             if (view == null)
@@ -592,7 +561,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetActiveTab(string tabName, IView view)
         {
             TabControl tabControl = GetTabControl(view);
@@ -612,7 +580,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetActiveTabName(IView view)
         {
             TabControl tabControl = GetTabControl(view);
@@ -625,7 +592,6 @@ namespace IxviVex
             return tabControl.SelectedTab.Text;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TabControl GetTabControl(IView view)
         {
             Type type = view.GetType();
@@ -636,7 +602,6 @@ namespace IxviVex
             return type.InvokeMember(Strings.e6ehhpDAp(22416), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField, null, view, new object[0]) as TabControl;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TabPage GetTabPage(IView view, string tabName)
         {
             TabControl tabControl = GetTabControl(view);
@@ -654,7 +619,6 @@ namespace IxviVex
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public TabPage GetTabPageAndIndex(IView view, string tabName, out int pageIndex)
         {
             pageIndex = -1;
@@ -676,7 +640,6 @@ namespace IxviVex
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public LayoutFileInfo GetLayoutInfo(LayoutType layoutType, string layoutName)
         {
             LayoutFileInfo[] array = actapp.UILayoutDesignerManager.GetAvailableLayouts(layoutType);
@@ -692,7 +655,6 @@ namespace IxviVex
             return default(LayoutFileInfo);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ChangeLayout(string newLayoutName)
         {
             LayoutType layoutType = LayoutType.unknown;
@@ -741,7 +703,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetActiveFieldName()
         {
             // Only a view that is itself a Form has an ActiveControl to inspect; any other view
@@ -764,7 +725,6 @@ namespace IxviVex
             return fieldDescriptorFromControl.DisplayName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public MutableEntityFieldDescriptor GetFieldDescriptorFromControl(Control control)
         {
             if (control == null)
@@ -784,7 +744,6 @@ namespace IxviVex
             return GetFieldDescriptorFromControl(control.Parent);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ListSortDirection SortOrder_to_ListSortDirection(SortOrder _SortOrder)
         {
             // Unsorted maps to Ascending, as does any value other than Descending.

@@ -15,7 +15,6 @@ using Act.Framework.Groups;
 using Act.Framework.ActivitySeries;
 using Act.Framework.CalendarDelegates;
 using Act.Shared.Collections;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using System.Drawing;
 
@@ -37,7 +36,6 @@ namespace IxviVex
             actfwk = ac.actfwk;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityType GetActivityType(string activityTypeName)
         {
             ActivityType[] ActivityTypes = null;
@@ -75,13 +73,11 @@ namespace IxviVex
             return ReturnValue;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityType GetActivityType(StandardActivityType standardActivityType)
         {
             return actfwk.Activities.GetActivityType(standardActivityType);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<string> GetActivityFieldnames()
         {
             // Display names offered to callers. GetField_String matches names exactly, so a name
@@ -113,7 +109,6 @@ namespace IxviVex
             };
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetField_String(IActivity activity, string fieldName, TimeZoneInfo myTimezone = null)
         {
             string returnValue;
@@ -235,7 +230,6 @@ namespace IxviVex
             return returnValue;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityList GetActivities(DateTime? scheduledFrom, DateTime? scheduledTo, List<ActivityType> activityTypes)
         {
             // A null or empty type list means no type filter at all.
@@ -277,7 +271,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Activity[] GetActivitiesEnding(DateTime endDateStart, DateTime endDateEnd, List<ActivityType> activityTypes, ActivityAccessor[] activityAccessors)
         {
             List<int> typeIds = new List<int>();
@@ -304,7 +297,6 @@ namespace IxviVex
             return actfwk.Activities.GetActivitiesForCalendar(filters, activityAccessors, false, endDateStart.Date, endDateEnd.Date.AddHours(24));
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Activity GetActivity(History history)
         {
             Activity Act;
@@ -323,7 +315,6 @@ namespace IxviVex
             return Act;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Contact GetFirstAcivityContact(IActivity a)
         {
             ContactList cntLst;
@@ -340,13 +331,11 @@ namespace IxviVex
             return contact;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ContactList GetAcivityContact(IActivity a)
         {
             return actfwk.Activities.ActivityContactsAsContactList(a, null);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetContactNames(IActivity activity)
         {
             StringBuilder sb;
@@ -374,7 +363,6 @@ namespace IxviVex
             return contactName;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Meeting(Contact _C, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor)
         {
             // Meeting wrapper around the single-contact overload, so it is saved with no alarm and
@@ -384,7 +372,6 @@ namespace IxviVex
             return	schedule_Activity(_C, MeetingType, _StartDateTime, _DurationMinutes, _Regarding, _Details, _ScheduleFor);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(ContactList _C, Opportunity opportunity, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, Color? colour = null, string location = null)
         {
             // End is start plus duration. For example, 9:00 with 30 minutes ends at 9:30.
@@ -434,14 +421,12 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(ContactList _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor)
         {
             // Defaults: not timeless, no alarm, lead minutes 0.
             return schedule_Activity(_C, _Type, _StartDateTime, _DurationMinutes, _Regarding, _Details, _ScheduleFor, false, false, 0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(ContactList _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes)
         {
             ActivityTemplate Activity;
@@ -471,7 +456,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public IActivity schedule_Activity(Contact _C, ActivityType _Type, DateTime _StartDateTime, DateTime _EndDateTime, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes, string _ExternalId)
         {
             IActivity returnValue;
@@ -515,7 +499,6 @@ namespace IxviVex
             return returnValue;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void schedule_Activity_NoDuplicate(Contact _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor)
         {
             // Duplicates are matched by open status, exact Regarding text and type for this
@@ -548,13 +531,11 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Contact _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor)
         {
             return schedule_Activity(_C, _Type, _StartDateTime, _DurationMinutes, _Regarding, _Details, _ScheduleFor, false, false, 0);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Contact _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes)
         {
             ActivityTemplate Activity;
@@ -578,7 +559,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Company _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes)
         {
             ActivityTemplate Activity;
@@ -603,7 +583,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Opportunity _O, bool _LinkToContacts, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes)
         {
             ActivityTemplate Activity;
@@ -644,7 +623,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Contact _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes, string _Location)
         {
             ActivityTemplate Activity;
@@ -671,7 +649,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Contact _C, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes, ActivityPriority _Priority, Color colour)
         {
             ActivityTemplate Activity;
@@ -698,7 +675,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Contact _C, ContactList _Contacts, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes)
         {
             ActivityTemplate Activity;
@@ -733,7 +709,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Contact _C, OpportunityList _Opportunities, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes)
         {
             ActivityTemplate Activity;
@@ -764,7 +739,6 @@ namespace IxviVex
             return Activity;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivityTemplate schedule_Activity(Group _G, ContactList _Contacts, ActivityType _Type, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor, bool _isTimeless, bool _hasAlarm, int _AlarmLeadMinutes)
         {
             ActivityTemplate Activity;
@@ -812,7 +786,6 @@ namespace IxviVex
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public ActivitySeries get_ActivitySeries(string _SeriesName)
         {
             ActivitySeriesList ActSeriesList;
@@ -836,7 +809,6 @@ namespace IxviVex
             return ActSeries;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void schedule_ActivitySeries(User _RecordManager, string _SeriesName, ContactList _Contacts, DateTime _AnchorDate)
         {
             ActivitySeries ActSeries = null;
@@ -872,7 +844,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void schedule_ActivitySeries(User _RecordManager, string _SeriesName, string _SeriesID, ContactList _Contacts, DateTime _AnchorDate)
         {
             ActivitySeries ActSeries = null;
@@ -917,7 +888,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void delete_Activity(Activity ACTIVITY)
         {
             ActivityAccessor _AccessorUser;
@@ -932,7 +902,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void delete_ActivitySeries_OpenActivities(ContactList _Contacts, Guid _SeriesKey)
         {
             ActivityAccessor _AccessorUser = null;
@@ -973,7 +942,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void clear_ActivitySeriesActivities(ContactList _Contacts, string _SeriesID)
         {
             ActivityAccessor _AccessorUser = null;

@@ -11,7 +11,6 @@ namespace IxviVex
         /// <param name="_Url">
         /// The URL to be opened in the default browser.
         /// </param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void OpenWebPage_InDefaultBrowser(string _Url)
         {
             // On .NET Framework, Process.Start with a single string uses shell execution, so the
@@ -24,7 +23,6 @@ namespace IxviVex
         /// Open / Show File By Default Handling Application
         /// </summary>
         /// <param name="_Filename">Filename</param>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static void OpenFile_WithDefaultApplication(string _Filename)
         {
             // The lowercase copy makes the prefix check case-insensitive, so "FILE:" also matches.

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.IO;
 using System.Reflection;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 
 namespace IxviVex
@@ -37,17 +36,17 @@ namespace IxviVex
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Guid fn;
 
-        public int Major { get => fi; [MethodImpl(MethodImplOptions.NoInlining)] private set => fi = value; }
+        public int Major { get => fi; private set => fi = value; }
 
-        public int Minor { get => fj; [MethodImpl(MethodImplOptions.NoInlining)] private set => fj = value; }
+        public int Minor { get => fj; private set => fj = value; }
 
-        public int Revision { get => fk; [MethodImpl(MethodImplOptions.NoInlining)] private set => fk = value; }
+        public int Revision { get => fk; private set => fk = value; }
 
-        public string Version { get => fl; [MethodImpl(MethodImplOptions.NoInlining)] private set => fl = value; }
+        public string Version { get => fl; private set => fl = value; }
 
-        public string Name { get => fm; [MethodImpl(MethodImplOptions.NoInlining)] private set => fm = value; }
+        public string Name { get => fm; private set => fm = value; }
 
-        public Guid Id { get => fn; [MethodImpl(MethodImplOptions.NoInlining)] private set => fn = value; }
+        public Guid Id { get => fn; private set => fn = value; }
 
         private System.Reflection.Assembly myAssembly;
 
@@ -55,7 +54,6 @@ namespace IxviVex
 
         #region Methods
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetExecutingFilename()
         {
 
@@ -64,10 +62,8 @@ namespace IxviVex
             return System.Reflection.Assembly.GetExecutingAssembly().Location;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetExecutingPath() => (string)System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Assembly(string versionStr)
         {
 
@@ -79,7 +75,6 @@ namespace IxviVex
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Assembly(System.Reflection.Assembly assembly = null)
         {
             // Null selects the assembly holding this class, not the caller's.
@@ -93,7 +88,6 @@ namespace IxviVex
         /// <summary>
         /// Each number splits Version again; a null Version throws here.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SeparateVersion()
         {
             Major = getVersion_Major(Version);
@@ -101,7 +95,6 @@ namespace IxviVex
             Revision = getVersion_Release(Version);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int getVersion_Major(string versionStr)
         {
             // RemoveEmptyEntries drops blank parts, so "1..2" splits to {"1","2"} and Minor
@@ -115,7 +108,6 @@ namespace IxviVex
             return 0;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int getVersion_Minor(string versionStr)
         {
             string[] subValue = versionStr.Split(new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
@@ -127,7 +119,6 @@ namespace IxviVex
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private int getVersion_Release(string versionStr)
         {
             // Find "Build" value
@@ -141,13 +132,11 @@ namespace IxviVex
 
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string getAssemblyName(System.Reflection.Assembly assembly)
         {
             return assembly.GetName().Name;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Guid getAssemblyGuid(System.Reflection.Assembly assembly)
         {
             Guid guid;
@@ -163,7 +152,6 @@ namespace IxviVex
             return guid;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string getFileVersion(System.Reflection.Assembly assembly)
         {
             Version version;

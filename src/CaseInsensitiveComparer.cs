@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Act.Shared.Collections;
-using System.Runtime.CompilerServices;
 
 namespace IxviVex
 {
@@ -10,7 +9,6 @@ namespace IxviVex
     /// </summary>
     class CaseInsensitiveComparer : IEqualityComparer<char>
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Equals(char x, char y)
         {
             try
@@ -24,7 +22,6 @@ namespace IxviVex
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int GetHashCode(char obj)
         {
             // Returns this comparer's hash, not the character's hash, so every char gets the same

@@ -238,7 +238,6 @@ namespace IxviVex
 	    /// <param name="sortCriterias"></param>
 	    /// <param name="includeUsers"></param>
 	    /// <returns></returns>
-	    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	    public ContactList GetContacts(Act.Framework.Contacts.ContactFieldDescriptor searchField, object searchValue, 
 								Act.Framework.Lookups.OperatorEnum searchOperation = OperatorEnum.Equals, Act.Shared.Collections.SortCriteria[] sortCriterias = null, bool includeUsers = true)
 		{
@@ -259,7 +258,6 @@ namespace IxviVex
 	    /// <param name="sortCriterias"></param>
 	    /// <param name="includeUsers"></param>
 	    /// <returns></returns>
-	    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	    public ContactList GetContacts(Act.Framework.Contacts.ContactFieldDescriptor searchField, object[] searchValues,
 								Act.Framework.Lookups.OperatorEnum searchOperation = OperatorEnum.Equals, Act.Shared.Collections.SortCriteria[] sortCriterias = null, bool includeUsers = true)
 		{
@@ -300,7 +298,6 @@ namespace IxviVex
 	    /// <param name="sortCriterias"></param>
 	    /// <param name="includeUsers"></param>
 	    /// <returns></returns>
-	    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	    public Contact GetContact(Act.Framework.Contacts.ContactFieldDescriptor searchField, object searchValue,
 								Act.Framework.Lookups.OperatorEnum searchOperation = OperatorEnum.Equals, Act.Shared.Collections.SortCriteria[] sortCriterias = null, bool includeUsers = true)
 		{
@@ -314,7 +311,6 @@ namespace IxviVex
 		}
 
 
-	    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 	    public Contact GetContactBy_Id(Guid contactId)
 	    {
 	        // Returns the first match, or null when no contact has this ID.

@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 
 using Act.Framework;
 using Act.Shared.Collections;
@@ -43,13 +42,11 @@ namespace IxviVex
 
         public ActLibrary act
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return _act;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
                 _act = value;
@@ -59,7 +56,6 @@ namespace IxviVex
         /// <summary>
         /// Create a new History
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History NewHistory(HistoryType _HistoryType, DateTime? _StartTime = null, double _DurationMinutes = 0, string _Regarding = "", string _Details = "", bool _IsPrivate = false, string _AttachmentFilename = null, bool _AttachAsShortcut = false, ContactList _Contacts = null, CompanyList _Companies = null, GroupList _Groups = null, OpportunityList _Opportunities = null, Guid? _RecordManagerID = null)
         {
             // The attachment path is checked before anything is created, so a missing file throws
@@ -115,7 +111,6 @@ namespace IxviVex
         /// exact same regarding text on the calendar day of _StartTime. It returns null when the
         /// limit is reached, so callers must handle null as "already logged today".
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History NewHistory_DailyLimit(int _DailyLimit, HistoryType _HistoryType, DateTime _StartTime, double _DurationMinutes = 0, string _Regarding = "", string _Details = "", bool _IsPrivate = false, string _AttachmentFilename = null, bool _AttachAsShortcut = false, Contact _Contact = null, Guid? _RecordManagerID = null)
         {
             // The window runs from midnight of the start day to midnight of the next day, e.g. a
@@ -132,7 +127,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetHistory(Activity _Activity)
         {
             return actfwk.Histories.GetHistories(_Activity);
@@ -143,7 +137,6 @@ namespace IxviVex
         /// types, an exact regarding match and a date range. Each filter is applied only when
         /// given. With no filters every history of the contact is returned.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetContactHistories(Contact _Contact, List<HistoryType> _Historytypes = null, string _Regarding = null, DateTime? _FromDate = null, DateTime? _ToDate = null)
         {
             HistorySortCriteria[] sorts = new HistorySortCriteria[] { new HistorySortCriteria(new HistoryFieldDescriptor(HistoryField.ActualStart), ListSortDirection.Descending) };
@@ -187,7 +180,6 @@ namespace IxviVex
         /// when no history types are given. Regarding and dates are only applied together with a
         /// type filter.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetCompanyHistories(Company _Company, Act.Framework.ComponentModel.AggregationType _AggregationsType, List<HistoryType> _Historytypes = null, string _Regarding = null, DateTime? _FromDate = null, DateTime? _ToDate = null)
         {
             HistorySortCriteria[] sorts = new HistorySortCriteria[] { new HistorySortCriteria(new HistoryFieldDescriptor(HistoryField.ActualStart), ListSortDirection.Descending) };
@@ -230,7 +222,6 @@ namespace IxviVex
         /// Same rule as the company version: with no history types this returns null and ignores
         /// the other filters.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetGroupHistories(Group _Group, Act.Framework.ComponentModel.AggregationType _AggregationsType, List<HistoryType> _Historytypes = null, string _Regarding = null, DateTime? _FromDate = null, DateTime? _ToDate = null)
         {
             HistorySortCriteria[] sorts = new HistorySortCriteria[] { new HistorySortCriteria(new HistoryFieldDescriptor(HistoryField.ActualStart), ListSortDirection.Descending) };
@@ -273,7 +264,6 @@ namespace IxviVex
         /// Types, regarding and dates each apply independently here. _AggregationsType is accepted,
         /// but the query shown does not pass it on.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetOpportunityHistories(Opportunity _Opportunity, Act.Framework.ComponentModel.AggregationType _AggregationsType, List<HistoryType> _Historytypes = null, string _Regarding = null, DateTime? _FromDate = null, DateTime? _ToDate = null)
         {
             HistorySortCriteria[] sorts = new HistorySortCriteria[] { new HistorySortCriteria(new HistoryFieldDescriptor(HistoryField.ActualStart), ListSortDirection.Descending) };
@@ -307,7 +297,6 @@ namespace IxviVex
             return actfwk.Histories.GetHistories(sorts, _Opportunity, crits.ToArray(), false);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History getHistory_ByID(Guid _HistoryID)
         {
             // The history is fetched by ID through a reflective call on a member named
@@ -317,14 +306,12 @@ namespace IxviVex
 
         public HistoryType libraryDocumentHistoryType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return GetHistoryType("Library Document");
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isStandardOpportunityHistory(History history)
         {
             return isOpportunityStatusChange(history) ||
@@ -332,7 +319,6 @@ namespace IxviVex
                 isOpportunityFieldChange(history);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isOpportunityFieldChange(History _History)
         {
             if (_History.OpportunityList != null && _History.OpportunityList.Count > 0)
@@ -347,7 +333,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isOpportunityStageChangeOrNewOpportunity(History _History)
         {
             // Combines the checks of isOpportunityStageChange (61) and isNewOpportunity (59). Keep
@@ -356,13 +341,11 @@ namespace IxviVex
                    _History.HistoryTypeID == 59;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isOpportunityStageChange(History _History)
         {
             return _History.HistoryTypeID == 61;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isOpportunityStatusChange(History _History)
         {
             // The same four IDs are repeated in isOpportunityStatusChangeOrNewOpportunity. A
@@ -373,7 +356,6 @@ namespace IxviVex
                    _History.HistoryTypeID == 66;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isOpportunityStatusChangeOrNewOpportunity(History _History)
         {
             // The status change IDs of isOpportunityStatusChange plus 59 from isNewOpportunity.
@@ -384,25 +366,21 @@ namespace IxviVex
                    _History.HistoryTypeID == 59;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isNewOpportunity(History _History)
         {
             return _History.HistoryTypeID == 59;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool isAccessChanged(History _History)
         {
             return _History.HistoryTypeID == 18;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryType GetHistoryType(string _HistoryResult)
         {
             return actfwk.Histories.GetHistoryType(_HistoryResult);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryType GetHistoryType(ActivityType _ActivityType, string _Result)
         {
             HistoryType histType = null;
@@ -429,7 +407,6 @@ namespace IxviVex
         /// activity type.
         /// 
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryType GetDefaultHistoryType(StandardActivityType _StandardType)
         {
             return GetDefaultHistoryType(actfwk.Activities.GetActivityType(_StandardType));
@@ -441,7 +418,6 @@ namespace IxviVex
         /// activity type.
         /// 
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryType GetDefaultHistoryType(ActivityType _ActivityType)
         {
             HistoryType hType = null;
@@ -471,7 +447,6 @@ namespace IxviVex
             return hType;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryType GetCompletedHistoryType(ActivityType _ActivityType)
         {
             HistoryType hType = null;
@@ -497,7 +472,6 @@ namespace IxviVex
             return hType;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryType GetNotCompletedHistoryType(ActivityType _ActivityType)
         {
             HistoryType hType = null;
@@ -530,7 +504,6 @@ namespace IxviVex
         /// since the list is sorted by descending start. The three match modes are tried in order
         /// on each history, and the first hit is returned.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History GetLibraryDocument(Contact _Contact, string _Filename, bool endsWith = false, bool contains = false)
         {
             HistoryList histories = GetContactHistories(_Contact, new List<HistoryType>() { GetHistoryType("Library Document") });
@@ -587,7 +560,6 @@ namespace IxviVex
             return null;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History GetLibraryDocument(Group _Group, string _Filename, bool endsWith = false, bool contains = false)
         {
             // This always uses History aggregation. The group query returns null without a type
@@ -641,7 +613,6 @@ namespace IxviVex
         /// Unlike the contact and group versions, this compares AttachmentFileName, not the display
         /// name. The match is exact and case-sensitive against the whole _Filename as given.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History GetLibraryDocument(Opportunity _Opportunity, string _Filename, AggregationType _AggregationType = AggregationType.History)
         {
             HistoryList histories =  GetOpportunityHistories(_Opportunity, _AggregationType, new List<HistoryType>() { GetHistoryType("Library Document") });
@@ -667,25 +638,21 @@ namespace IxviVex
 
         #region " Library Documents Historoes "
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetLibraryDocuments(Contact _Contact)
         {
             return GetContactHistories(_Contact, new List<HistoryType>() { GetHistoryType("Library Document") });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetLibraryDocuments(Company _Group, AggregationType _AggregationType = AggregationType.History)
         {
             return GetCompanyHistories(_Group, _AggregationType, new List<HistoryType>() { GetHistoryType("Library Document") });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetLibraryDocuments(Group _Group, AggregationType _AggregationType = AggregationType.History)
         {
             return GetGroupHistories(_Group, _AggregationType, new List<HistoryType>() { GetHistoryType("Library Document") });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HistoryList GetLibraryDocuments(Opportunity _Opportunity, AggregationType _AggregationType = AggregationType.History)
         {
             return GetOpportunityHistories(_Opportunity, _AggregationType, new List<HistoryType>() { GetHistoryType("Library Document") });
@@ -695,7 +662,6 @@ namespace IxviVex
 
         #region " New Library Documents Historoes "
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History NewLibraryDocument(Contact _Contact, Company _Company, Group _Group, Opportunity _Opportunity, 
                                                 string _AttachmentFilename, bool _AttachAsShortcut, bool _DeleteFileAfterwards = false, string regarding = "")
         {
@@ -722,7 +688,6 @@ namespace IxviVex
             return hist;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History NewLibraryDocument(Act.Framework.MutableEntities.MutableEntity entity, string attachmentFilename, bool attachAsShortcut = false, bool deleteFileAfterAttaching = false)
         {
             History hist;
@@ -756,7 +721,6 @@ namespace IxviVex
             return hist;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public History NewLibraryDocument(Act.Framework.MutableEntities.MutableEntityList entities, string attachmentFilename, bool attachAsShortcut = false, bool deleteFileAfterAttaching = false)
         {
             if (entities == null)
@@ -790,7 +754,6 @@ namespace IxviVex
         /// <summary>
         /// This function will return a standard field as string for the given history.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetField_String(History history, string fieldName)
         {
             string result = string.Empty;

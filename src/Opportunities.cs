@@ -17,7 +17,6 @@ using Act.Framework.Lookups;
 using Act.Framework.Phones;
 using Act.Framework.Database;
 using Act.Framework.MutableEntities;
-using System.Runtime.CompilerServices;
 using Timer = System.Windows.Forms.Timer;
 using Application = System.Windows.Forms.Application;
 
@@ -38,7 +37,6 @@ namespace IxviVex
         /// Quantity. For example, price 100, discount price 80 and quantity 3 add 60. A null
         /// opportunity or one without products gives 0.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal TotalDiscount(Opportunity opportunity)
         {
             decimal result = default;
@@ -57,7 +55,6 @@ namespace IxviVex
         #endregion
         #region Func - getOpportunity
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Opportunity getOppportunity(Guid _ID)
         {
             // Indexing [0] throws when no opportunity has this ID.
@@ -66,7 +63,6 @@ namespace IxviVex
         #endregion
         #region Func - getProduct
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Product getProduct(String _Name)
         {
             return actfwk.Products.GetProductByName(_Name);
@@ -74,7 +70,6 @@ namespace IxviVex
         #endregion
         #region Func - getProductByItemNumber
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Product getProductByItemNumber(String _ItemNumber)
         {
             return actfwk.Products.GetProductByItemNumber(_ItemNumber);
@@ -82,7 +77,6 @@ namespace IxviVex
         #endregion
         #region Func - getOpportunityProductFieldDescriptor
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CustomEntityFieldDescriptor getOpportunityProductFieldDescriptor(String _FieldName)
         {
 
@@ -124,7 +118,6 @@ namespace IxviVex
         #endregion
         #region Func - getProductFieldDescriptor
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CustomEntityFieldDescriptor getProductFieldDescriptor(String _FieldName)
         {
             return getSuperProductFieldDescriptor(_FieldName);
@@ -136,7 +129,6 @@ namespace IxviVex
         /// Looks up a product custom field by display name, ignoring case. Descriptors without a
         /// display name are skipped. Throws when nothing matches, so callers never get null.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CustomEntityFieldDescriptor getSuperProductFieldDescriptor(String _FieldName)
         {
             try
@@ -167,7 +159,6 @@ namespace IxviVex
         /// Looks up a product custom field by its exact "Table.Column" reference, case-sensitively;
         /// throws when none matches.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public CustomEntityFieldDescriptor getProductFieldDescriptor_ByColumnName(String _FieldName)
         {
 
@@ -198,14 +189,12 @@ namespace IxviVex
         /// Returns DateTime.MinValue when the field is empty, of another type, or holds text that
         /// does not parse as a date.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime getProductField_DateTime(OpportunityProduct _OppProduct, String _FieldName)
         {
             //find the custom entity field
             MutableEntityFieldDescriptor field = getFieldDescriptor(_FieldName);
             return getProductField_DateTime(_OppProduct, field);
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime getProductField_DateTime(OpportunityProduct _OppProduct, MutableEntityFieldDescriptor _FieldDescriptor)
         {
             DateTime result;
@@ -245,7 +234,6 @@ namespace IxviVex
         /// Looks the field up by "Table.Column" or by display name and throws if it is not found,
         /// but only when a product is given. DBNull and null both give an empty string.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public String getProductField_String(OpportunityProduct _OppProduct, String _FieldName, bool _LongDateFormat = false)
         {
             string result;
@@ -306,7 +294,6 @@ namespace IxviVex
         /// Replaces Environment.NewLine with "&lt;br&gt;"; NEW_LINE_BREAK is replaced only when the
         /// text has no Environment.NewLine.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public String getProductField_StringHTML(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor, string _StringFormat = null)
         {
             // The _StringFormat argument is passed on, but the overload it reaches never reads it.
@@ -334,7 +321,6 @@ namespace IxviVex
         /// date-times with the full ToString, currency with two decimals. DBNull and null give an
         /// empty string.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public String getProductField_String(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor, string _StringFormat = null)
         {
             String result;
@@ -379,7 +365,6 @@ namespace IxviVex
 
         #region Func - getField
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object getProductField(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor)
         {
             object prop;
@@ -400,12 +385,10 @@ namespace IxviVex
         /// <summary>
         /// The name-based overload throws through the descriptor lookup when the field is unknown.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int? getProductField_IntN(OpportunityProduct oppProduct, String fieldName)
         {
             return this.getProductField_IntN(oppProduct, this.getProductFieldDescriptor(fieldName));
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int? getProductField_IntN(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor)
         {
             int? result;
@@ -437,7 +420,6 @@ namespace IxviVex
 
         #region Func - getDecimal
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal getProductField_Decimal(OpportunityProduct _OppProduct, String _FieldName)
         {
             CustomEntityFieldDescriptor fieldDescriptor = getProductFieldDescriptor(_FieldName);
@@ -447,7 +429,6 @@ namespace IxviVex
         /// <summary>
         /// Never returns null: the decimal overload below maps missing values to 0.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal? getProductField_DecimalN(OpportunityProduct _OppProduct, String _FieldName)
         {
             CustomEntityFieldDescriptor fieldDescriptor = getProductFieldDescriptor(_FieldName);
@@ -460,7 +441,6 @@ namespace IxviVex
         /// _DefaultValue is used only when the product or descriptor is null; an empty field gives
         /// 0, not the default.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal getProductField_Decimal(OpportunityProduct _OppProduct, String _FieldName, decimal _DefaultValue)
         {
             CustomEntityFieldDescriptor fieldDescriptor = this.getProductFieldDescriptor(_FieldName);
@@ -469,7 +449,6 @@ namespace IxviVex
             return decimal2 == null ? _DefaultValue : decimal2.Value;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal getProductField_Decimal(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor, decimal _DefaultValue)
         {
             decimal result;
@@ -498,7 +477,6 @@ namespace IxviVex
         #endregion
 
         #region Func - getDecimal
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal getProductField_Decimal(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor)
         {
             decimal result;
@@ -523,7 +501,6 @@ namespace IxviVex
         /// An empty name gives false without a lookup; an unknown name throws from the descriptor
         /// lookup.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool getProductField_Bool(OpportunityProduct _OppProduct, String _FieldName)
         {
             bool flag;
@@ -542,7 +519,6 @@ namespace IxviVex
             return flag;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool getProductField_Bool(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor)
         {
             bool result;
@@ -565,7 +541,6 @@ namespace IxviVex
         /// Retrieves a product custom entity field value of type int.  If the 
         /// value doesn't exist then it returns the default value.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int getProductField_Int(OpportunityProduct oppProduct, String fieldname, int defaultValue)
         {
             int? intN = this.getProductField_IntN(oppProduct, fieldname);
@@ -576,7 +551,6 @@ namespace IxviVex
 
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int getProductField_Int(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor, int _DefaultValue)
         {
             int? intN = this.getProductField_IntN(_OppProduct, _FieldDescriptor);
@@ -591,7 +565,6 @@ namespace IxviVex
         /// <summary>
         /// Sets a product field by its display name; a null value is written as an empty string.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void setProductField(OpportunityProduct _Product, String _FieldName, Object _FieldValue)
         {
             try
@@ -636,7 +609,6 @@ namespace IxviVex
         #endregion
         #region Proc - setField
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void setProductField(OpportunityProduct _Product, CustomEntityFieldDescriptor _FieldDescriptor, Object _FieldValue)
         {
             try
@@ -665,7 +637,6 @@ namespace IxviVex
         /// Writes one value to an opportunity product field, converting it to the field's type.
         /// Nothing is saved here; the caller must call Update on the product.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void setField(OpportunityProduct _Product, CustomEntityFieldDescriptor _FieldDescriptor, Object _FieldValue)
         {
             if (_FieldDescriptor == null)
@@ -842,7 +813,6 @@ namespace IxviVex
         /// <summary>
         /// Creates a new opportunity product, attached to the opportunity when one is given.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityProduct new_OpportunityProduct(String _Name, decimal _Cost, decimal _Price, decimal _Quantity, Opportunity opportunity = null)
         {
             // Passes an empty item number and a zero discount.
@@ -852,7 +822,6 @@ namespace IxviVex
         /// Creates the product and, when an opportunity is given, links it and saves it. Without an
         /// opportunity nothing is saved, and the caller must link and Update it.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityProduct new_OpportunityProduct(String _Name, string _ItemNumber, decimal _Cost, decimal _Price, decimal _Quantity, decimal _Discount, Opportunity opportunity = null)
         {
             OpportunityProduct printerOption = actfwk.Products.OpportunityProductManager.CreateCustomEntity();
@@ -873,7 +842,6 @@ namespace IxviVex
         #endregion
         #region Func - add_OpportunityProduct
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityProduct add_OpportunityProduct(Opportunity _Opp, String _Name, decimal _Cost, decimal _Price, decimal _Quantity)
         {
             return this.add_OpportunityProduct(_Opp, _Name, "", _Cost, _Price, _Quantity);
@@ -883,7 +851,6 @@ namespace IxviVex
         /// Tries up to five times, showing a message box after each failure. After the fifth
         /// failure it returns null, so the caller must check the result.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityProduct add_OpportunityProduct(Opportunity _Opp, String _Name, String _ItemNumber, decimal _Cost, decimal _Price, decimal _Quantity)
         {
             OpportunityProduct result = null;
@@ -914,7 +881,6 @@ namespace IxviVex
         #endregion
         #region Func - add_OpportunityProduct
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityProduct add_OpportunityProduct(Opportunity _Opp, String _Name, decimal _Cost, decimal _Price, decimal _Quantity, decimal _Discount)
         {
             return
@@ -924,7 +890,6 @@ namespace IxviVex
         /// <summary>
         /// Exceptions from creating, linking or saving reach the caller.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityProduct add_OpportunityProduct(Opportunity _Opp, String _Name, String _ItemNumber, decimal _Cost, decimal _Price, decimal _Quantity, decimal _Discount)
         {
             OpportunityProduct op = null;
@@ -947,7 +912,6 @@ namespace IxviVex
         /// <summary>
         /// Only user fields 1 to 8 exist; any other number gives null.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private Object getUserFieldValue(Opportunity _Opportunity, int _UserFieldNumber)
         {
             Object userValue;
@@ -989,7 +953,6 @@ namespace IxviVex
         #endregion
         #region Func - getField_Decimal
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public decimal getUserField_Decimal(Opportunity _Opportunity, int _UserFieldNumber)
         {
             decimal result;
@@ -1012,7 +975,6 @@ namespace IxviVex
 
         #region UserField
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public DateTime getUserField_DateTime(Opportunity _Opportunity, int _UserFieldNumber)
         {
             DateTime result;
@@ -1050,7 +1012,6 @@ namespace IxviVex
         /// <summary>
         /// Numbers outside 1 to 8 are ignored without an error. The opportunity is not saved here.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void setUserField(Opportunity _Opportunity, int _UserFieldNumber, object _FieldValue)
         {
             switch (_UserFieldNumber)
@@ -1091,7 +1052,6 @@ namespace IxviVex
         /// 0 and 1 map to "Active", 2 to "Dead" and 3 to "Archived". Any other number gives an
         /// empty string.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string StatusNumberToString(int statusNumber)
         {
             int number2 = statusNumber;
@@ -1137,7 +1097,6 @@ namespace IxviVex
 
         #region Func - getOpportunitiesEditedAfter
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityList getOpportunitiesEditedAfter(DateTime _EditDate)
         {
             MutableEntityFieldDescriptor field = getFieldDescriptor("Audit.Edited");
@@ -1167,14 +1126,12 @@ namespace IxviVex
         /// Get opportunities with a specific value of any field.
         /// </summary>
         /// <param name="_SearchFieldName">The name of the field to get opportunities for.  The name of the field is the display name.</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityList getOpportunitiesByField(string _SearchFieldName, object _SearchValue)
         {
             MutableEntityFieldDescriptor field = getFieldDescriptor(_SearchFieldName);
             return this.getOpportunitiesByField(field, _SearchValue);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityList getOpportunitiesByField(MutableEntityFieldDescriptor _SearchField, object _SearchValue)
         {
             bool bFound = _SearchField != null;
@@ -1196,7 +1153,6 @@ namespace IxviVex
 
         #region Func - SortByField
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public SortCriteria[] SortByField(String _FieldName)
         {
             return new SortCriteria[1] { new SortCriteria(getFieldDescriptor(_FieldName), ListSortDirection.Ascending) };
@@ -1209,14 +1165,12 @@ namespace IxviVex
         /// </summary>
         public SortCriteria[] SortByCreateDate
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get => new SortCriteria[1] { new SortCriteria(getFieldDescriptor("Audit.Created"), ListSortDirection.Ascending) };
         }
         #endregion
 
         #region Func - getContact
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Contact getContact(Opportunity _Opportunity)
         {
 
@@ -1242,7 +1196,6 @@ namespace IxviVex
         #endregion
         #region Func - getCompany
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Company getCompany(Opportunity _Opportunity)
         {
             // When several companies are linked, the first one by company-name order is returned.
@@ -1265,7 +1218,6 @@ namespace IxviVex
 
         #region Func - GetProcess
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Process GetProcess(string processName)
         {
             Process[] activeProcesses = actfwk.StageManager.ActiveProcesses;
@@ -1292,7 +1244,6 @@ namespace IxviVex
         /// </summary>
         /// <param name="processStageNames"></param>
         /// <returns></returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Stage GetStage(string processStageNames)
         {
             Stage result;
@@ -1308,7 +1259,6 @@ namespace IxviVex
             result = this.GetStage(splitProcessAndStage[0], (splitProcessAndStage)[1]);
             return result;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Stage GetStage(string processName, string stageName)
         {
             Process process = this.GetProcess(processName);
@@ -1317,7 +1267,6 @@ namespace IxviVex
 
             return result;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Stage GetStage(Process process, string stageName)
         {
             Stage[] stages = process.Stages;
@@ -1333,14 +1282,12 @@ namespace IxviVex
             }
             throw new Exception($"Canjt get a stage by name: {process.Name} {stageName}");
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Stage GetStage(string processName, int stageNumber)
         {
             Process process = GetProcess(processName);
             Stage result = this.GetStage(process, stageNumber);
             return result;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Stage GetStage(Process process, int stageNumber)
         {
             Stage[] stages = process.Stages;
@@ -1360,7 +1307,6 @@ namespace IxviVex
 
         #region Func - GetOpportunityStatus
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public OpportunityStatus GetOpportunityStatus(String statusString)
         {
             // "Won" has no counterpart in StatusNumberToString. Unknown or null text maps to Open.
@@ -1389,7 +1335,6 @@ namespace IxviVex
 
         #region Func - GetDetailsText
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string GetDetailsText(Opportunity opportunity)
         {
             var noteSortCriteria = new NoteSortCriteria[]
@@ -1416,7 +1361,6 @@ namespace IxviVex
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Note GetDetailsNote(Opportunity opportunity)
         {
             var noteSortCriteria = new NoteSortCriteria[]
@@ -1450,7 +1394,6 @@ namespace IxviVex
         /// When no date is given, the local time is used. The note is created as a read-only
         /// details note owned by and recorded against the current user, and it is saved right away.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddDetailsNote(Opportunity opportunity, string noteDetails, DateTime? noteDateTime = default)
         {
             if (noteDateTime is null)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Act.Framework.Opportunities;
-using System.Runtime.CompilerServices;
 
 
 namespace IxviVex
@@ -12,7 +11,6 @@ namespace IxviVex
     /// </summary>
     public class ProductSort_CreateDate : IComparer<OpportunityProduct>
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int Compare(OpportunityProduct x, OpportunityProduct y)
         {
             int _tmp_sol = 0;

@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 
 namespace IxviVex
 {
@@ -11,7 +10,6 @@ namespace IxviVex
     /// </summary>
     public class Reflection
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object invokeConstructor(Type objectType, Type[] argumentTypes, object[] argumentValues)
         {
             ConstructorInfo _constructorInfo = null;
@@ -42,7 +40,6 @@ namespace IxviVex
             return _result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object getBaseMember(object instance, string MemberName)
         {
             // Looks only on the immediate base type, which reaches a private field declared there
@@ -50,13 +47,11 @@ namespace IxviVex
             return instance.GetType().BaseType.InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetField | BindingFlags.NonPublic, null, instance, new object[] { });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object getBaseProperty(object instance, string MemberName)
         {
             return instance.GetType().BaseType.InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty | BindingFlags.NonPublic, null, instance, new object[] { });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object getMember(object instance, string MemberName)
         {
             // FlattenHierarchy affects static members only, so private fields of base classes are
@@ -64,7 +59,6 @@ namespace IxviVex
             return instance.GetType().InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetField | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, instance, new object[] { });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object getProperty(object instance, string PropertyName)
         {
             // Property getters with no index arguments only; an indexed property needs its index
@@ -72,7 +66,6 @@ namespace IxviVex
             return instance.GetType().InvokeMember(PropertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.GetProperty | BindingFlags.NonPublic, null, instance, new object[] { });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object invokeBaseMethod(object instance, string MemberName, object[] arguments)
         {
             // Binding against the base type still dispatches virtual methods to the runtime
@@ -80,7 +73,6 @@ namespace IxviVex
             return instance.GetType().BaseType.InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.NonPublic, null, instance, arguments);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object invokeMethod(object instance, string MemberName, object[] arguments)
         {
             // Overloads are resolved by the runtime types of the arguments; a null argument can
@@ -88,7 +80,6 @@ namespace IxviVex
             return instance.GetType().InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.InvokeMethod | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, instance, arguments);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object setMember(object instance, string MemberName, object value)
         {
             // The returned object is whatever InvokeMember gives back for a field set, not the new
@@ -96,19 +87,16 @@ namespace IxviVex
             return instance.GetType().InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetField | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy, null, instance, new object[] { value });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object setBaseMember(object instance, string MemberName, object value)
         {
             return instance.GetType().BaseType.InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetField | BindingFlags.NonPublic, null, instance, new object[] { value });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object setProperty(object instance, string PropertyName, object value)
         {
             return instance.GetType().InvokeMember(PropertyName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty | BindingFlags.NonPublic, null, instance, new object[] { value });
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static object setBaseProperty(object instance, string MemberName, object value)
         {
             return instance.GetType().BaseType.InvokeMember(MemberName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.SetProperty | BindingFlags.NonPublic, null, instance, new object[] { value });

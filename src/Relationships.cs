@@ -4,7 +4,6 @@ using System.Linq;
 using Act.Framework.Associations;
 using Act.Framework.Contacts;
 using System.Windows;
-using System.Runtime.CompilerServices;
 
 namespace IxviVex
 {
@@ -21,7 +20,6 @@ namespace IxviVex
             al_dw = actLibrary;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool relationshipExists(Contact _Contact, string _Role)
         {
             AssociationManager _A = al_dw.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
@@ -44,7 +42,6 @@ namespace IxviVex
 
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Association[] getRelatedContacts(Act.Framework.Contacts.Contact _Contact)
         {
             Association[] _sol = null;
@@ -63,7 +60,6 @@ namespace IxviVex
         /// "Assistant Manager". The result is null when nothing matches or EntityTwo is not a
         /// Contact.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Contact getRelatedContact(Contact _Contact, string _Role2)
         {
             AssociationManager _A = al_dw.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
@@ -95,7 +91,6 @@ namespace IxviVex
             return _ret;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Contact> getRelatedContacts(Contact _Contact, string _Role2)
         {
             List<Contact> _ret = new List<Contact>();
@@ -124,7 +119,6 @@ namespace IxviVex
             return _ret;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public List<Association> getRelationships(Contact _Contact, string _Role2)
         {
             List<Association> _ret = new List<Association>();

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Act.Framework.MutableEntities;
-using System.Runtime.CompilerServices;
 
 namespace IxviVex
 {
@@ -10,7 +9,6 @@ namespace IxviVex
     /// </summary>
     class SortFieldDescriptors : IComparer<MutableEntityFieldDescriptor>
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int Compare(MutableEntityFieldDescriptor x, MutableEntityFieldDescriptor y)
         {
             // Throws if either descriptor or x's DisplayName is null.

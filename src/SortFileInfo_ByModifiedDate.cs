@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 namespace IxviVex
 {
@@ -10,7 +9,6 @@ namespace IxviVex
     /// </summary>
     class SortFileInfo_ByModifiedDate : IComparer<FileInfo>
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int Compare(FileInfo x, FileInfo y)
         {
             int _ret = 0;

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Office.Interop.Word;
 using System.Data;
 using System.Security.Cryptography;
-using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
 namespace IxviVex
@@ -14,7 +13,6 @@ namespace IxviVex
         public Microsoft.Office.Interop.Word._Application wordApp;
         public Microsoft.Office.Interop.Word._Document doc;
         public Selection currentSelection;
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public WordPIA(string filename, bool visible = true, bool editTemplate = false, bool readOnly = false)
         {
             TypeMissing = System.Type.Missing;
@@ -60,7 +58,6 @@ namespace IxviVex
         /// <summary>
         /// Starts Word, or attaches to a running one, with no document open.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public WordPIA(bool visible, bool newApplication)
         {
             TypeMissing = System.Type.Missing;
@@ -72,7 +69,6 @@ namespace IxviVex
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetAsBackgroundProcess()
         {
             if (wordApp != null)
@@ -81,7 +77,6 @@ namespace IxviVex
                 wordApp.DisplayAlerts = Microsoft.Office.Interop.Word.WdAlertLevel.wdAlertsNone;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetAsUIProcess()
         {
             if (wordApp != null)
@@ -90,7 +85,6 @@ namespace IxviVex
                 wordApp.DisplayAlerts = Microsoft.Office.Interop.Word.WdAlertLevel.wdAlertsAll;
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SetVisible(bool isVisible = true)
         {
             if (isVisible) SetAsUIProcess();
@@ -98,7 +92,6 @@ namespace IxviVex
             try { Marshal.ReleaseComObject(wordApp.Visible); } catch { }
             try { Marshal.ReleaseComObject(wordApp.DisplayAlerts); } catch { }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void NewWordApplication(bool newApplication = false)
         {
             try
@@ -121,7 +114,6 @@ namespace IxviVex
                 wordApp = (Microsoft.Office.Interop.Word.Application)Activator.CreateInstance(wordType);
             }            
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Open(string filename, bool visible = true, bool editTemplate = false, bool readOnly = false, bool retry = true)
         {
             try
@@ -153,7 +145,6 @@ namespace IxviVex
                 Open(filename, visible, editTemplate, readOnly, false);
             }
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Close(bool save = true, bool quit = true)
         {
             if (wordApp == null) return;
@@ -181,7 +172,6 @@ namespace IxviVex
                 wordApp = null;
             }            
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string CloseAs(string newFilename, bool quit = true)
         {
             // The template suffix checks are case sensitive, the document and PDF ones are not; any
@@ -226,7 +216,6 @@ namespace IxviVex
             Close(false, quit: quit);
             return newFilename;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public string readDocument()
         {
             Microsoft.Office.Interop.Word.Window win = wordApp.ActiveWindow;
@@ -241,19 +230,14 @@ namespace IxviVex
             try { while (Marshal.ReleaseComObject(wordApp.ActiveWindow) > 0); } catch { }
             return returnValue;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writeToDocument(string text)
         { writeToDocument(text, false, false, false, false); }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writeToDocument(string text, bool overwrite)
         {  writeToDocument(text, overwrite, false, false, false); }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writeToDocument(string text, bool overwrite, bool bold)
         {  writeToDocument(text, overwrite, bold, false, false); }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writeToDocument(string text, bool overwrite, bool bold, bool underline)
         { writeToDocument(text, overwrite, bold, underline, false); }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writeToDocument(string text, bool overwrite, bool bold, bool underline, bool italic)
         {
             Selection sel;
@@ -284,7 +268,6 @@ namespace IxviVex
             sel.Font.Italic = 0;
             sel.Select();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writeEndOfLine()
         {
             Selection sel;
@@ -292,7 +275,6 @@ namespace IxviVex
             sel.TypeParagraph();
             sel.Select();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writeParagraph()
         {
             Selection sel;
@@ -303,7 +285,6 @@ namespace IxviVex
             sel.TypeParagraph();
             sel.Select();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void writePageBreak()
         {
             Selection sel;
@@ -312,7 +293,6 @@ namespace IxviVex
             sel.InsertBreak(ref Type);
             sel.Select();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public Microsoft.Office.Interop.Word.Table writeTable(Int32 rows, Int32 cols, Microsoft.Office.Interop.Word.Range rng)
         {
             // wdWord9TableBehavior gives the table borders and the default table style;
@@ -325,14 +305,12 @@ namespace IxviVex
             responseTable = rng.Tables.Add(rng, rows, cols, ref DEFAULT_TABLE_BEHAVIOR, ref AUTO_FIT_BEHAVIOR);
             return responseTable;
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void copyAllTextToClipboard()
         {
             doc.Content.Select();
             // This replaces the user's clipboard contents and leaves the whole document selected.
             wordApp.Selection.Copy();
         }
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public object GetEndOfRange(Range dataRange)
         {
             // Start and end are both End minus one, giving a collapsed range just before the last

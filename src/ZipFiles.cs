@@ -5,7 +5,6 @@ namespace IxviVex
 {
     public static class ZipFiles
     {
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string CreateZip(string zipFilename, string[] filesToAdd)
         {
             // Update mode opens an existing archive or creates a new one, so files are added
@@ -22,7 +21,6 @@ namespace IxviVex
             return zipFilename;
         }
         
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static string CreateZipFromDirectory(string zipFilename, string sourceFolder)
         {
             // Throws if zipFilename already exists; unlike CreateZip, this never appends to an

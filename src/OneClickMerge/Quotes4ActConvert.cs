@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Windows;
 
 namespace IxviVex.OneClickMerge
@@ -19,20 +18,17 @@ namespace IxviVex.OneClickMerge
         public static List<string> ConversionErrors;
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetQuotes4ActFolder(string actTemplatesFolder)
         {
             return actTemplatesFolder + "$A5WxO71+IBiMqG/BdVo/Fg==";
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ContainsQuotes4ActPresets(string actTemplatesFolder)
         {
             var quotes4ActFolder = GetQuotes4ActFolder(actTemplatesFolder);
             return Directory.Exists(quotes4ActFolder);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static int GetPresetCount(string actTemplatesFolder)
         {
             var folder = GetQuotes4ActFolder(actTemplatesFolder);
@@ -48,7 +44,6 @@ namespace IxviVex.OneClickMerge
         }
 
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void MigrateToOneClickMerge(string q4aFolder, string ocmFolder)
         {
             // This must run before the walk, because the walk adds failed files to the list.
@@ -82,7 +77,6 @@ namespace IxviVex.OneClickMerge
         /// <summary>
         /// Trailing backslashes are trimmed first, so "a\b\" gives "b" rather than an empty name.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string GetFolderNameOnly(string path)
         {
             path = path.TrimEnd('\\');
@@ -93,7 +87,6 @@ namespace IxviVex.OneClickMerge
         /// Subfolders are handled depth-first before this folder's own files, and each target
         /// subfolder is created even when it holds no templates.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static void ConvertFolderToOneClickMerge(string folderName, string oneClickFolder)
         {
             var subFolders = Directory.GetDirectories(folderName);
@@ -137,7 +130,6 @@ namespace IxviVex.OneClickMerge
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ToOneClickMergePreset(string sourceFile, string destinationFile)
         {
             var original = QUOTES4ACT.load(sourceFile);

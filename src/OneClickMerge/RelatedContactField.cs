@@ -1,7 +1,6 @@
 using Act.Framework.MutableEntities;
 using System;
 using System.Diagnostics;
-using System.Runtime.CompilerServices;
 
 namespace IxviVex.OneClickMerge
 {
@@ -23,13 +22,11 @@ namespace IxviVex.OneClickMerge
 
         public string Label
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.label;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.label = value;
@@ -38,13 +35,11 @@ namespace IxviVex.OneClickMerge
 
         public string Relationship
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.relationship;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.relationship = value;
@@ -53,27 +48,23 @@ namespace IxviVex.OneClickMerge
 
         public MutableEntityFieldDescriptor FieldDescriptor
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.fieldDescriptor;
             }
 
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.fieldDescriptor = value;
             }
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override string ToString()
         {
             // Returns null when no label has been set.
             return Label;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override bool Equals(object obj)
         {
             // Subclasses of RelatedContactField pass this check too, so they can be compared by
@@ -88,7 +79,6 @@ namespace IxviVex.OneClickMerge
             return false;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public override int GetHashCode()
         {
             // Equal labels give equal hash codes, as Equals compares by label.

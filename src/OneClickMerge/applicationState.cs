@@ -33,7 +33,6 @@ namespace IxviVex.OneClickMerge
         /// Builds the starting records for a merge from whichever list is active; an explicit view
         /// name overrides the current view's display name.
         /// </summary>
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public MergingRecords GetApplicationState(string viewName = null)
         {
 
@@ -83,7 +82,6 @@ namespace IxviVex.OneClickMerge
         }
 
 
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void SetSettingsTemplatesFolder()
         {
             // The preset folder sits under the template path with a trailing separator, so callers
@@ -110,12 +108,10 @@ namespace IxviVex.OneClickMerge
 
         public static string DefaultPresetFolder
         {
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
                 return pb;
             }
-            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             set
             {
                 pb = value;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Diagnostics;
 using Act.Framework.MutableEntities;
@@ -336,7 +335,6 @@ namespace IxviVex.OneClickMerge {
 		/// <summary>
 		/// Builds the attachment markers for all the additional attachments
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string SaveAdditionalAttachments() {
 			var sb = new StringBuilder();
 
@@ -356,7 +354,6 @@ namespace IxviVex.OneClickMerge {
 			var tx = sb.ToString();
 			return tx;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetCCFields() {
 			if (CCEmailFieldDescriptors != null) {
 				var ccEmailFieldNames = new StringBuilder();
@@ -380,7 +377,6 @@ namespace IxviVex.OneClickMerge {
 			}
 			return null;
 		}
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public string GetToFields() {
 
 			if (ToEmailFieldDescriptors != null) {
@@ -398,7 +394,6 @@ namespace IxviVex.OneClickMerge {
 			return null;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static MergePreset load(string filename) {
 			try {
 				if (File.Exists(filename)) {
@@ -427,7 +422,6 @@ namespace IxviVex.OneClickMerge {
 		/// <summary>
 		/// Save the preset values
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void save( string filename = null, bool saveAllSettings = false) {
 			try
 			{			
@@ -526,7 +520,6 @@ namespace IxviVex.OneClickMerge {
 		/// <summary>
 		/// remove any embedded values that will be localised
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void NormaliseTemplateNames() {
 			// If templatepath is null, StartsWith throws. Inside save that exception is caught by
 			// the handler below and nothing more is written.
@@ -542,7 +535,6 @@ namespace IxviVex.OneClickMerge {
 		/// <summary>
 		/// Replace any embedded paths that are for templates
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void LocaliseTemplateNames() {
 			// This is the reverse of NormaliseTemplateNames, and it must use the same templatepath
 			// so that a saved placeholder expands back to a full path on this machine.
@@ -557,7 +549,6 @@ namespace IxviVex.OneClickMerge {
 		/// <summary>
 		/// Dispose method should perform no function
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Dispose() {
 		}
 	}
