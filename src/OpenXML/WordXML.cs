@@ -74,27 +74,24 @@ namespace IxviVex.OpenXML
 		/// <returns></returns>
 		public string NewDocumentFromTemplates(string templateFilename, string documentFilename)
 		{
-			string templatePath = templateFilename;
-			string tempPath = "";
 			Stream stream = null;
 			WordprocessingDocument tempDoc = null;
 			MainDocumentPart mainPart = null;
-			string returnId = "";
-			MemoryStream mem2 = null;
+			MemoryStream templateCopy = null;
 
 			// Open the source document as a stream. 
-			using (stream = File.OpenRead(templatePath))
+			using (stream = File.OpenRead(templateFilename))
 			{
 				// Copy the source stream to a memory stream. 
-				mem2 = new MemoryStream((int)stream.Length);
-				CopyStream(stream, mem2);
-				mem2.Seek(0, System.IO.SeekOrigin.Begin);
+				templateCopy = new MemoryStream((int)stream.Length);
+				CopyStream(stream, templateCopy);
+				templateCopy.Seek(0, System.IO.SeekOrigin.Begin);
 			}
 			// The package is opened for editing over the memory copy, so the template file on disk
 			// is never modified.
-			tempDoc = WordprocessingDocument.Open(mem2, true);
+			tempDoc = WordprocessingDocument.Open(templateCopy, true);
 
-			// Edits are flushed into mem2 only when tempDoc is disposed, which is why the bytes
+			// Edits are flushed into templateCopy only when tempDoc is disposed, which is why the bytes
 			// are written out after this block.
 			using (tempDoc)
 			{
@@ -103,20 +100,17 @@ namespace IxviVex.OpenXML
 				tempDoc.ChangeDocumentType(WordprocessingDocumentType.Document);
 
 				mainPart = tempDoc.MainDocumentPart;
-				tempPath = templatePath;
 				// The settings part records the template as an external link. The path must be
 				// absolute, because a relative path makes the Uri constructor throw. The template
 				// must also already contain a settings part.
-				mainPart.DocumentSettingsPart.AddExternalRelationship("http://schemas.openxmlformats.org/officeDocument/2006/relationships/attachedTemplate", new System.Uri(tempPath, System.UriKind.Absolute));
+				mainPart.DocumentSettingsPart.AddExternalRelationship("http://schemas.openxmlformats.org/officeDocument/2006/relationships/attachedTemplate", new System.Uri(templateFilename, System.UriKind.Absolute));
 				mainPart.Document.Save();
 			}
 
 			// Save the Wordprocessing document
-			File.WriteAllBytes(documentFilename, mem2.ToArray());
+			File.WriteAllBytes(documentFilename, templateCopy.ToArray());
 			// The output path itself is returned, unchanged.
-			returnId = documentFilename;
-
-			return returnId;
+			return documentFilename;
 		}
 
 		/// <summary>
@@ -126,18 +120,16 @@ namespace IxviVex.OpenXML
 		/// <param name="target">Target stream</param>
 		public static void CopyStream(Stream source, Stream target)
 		{
-			var isSourceMemStream = source != null;
-			MemoryStream memoryStream;
 			// A MemoryStream is written out whole with WriteTo, from its start, whatever its
 			// current position.
-			var isMemoryStream = (memoryStream = source as MemoryStream) != null;
-			if (isMemoryStream)
+			MemoryStream memoryStream = source as MemoryStream;
+			if (memoryStream != null)
 			{
 				memoryStream.WriteTo(target);
 				return;
 			}
 			// With a null source nothing is copied and no error is raised.
-			if (!isSourceMemStream)
+			if (source == null)
 				return;
 
 			// Other streams are copied in 2048-byte chunks until Read returns 0.
@@ -174,8 +166,7 @@ namespace IxviVex.OpenXML
 			// This covers only the main body; fields in headers and footers live in the separate
 			// header and footer parts. The result is a lazy query over the live tree, so take a
 			// copy (for example with ToList) before replacing fields while looping.
-			var paras = doc.MainDocumentPart.RootElement.Descendants<FieldCode>();
-			return paras;
+			return doc.MainDocumentPart.RootElement.Descendants<FieldCode>();
 		}
 
 		/// <summary>
@@ -205,8 +196,7 @@ namespace IxviVex.OpenXML
 		/// <returns></returns>
 		public IEnumerable<SimpleField> GetDocumentSimpleFields()
 		{
-			var paras = doc.MainDocumentPart.RootElement.Descendants<SimpleField>();
-			return paras;
+			return doc.MainDocumentPart.RootElement.Descendants<SimpleField>();
 		}
 
 		/// <summary>
@@ -240,8 +230,7 @@ namespace IxviVex.OpenXML
 		/// <returns></returns>
 		public IEnumerable<DocumentFormat.OpenXml.Packaging.HeaderPart> GetHeaderParts()
 		{
-			var parts = doc.MainDocumentPart.HeaderParts;
-			return parts;
+			return doc.MainDocumentPart.HeaderParts;
 
 		}
 
@@ -251,8 +240,7 @@ namespace IxviVex.OpenXML
 		/// <returns></returns>
 		public IEnumerable<DocumentFormat.OpenXml.Packaging.FooterPart> GetFooterParts()
 		{
-			var parts = doc.MainDocumentPart.FooterParts;
-			return parts;
+			return doc.MainDocumentPart.FooterParts;
 		}
 
 
@@ -263,8 +251,7 @@ namespace IxviVex.OpenXML
 		/// <returns></returns>
 		public IEnumerable<Table> GetDocumentTables()
 		{
-			var tables = doc.MainDocumentPart.RootElement.Descendants<Table>();
-			return tables;
+			return doc.MainDocumentPart.RootElement.Descendants<Table>();
 		}
 		/// <summary>
 		/// Get fields in given table
@@ -273,8 +260,7 @@ namespace IxviVex.OpenXML
 		/// <returns></returns>
 		public IEnumerable<FieldCode> GetTableFields(Table table)
 		{
-			var fields = table.Descendants<FieldCode>();
-			return fields;
+			return table.Descendants<FieldCode>();
 		}
 
 		/// <summary>
@@ -284,8 +270,7 @@ namespace IxviVex.OpenXML
 		/// <returns></returns>
 		public IEnumerable<DocumentVariable> GetTableDocumentVariable(Table table)
 		{
-			var documentVarialbes = table.Descendants<DocumentVariable>();
-			return documentVarialbes;
+			return table.Descendants<DocumentVariable>();
 		}
 
 		/// <summary>
@@ -503,23 +488,22 @@ namespace IxviVex.OpenXML
 		{
 			// The expected run order is: field-begin run, this instruction run, separator run,
 			// result run, then the run(s) up to the field-end marker.
-			Run filedBeginRun = (DocumentFormat.OpenXml.Wordprocessing.Run)field.Parent;
+			Run instructionRun = (Run)field.Parent;
 
-			var runPrevious = filedBeginRun.PreviousSibling<Run>();
-			var fldchar1Run = filedBeginRun.NextSibling<Run>();
+			var beginRun = instructionRun.PreviousSibling<Run>();
+			var separatorRun = instructionRun.NextSibling<Run>();
 
-			var BeginField = fldchar1Run.NextSibling<Run>();
-			Run fieldEndRun = BeginField.NextSibling<Run>();
-			Text fieldCellValue = BeginField.GetFirstChild<Text>();
+			var resultRun = separatorRun.NextSibling<Run>();
+			Text resultText = resultRun.GetFirstChild<Text>();
 
 			// The result run keeps its place and now holds the merged value.
-			fieldCellValue.Text = fieldValue;
-			filedBeginRun.Remove();
+			resultText.Text = fieldValue;
+			instructionRun.Remove();
 			// The instruction and begin runs are removed. The separator and result runs stay.
-			runPrevious.Remove();
+			beginRun.Remove();
 
-			List<Run> filedSeparateTypes = new List<Run>();
-			Run fieldBeginType = BeginField;
+			List<Run> runsToRemove = new List<Run>();
+			Run nextRun = resultRun;
 			var breakOut = false;
 
 			try
@@ -529,14 +513,14 @@ namespace IxviVex.OpenXML
 				// first, it stops at the null.
 				while (!breakOut)
 				{
-					if (fieldBeginType != null)
+					if (nextRun != null)
 					{
-						fieldBeginType = fieldBeginType.NextSibling<Run>();
-						filedSeparateTypes.Add(fieldBeginType);
+						nextRun = nextRun.NextSibling<Run>();
+						runsToRemove.Add(nextRun);
 
-						if (fieldBeginType != null)
+						if (nextRun != null)
 						{
-							var fieldChildren = fieldBeginType.Elements();
+							var fieldChildren = nextRun.Elements();
 
 							if (fieldChildren != null)
 							{
@@ -561,7 +545,7 @@ namespace IxviVex.OpenXML
 			catch (Exception)
 			{ }
 
-			foreach (Run r in filedSeparateTypes)
+			foreach (Run r in runsToRemove)
 			{
 				// The list can end with a null once the siblings are exhausted.
 				if (r != null)
@@ -651,9 +635,9 @@ namespace IxviVex.OpenXML
 				ParagraphProperties paragraphProps = new ParagraphProperties();
 				SectionProperties sectionProperties = new SectionProperties();
 				SectionType sectionType = new SectionType() { Val = SectionMarkValues.NextPage };
-				sectionProperties.Append(new OpenXmlElement[] { sectionType });
-				paragraphProps.Append(new OpenXmlElement[] { sectionProperties });
-				p.Append(new OpenXmlElement[] { paragraphProps });
+				sectionProperties.Append(sectionType);
+				paragraphProps.Append(sectionProperties);
+				p.Append(paragraphProps);
 
 				mainPart.Document.Body.AppendChild(p);
 				mainPart.Document.Body.AppendChild(ac);
