@@ -111,7 +111,7 @@ namespace IxviVex.OneClickMerge
         {
             if (File.Exists(previousSettingsFilename))
             {
-                mergeSettings = (MergePreset) MergePreset.load(previousSettingsFilename);
+                mergeSettings = MergePreset.load(previousSettingsFilename);
                 // The FileName is cleared so that the loaded settings are no longer tied to the
                 // last-settings file.
                 mergeSettings.FileName = null;
@@ -1743,7 +1743,7 @@ namespace IxviVex.OneClickMerge
             List<String> toList = new List<string>();
             List<String> ccList = new List<string>();
             string result;
-            MutableEntity record = (MutableEntity)ocm.PrimaryEntity;
+            MutableEntity record = ocm.PrimaryEntity;
 
             if (record != null)
             {
@@ -2041,7 +2041,7 @@ namespace IxviVex.OneClickMerge
             System.Windows.Forms.Integration.WindowsFormsHost.EnableWindowsFormsInterop();
 
             mergeWizard = new MergeWizard(
-                (MergePreset) MergePreset.load(fileName),
+                MergePreset.load(fileName),
                 GetDefaultApplicationState(),
                 this,
                 true

@@ -34,7 +34,7 @@ namespace IxviVex.OneClickMerge {
             // If the freight field descriptor cannot be read, fdFreight stays null and GetFreight
             // then adds zero, so totals still compute without freight.
             try {
-                fdFreight = (MutableEntityFieldDescriptor)((MutableEntities)al.Opportunities).getFieldDescriptor("amt_freight");
+                fdFreight = al.Opportunities.getFieldDescriptor("amt_freight");
             } catch {
                 fdFreight = null;
             }
@@ -130,7 +130,7 @@ namespace IxviVex.OneClickMerge {
         private string GetActFieldValue(MutableEntity actRecord, string actFieldname) {
             string s = "";
             if (actRecord != null) {
-                s = al.MutableEntities.getField_String(actRecord, actFieldname, (string)null, "");
+                s = al.MutableEntities.getField_String(actRecord, actFieldname, null, "");
             }
             return s;
         }
@@ -260,7 +260,7 @@ namespace IxviVex.OneClickMerge {
             decimal d;
 
             if (fdFreight != null && OPPORTUNITY != null) {
-                d = al.Opportunities.getField_Decimal((MutableEntity)OPPORTUNITY, fdFreight);
+                d = al.Opportunities.getField_Decimal(OPPORTUNITY, fdFreight);
             } else {
                 d = decimal.Zero;
             }
@@ -320,7 +320,7 @@ namespace IxviVex.OneClickMerge {
                     case "GROUP":
                     case "GROUP2": {
                             if (ocm.group != null) {
-                                fieldValue = GetActFieldValue((MutableEntity)ocm.group, mergeFieldName);
+                                fieldValue = GetActFieldValue(ocm.group, mergeFieldName);
                                 j = true;
                                 return j;
                             }

@@ -34,13 +34,13 @@ namespace IxviVex.OneClickMerge
             linked = linkedRecords;
 
             if (company)
-                lstCompanies = AddList("Companies", (DataList) linkedRecords?.companyList, ref top);
+                lstCompanies = AddList("Companies", linkedRecords?.companyList, ref top);
             if (contact)
-                lstContacts = AddList("Contacts", (DataList) linkedRecords?.contactList, ref top);
+                lstContacts = AddList("Contacts", linkedRecords?.contactList, ref top);
             if (group)
-                lstGroups = AddList("Groups", (DataList) linkedRecords?.groupList, ref top);
+                lstGroups = AddList("Groups", linkedRecords?.groupList, ref top);
             if (opportunity)
-                lstOpportunities = AddList("Opportunities", (DataList) linkedRecords?.opportunityList, ref top);
+                lstOpportunities = AddList("Opportunities", linkedRecords?.opportunityList, ref top);
 
             Button btnOK = new Button() { Left = 216, Top = top, Width = 75, Text = "OK", DialogResult = DialogResult.OK };
             Button btnCancel = new Button() { Left = 297, Top = top, Width = 75, Text = "Cancel", DialogResult = DialogResult.Cancel };
