@@ -45,14 +45,14 @@ namespace IxviVex.OneClickMerge {
         /// values stay null or hold only the record type.
         /// </summary>
         public bool ExtractActField(string WORD_FIELDCODE, out string RECORD_TYPE, out string ACTDB_FIELDNAME) {
-            bool b = false;
+            bool found = false;
             string so;
 
             RECORD_TYPE = null;
             ACTDB_FIELDNAME = null;
 
             // Null, empty or whitespace codes return false before any Substring call.
-            if (string.IsNullOrWhiteSpace(WORD_FIELDCODE)) return b;
+            if (string.IsNullOrWhiteSpace(WORD_FIELDCODE)) return found;
 
             if (WORD_FIELDCODE.Contains(";")) {
                 if (WORD_FIELDCODE.StartsWith(actfield_prefix)) {
@@ -70,20 +70,18 @@ namespace IxviVex.OneClickMerge {
 
                         if (m > -1 && m > n) {
                             ACTDB_FIELDNAME = so.Substring(n + 1, m - n - 1);
-                            b = true;
+                            found = true;
                         }
                     }
                 } else if (WORD_FIELDCODE.StartsWith(customfield_prefix)) {
                     so = WORD_FIELDCODE.Substring(customfield_trim_index);
                     int n = so.IndexOf(";");
-                    bool isCustomValue = n > -1;
-
-                    if (isCustomValue) {
+                    if (n > -1) {
                         RECORD_TYPE = so.Substring(0, n);
                         int m = so.IndexOf(' ');
                         if (m > -1 && m > n) {
                             ACTDB_FIELDNAME = so.Substring(n + 1, m - n - 1);
-                            b = true;
+                            found = true;
                         }
                     }
                 }
@@ -101,7 +99,7 @@ namespace IxviVex.OneClickMerge {
                     int m = s1.IndexOf(' ');
                     if (m > -1 && m > n) {
                         ACTDB_FIELDNAME = s1.Substring(n + 1, m - n - 1);
-                        b = true;
+                        found = true;
                     }
                 }
             } else if (WORD_FIELDCODE.StartsWith(customfield_prefix)) {
@@ -115,12 +113,12 @@ namespace IxviVex.OneClickMerge {
                     m = s1.IndexOf(' ');
                     if (m > -1 && m > n) {
                         ACTDB_FIELDNAME = s1.Substring(n + 1, m - n - 1);
-                        b = true;
+                        found = true;
                     }
                 }
             }
 
-            return b;
+            return found;
         }
 
         /// <summary>
@@ -238,8 +236,7 @@ namespace IxviVex.OneClickMerge {
                     }
 
                 case CONST_ALIAS_DOCDATE: {
-                        var DT = DateTime.Today;
-                        s = DT.ToShortDateString();
+                        s = DateTime.Today.ToShortDateString();
                         break;
                     }
 
@@ -272,15 +269,13 @@ namespace IxviVex.OneClickMerge {
         /// an empty fieldValue instead of failing the merge.
         /// </summary>
         public bool processFIELD(string mergeRecordType, string mergeFieldName, MergingRecords ocm, out string fieldValue) {
-            bool j = false;
             fieldValue = null;
 
             // A blank field name gives "" before mergeRecordType is read, so a null record type is
             // harmless here.
             if (string.IsNullOrWhiteSpace(mergeFieldName)) {
                 fieldValue = "";
-                j = true;
-                return j;
+                return true;
             }
 
             try {
@@ -292,8 +287,7 @@ namespace IxviVex.OneClickMerge {
                     case "MYRECORD": {
                             if (ocm.myRecord != null) {
                                 fieldValue = GetActFieldValue(ocm.myRecord, mergeFieldName);
-                                j = true;
-                                return j;
+                                return true;
                             }
                             break;
                         }
@@ -303,8 +297,7 @@ namespace IxviVex.OneClickMerge {
                     case "CONTACT2": {
                             if (ocm.contact != null) {
                                 fieldValue = GetActFieldValue(ocm.contact, mergeFieldName);
-                                j = true;
-                                return j;
+                                return true;
                             }
                             break;
                         }
@@ -312,8 +305,7 @@ namespace IxviVex.OneClickMerge {
                     case "COMPANY2": {
                             if (ocm.company != null) {
                                 fieldValue = GetActFieldValue(ocm.company, mergeFieldName);
-                                j = true;
-                                return j;
+                                return true;
                             }
                             break;
                         }
@@ -321,8 +313,7 @@ namespace IxviVex.OneClickMerge {
                     case "GROUP2": {
                             if (ocm.group != null) {
                                 fieldValue = GetActFieldValue(ocm.group, mergeFieldName);
-                                j = true;
-                                return j;
+                                return true;
                             }
                             break;
                         }
@@ -330,8 +321,7 @@ namespace IxviVex.OneClickMerge {
                     case "OPPORTUNITY2": {
                             if (ocm.opportunity != null) {
                                 fieldValue = GetActFieldValue(ocm.opportunity, mergeFieldName);
-                                j = true;
-                                return j;
+                                return true;
                             }
                             break;
                         }
@@ -342,19 +332,16 @@ namespace IxviVex.OneClickMerge {
                     case "CUSTOM2":
                     case "CUSTOM3": {
                             fieldValue = GetCustomFieldValue(ocm, mergeFieldName, null);
-                            j = true;
-                            return j;
+                            return true;
                         }
                 }
             } catch {
                 fieldValue = "";
-                j = true;
-                return j;
+                return true;
             }
 
             fieldValue = "";
-            j = true;
-            return j;
+            return true;
         }
     }
 }
