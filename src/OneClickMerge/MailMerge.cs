@@ -516,13 +516,10 @@ namespace IxviVex.OneClickMerge
         private MergingRecords GetLinkedSecondaryRecords(MergingRecords appState)
         {
             MergingRecords ocm;
-            string primaryRecordType;
 
             ocm = null;
 
-            primaryRecordType = appState.primaryRecordType;
-
-            switch (primaryRecordType)
+            switch (appState.primaryRecordType)
             {
                 case Entities.ENTITY_CONTACT:
                     ocm = new MergingRecords(appState.contact);
@@ -568,13 +565,10 @@ namespace IxviVex.OneClickMerge
         private MergingRecords GetLinkedSecondaryRecords_ForList(MergingRecords appState)
         {
             MergingRecords ocm;
-            string primaryRecordType;
 
             ocm = null;
 
-            primaryRecordType = appState.primaryRecordType;
-
-            switch (primaryRecordType)
+            switch (appState.primaryRecordType)
             {
                 case Entities.ENTITY_CONTACT:
                     ocm = new MergingRecords(appState.contact);
@@ -665,7 +659,6 @@ namespace IxviVex.OneClickMerge
         /// </summary>
         private string ConvertToPDF(string wordFilename, bool deleteWordFile = false)
         {
-            string retVal;
             string pdfFilename;
 
             //asume wordFilename is just a .docx
@@ -685,9 +678,7 @@ namespace IxviVex.OneClickMerge
                 catch (Exception) { }
             }
 
-            retVal = pdfFilename;
-
-            return retVal;
+            return pdfFilename;
         }
 
         /*
@@ -696,7 +687,6 @@ namespace IxviVex.OneClickMerge
         public string ConvertToDocx(string filename)
         {
             WordPIA word = null;
-            string retVal;
 
             BackupTemplate(filename);
 
@@ -711,20 +701,16 @@ namespace IxviVex.OneClickMerge
 
             word.Close(false, false);
 
-            retVal = filename;
-
-            return retVal;
+            return filename;
         }
 
         private void BackupTemplate(string filename)
         {
             string backupFilename;
-            bool fileExists;
 
             backupFilename = Path.Combine(GetConversionBackupFolder(), Path.GetFileName(filename));
-            fileExists = File.Exists(backupFilename);
 
-            if (fileExists == false)
+            if (!File.Exists(backupFilename))
             {
                 File.Copy(filename, backupFilename);
 
@@ -1793,7 +1779,6 @@ namespace IxviVex.OneClickMerge
 
         private string MergeEmailSubject(string subjectTemplate, string emailTemplateName, MergingRecords ocm, string MERGED_DOCUMENTNAMES)
         {
-            string retVal;
             string emailTemplateName_NoExtension;
             string rawSubjectOutput;
 
@@ -1815,9 +1800,7 @@ namespace IxviVex.OneClickMerge
                                     MERGED_DOCUMENTNAMES
                                 );
 
-            retVal = textMerge.MergeText(rawSubjectOutput, ocm.contact, ocm.company, ocm.group, ocm.opportunity, null, null, ocm.myRecord);
-
-            return retVal;
+            return textMerge.MergeText(rawSubjectOutput, ocm.contact, ocm.company, ocm.group, ocm.opportunity, null, null, ocm.myRecord);
         }
 
         private void NewEmailMessage(string toString = "", string[] toEmails = null, string[] toNames = null, string ccString = "", string[] ccEmails = null, string[] ccNames = null, string bccString = "", string[] bccEmails = null, string[] bccNames = null, string subject = null, string wordBody = null, string[] attachments = null, bool sendImmediately = false)
@@ -1958,17 +1941,14 @@ namespace IxviVex.OneClickMerge
         {
             WordPIA word = null;
 
-            bool selected;
-
             OpenFileDialog dlg;
 
             dlg = new OpenFileDialog();
 
             dlg.InitialDirectory = this.actUI.templatepath;
             dlg.Filter = "Word Template (*.docx)|*.docx";
-            selected = dlg.ShowDialog() == DialogResult.OK;
 
-            if (selected == true)
+            if (dlg.ShowDialog() == DialogResult.OK)
             {
                 word = new WordPIA(dlg.FileName, true, true, false);
                 word.SetVisible(true);
@@ -1999,7 +1979,7 @@ namespace IxviVex.OneClickMerge
                 string menu_base = GetSettingsMenuItemsFolder();
 
                 ManageMenuForm dlg = new ManageMenuForm(this);
-                bool? retVal = dlg.ShowDialog();
+                dlg.ShowDialog();
 
                 // The menus are rebuilt only when the manage form reports changes.
                 if (dlg.hasChanges == true)
@@ -2017,7 +1997,6 @@ namespace IxviVex.OneClickMerge
         public void NewMenuPreset()
         {
             MergeWizard mergeWizard;
-            bool? mergeResult;
 
             System.Windows.Forms.Integration.WindowsFormsHost.EnableWindowsFormsInterop();
 
@@ -2025,9 +2004,7 @@ namespace IxviVex.OneClickMerge
 
             System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(mergeWizard);
 
-            mergeResult = mergeWizard.ShowDialog();
-
-            if (mergeResult != true)
+            if (mergeWizard.ShowDialog() != true)
                 return;
             else
                 mergeSettings = mergeWizard.mergeSettings;
@@ -2036,7 +2013,6 @@ namespace IxviVex.OneClickMerge
         public void EditMenuPreset(string fileName)
         {
             MergeWizard mergeWizard;
-            bool? mergeResult;
 
             System.Windows.Forms.Integration.WindowsFormsHost.EnableWindowsFormsInterop();
 
@@ -2049,9 +2025,7 @@ namespace IxviVex.OneClickMerge
 
             System.Windows.Forms.Integration.ElementHost.EnableModelessKeyboardInterop(mergeWizard);
 
-            mergeResult = mergeWizard.ShowDialog();
-
-            if (mergeResult == true)
+            if (mergeWizard.ShowDialog() == true)
             {
                 mergeSettings = mergeWizard.mergeSettings;
             }
@@ -2080,7 +2054,6 @@ namespace IxviVex.OneClickMerge
         public string GetSettingsMenuItemsFolder()
         {
             string menu_base;
-            bool folderDoesNotExist;
 
             string retVal;
 
@@ -2094,9 +2067,7 @@ namespace IxviVex.OneClickMerge
                 else
                     menu_base = Path.Combine(menuBaseFolder, "Menu Items");
 
-                folderDoesNotExist = Directory.Exists(menu_base) == false;
-
-                if (folderDoesNotExist)
+                if (!Directory.Exists(menu_base))
                 {
                     Directory.CreateDirectory(menu_base);
                     continue;
@@ -2113,7 +2084,6 @@ namespace IxviVex.OneClickMerge
         public string GetConversionBackupFolder()
         {
             string backup_base;
-            bool folderDoesNotExist;
 
             string retVal;
 
@@ -2126,9 +2096,7 @@ namespace IxviVex.OneClickMerge
                 else
                     backup_base = Path.Combine(menuBaseFolder, "Converted Invalid Templates");
 
-                folderDoesNotExist = Directory.Exists(backup_base) == false;
-
-                if (folderDoesNotExist)
+                if (!Directory.Exists(backup_base))
                 {
                     Directory.CreateDirectory(backup_base);
                     continue;
