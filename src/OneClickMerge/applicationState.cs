@@ -46,32 +46,26 @@ namespace IxviVex.OneClickMerge
             {
                  case "contactList":
 
-                      MergingRecords smc = new MergingRecords(al.actapp.ApplicationState.CurrentContact)
+                      return new MergingRecords(al.actapp.ApplicationState.CurrentContact)
                     { contactList = al.actapp.ApplicationState.CurrentContactList, emailFields = GetEmailFields() };
-                    return smc;
 
                 case "companyList":
-                       MergingRecords startingRecords = new MergingRecords(al.actapp.ApplicationState.CurrentCompany) { companyList = al.actapp.ApplicationState.CurrentCompanyList };
-
-                    return startingRecords;
+                       return new MergingRecords(al.actapp.ApplicationState.CurrentCompany) { companyList = al.actapp.ApplicationState.CurrentCompanyList };
 
                 // The group window and group list share one path, both seeded from the current
                 // group and group list.
                 case "groupWindow":
                 case "groupList":
 
-                    MergingRecords mr = new MergingRecords(al.actapp.ApplicationState.CurrentGroup) { groupList = (al.actapp.ApplicationState.CurrentGroupList) };
-                    return mr;
+                    return new MergingRecords(al.actapp.ApplicationState.CurrentGroup) { groupList = (al.actapp.ApplicationState.CurrentGroupList) };
 
 
                 // Both opportunity views take the current opportunity and the current
                 // opportunities collection.
                 case "OpportunityAllList":
                 case "groupOpportunityList":
-                     MergingRecords oppRecords = new MergingRecords(al.actapp.ApplicationState.CurrentOpportunity)
+                     return new MergingRecords(al.actapp.ApplicationState.CurrentOpportunity)
                     { opportunityList = al.actapp.ApplicationState.CurrentOpportunities};
-
-                    return oppRecords;
 
 
             }
@@ -91,32 +85,19 @@ namespace IxviVex.OneClickMerge
             // when the folder exists.
             if (!Directory.Exists(TemplateFolder))
             {
-                var dirInfo = Directory.CreateDirectory(TemplateFolder);
+                Directory.CreateDirectory(TemplateFolder);
             }
             DefaultPresetFolder = TemplateFolder;
         }
 
 
-        [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-        private static string pb;
-
         static applicationState()
         {
             // Empty until the settings folder has been set.
-            pb = "";
+            DefaultPresetFolder = "";
         }
 
-        public static string DefaultPresetFolder
-        {
-            get
-            {
-                return pb;
-            }
-            set
-            {
-                pb = value;
-            }
-        }
+        public static string DefaultPresetFolder { get; set; }
 
         private ActUI al;
     }
