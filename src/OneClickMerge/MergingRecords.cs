@@ -176,8 +176,7 @@ namespace IxviVex.OneClickMerge
             // The folder is created before the version checks, so they run against a directory
             // that exists.
             string path = Path.GetDirectoryName(saveAsFilename);
-            bool directoryExists = Directory.Exists(path);
-            if (!directoryExists)
+            if (!Directory.Exists(path))
             {
                 Directory.CreateDirectory(path);
             }
@@ -223,36 +222,31 @@ namespace IxviVex.OneClickMerge
             get
             {
                 int lookupCount;
-                string type = primaryRecordType;
-                switch (type)
+                switch (primaryRecordType)
                 {
                     case "af":
-                        bool whoLookupCountNull = contactList != null;
-                        if (whoLookupCountNull)
+                        if (contactList != null)
                         {
                             lookupCount = contactList.Count;
                         }
                         else lookupCount = 0;
                         break;
                     case "ag":
-                        bool companyLookupCountNull = companyList != null;
-                        if (companyLookupCountNull)
+                        if (companyList != null)
                         {
                             lookupCount = companyList.Count;
                         }
                         else lookupCount = 0;
                         break;
                     case "ah":
-                        bool groupLookupCountNull = groupList != null;
-                        if (groupLookupCountNull)
+                        if (groupList != null)
                         {
                             lookupCount = groupList.Count;
                         }
                         else lookupCount = 0;
                         break;
                     case "ai":
-                        bool opportunityLookupCountNull = opportunityList != null;
-                        if (opportunityLookupCountNull)
+                        if (opportunityList != null)
                         {
                             lookupCount = opportunityList.Count;
                         }

@@ -25,16 +25,14 @@ namespace IxviVex.OneClickMerge
 
         public static bool ContainsQuotes4ActPresets(string actTemplatesFolder)
         {
-            var quotes4ActFolder = GetQuotes4ActFolder(actTemplatesFolder);
-            return Directory.Exists(quotes4ActFolder);
+            return Directory.Exists(GetQuotes4ActFolder(actTemplatesFolder));
         }
 
         public static int GetPresetCount(string actTemplatesFolder)
         {
             var folder = GetQuotes4ActFolder(actTemplatesFolder);
 
-            var folderExists = Directory.Exists(folder);
-            if (folderExists)
+            if (Directory.Exists(folder))
             {
                 string[] files = Directory.GetFiles(folder, "*." + "2j8mj6d1GwvyqPHgE1Ls/g==", SearchOption.AllDirectories);
                 return files.Length;
