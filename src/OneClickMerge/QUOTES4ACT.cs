@@ -63,8 +63,7 @@ namespace IxviVex.OneClickMerge
                 // Fields are separated by ';' and empty pieces are dropped, so "Email;;Alt Email;"
                 // gives two entries. Pieces are not trimmed, so "Email; Alt" keeps the leading
                 // space on " Alt".
-                string[] cc = CC_FIELDS.Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
-                result.CCEmailFields.AddRange(cc);
+                result.CCEmailFields.AddRange(CC_FIELDS.Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries));
             }
 
             // Same rule as the CC list: no list is assigned when TO_FIELDS is null, empty or
@@ -72,8 +71,7 @@ namespace IxviVex.OneClickMerge
             if(!string.IsNullOrWhiteSpace(TO_FIELDS))
             {
                 result.ToEmailFields = new List<string>();
-                string[] to = TO_FIELDS.Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries);
-                result.ToEmailFields.AddRange(to);
+                result.ToEmailFields.AddRange(TO_FIELDS.Split(new char[] { ';' }, System.StringSplitOptions.RemoveEmptyEntries));
             }
 
             return result;
@@ -180,8 +178,7 @@ namespace IxviVex.OneClickMerge
             {
                 // Only the exception message is kept, and the opening bracket is never closed; the
                 // error goes to standard error and is not rethrown.
-                string message = string.Concat("Invalid file format for QUOTES4ACT file: ", filename, " [", ex.Message);
-                System.Console.Error.WriteLine(message);
+                System.Console.Error.WriteLine(string.Concat("Invalid file format for QUOTES4ACT file: ", filename, " [", ex.Message));
             }
 
             return null;

@@ -351,8 +351,7 @@ namespace IxviVex.OneClickMerge {
 
 
 
-			var tx = sb.ToString();
-			return tx;
+			return sb.ToString();
 		}
 		public string GetCCFields() {
 			if (CCEmailFieldDescriptors != null) {
@@ -372,8 +371,7 @@ namespace IxviVex.OneClickMerge {
 				// Every entry ends with a comma, so the trailing one is trimmed.
 				// "Contact.EMAIL,Manager.Contact.EMAIL," becomes
 				// "Contact.EMAIL,Manager.Contact.EMAIL".
-				var ccfields = ccEmailFieldNames.ToString().TrimEnd(',');
-				return ccfields;
+				return ccEmailFieldNames.ToString().TrimEnd(',');
 			}
 			return null;
 		}
@@ -388,8 +386,7 @@ namespace IxviVex.OneClickMerge {
 						emailFieldNames.AppendFormat("{0}.{1}.{2},", ((RelatedContactField)obj).Relationship, ((RelatedContactField)obj).FieldDescriptor.TableName, ((RelatedContactField)obj).FieldDescriptor.ColumnName);
 					}
 				}
-				var tofields = emailFieldNames.ToString().TrimEnd(',');
-				return tofields;
+				return emailFieldNames.ToString().TrimEnd(',');
 			}
 			return null;
 		}
@@ -412,11 +409,9 @@ namespace IxviVex.OneClickMerge {
 			} catch (Exception fe) {
 				// The failure is only written to standard error. The caller cannot tell a failed
 				// load from a missing file.
-				var err = "Failed to load " + filename + ": " + fe.Message;
-				Console.Error.WriteLine(err);
+				Console.Error.WriteLine("Failed to load " + filename + ": " + fe.Message);
 			}
-			var mps = new MergePreset();
-			return mps;
+			return new MergePreset();
 		}
 
 		/// <summary>
@@ -442,8 +437,7 @@ namespace IxviVex.OneClickMerge {
 					{
 						// Comparing with true treats null as false. If both targets are true, the
 						// document branch wins and the email settings are not written.
-						var toDocument = this.mergeToDocument == true;
-						if (toDocument)
+						if (this.mergeToDocument == true)
 						{
 							// Only the document-related settings are copied, so every other
 							// property is written in its default state.
@@ -468,8 +462,7 @@ namespace IxviVex.OneClickMerge {
 						}
 						else
 						{
-							var toEmail = this.mergeToEmail == true;
-							if (toEmail)
+							if (this.mergeToEmail == true)
 							{
 								// Only the email-related settings are copied. The list properties
 								// are shared references, not copies of the lists.
@@ -511,8 +504,7 @@ namespace IxviVex.OneClickMerge {
 			catch (Exception ex)
 			{
 				// A save failure is written to standard error and passed on to the caller.
-				string message = $"Failed to save mail merge settings to '{filename}'.\n\n{ex.Message}";
-				Console.Error.WriteLine(message);
+				Console.Error.WriteLine($"Failed to save mail merge settings to '{filename}'.\n\n{ex.Message}");
 				throw;
 			}
 		}
