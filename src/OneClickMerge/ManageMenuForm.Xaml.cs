@@ -43,8 +43,7 @@ namespace IxviVex.OneClickMerge
                 if (mmp != null)
                 {
                     // A path without an extension is a folder, which cannot be edited as a preset.
-                    var exists = Path.HasExtension(mmp.FullPath);
-                    if (!exists)
+                    if (!Path.HasExtension(mmp.FullPath))
                     {
 
                         MessageBox.Show("Please select a valid menu.",

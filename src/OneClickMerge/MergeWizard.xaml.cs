@@ -129,16 +129,14 @@ namespace IxviVex.OneClickMerge {
             ((MergeViewModel)this.DataContext).SendImmediately = false;
             // No file name is given and all settings are saved. If validation or the save fails,
             // the window stays open and no dialog result is set.
-            var saved = Save(null, true);
-            if (!saved) return;
+            if (!Save(null, true)) return;
             this.DialogResult = true;
             this.Close();
         }
 
         private void SendImmediatelyButton_Click(object sender, RoutedEventArgs e) {
             ((MergeViewModel)this.DataContext).SendImmediately = true;
-            var saved = Save(null, true);
-            if (!saved) return;
+            if (!Save(null, true)) return;
             DialogResult = true;
             this.Close();
 
@@ -147,8 +145,7 @@ namespace IxviVex.OneClickMerge {
         private void SaveButton_Click(object sender, RoutedEventArgs e) {
             // With no preset loaded there is no file to overwrite, so the Save As path asks for
             // one.
-            var unsaved = string.IsNullOrWhiteSpace(((MergeViewModel)this.DataContext).LoadedPreset);
-            if (unsaved) {
+            if (string.IsNullOrWhiteSpace(((MergeViewModel)this.DataContext).LoadedPreset)) {
                 SaveAsButton_Click(sender, e);
                 return;
             }
@@ -159,10 +156,8 @@ namespace IxviVex.OneClickMerge {
             var dialog = new SaveFileDialog();
             dialog.Filter = "OCM Files (ocm: files)" + "|" + MailMerge.menuFileExtenstion;
             dialog.InitialDirectory = ActLibrary.instance.templatepath;
-            var result = dialog.ShowDialog();
-            if (result != true) return;
-            bool saved = Save(dialog.FileName);
-            if (!saved) return;
+            if (dialog.ShowDialog() != true) return;
+            if (!Save(dialog.FileName)) return;
             MessageBox.Show("Settings Saved", "Settings Information", MessageBoxButton.OK, MessageBoxImage.Information);
             ((MergeViewModel)this.DataContext).LoadedPreset = dialog.FileName;
         }
@@ -212,8 +207,7 @@ namespace IxviVex.OneClickMerge {
 
         private void ClearButton_Click(object sender, RoutedEventArgs e) {
             // A fresh view model has no LoadedPreset, so the next Save goes through Save As.
-            var dc = new MergeViewModel(emailFields);
-            this.DataContext = dc;
+            this.DataContext = new MergeViewModel(emailFields);
         }
 
     }
