@@ -1389,8 +1389,6 @@ namespace IxviVex.OneClickMerge
 
         private void MergeHeaderFields(ref IxviVex.OpenXML.WordXML wordDoc, MergingRecords ocm)
         {
-            SimpleField simpleField;
-
             string recordType, fieldName;
             string replacementValue;
 
@@ -1402,12 +1400,8 @@ namespace IxviVex.OneClickMerge
                 IEnumerable<FieldCode> fieldCodes = header.RootElement.Descendants<FieldCode>();
                 IEnumerable<SimpleField> simpleFields;
 
-                FieldCode fieldCode;
-
-                foreach (FieldCode fc in fieldCodes.ToList())
+                foreach (FieldCode fieldCode in fieldCodes.ToList())  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
                 {
-                    fieldCode = fc;  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
-
                     Logging.Write("Field Codes: " + fieldCode.InnerText);
 
                     if (mm.ExtractActField(fieldCode.InnerText, out recordType, out fieldName)
@@ -1423,10 +1417,8 @@ namespace IxviVex.OneClickMerge
 
                 simpleFields = header.RootElement.Descendants<SimpleField>();
 
-                foreach (SimpleField sf in simpleFields.ToList())
+                foreach (SimpleField simpleField in simpleFields.ToList())
                 {
-                    simpleField = sf;
-
                     Logging.Write("Simple Fields: " + simpleField.InnerText);
 
                     if (mm.ExtractActField(simpleField.Instruction, out recordType, out fieldName)
@@ -1444,8 +1436,6 @@ namespace IxviVex.OneClickMerge
 
         private void MergeDocumentFields(ref IxviVex.OpenXML.WordXML wordDoc, MergingRecords ocm)
         {
-            SimpleField simpleField;
-
             string recordType, fieldName;
             string replacementValue;
             int count;
@@ -1492,10 +1482,8 @@ namespace IxviVex.OneClickMerge
 
             simpleFields = wordDoc.GetDocumentSimpleFields();
 
-            foreach (SimpleField sf in simpleFields.ToList())
+            foreach (SimpleField simpleField in simpleFields.ToList())
             {
-                simpleField = sf;
-
                 Logging.Write("Simple Fields: " + simpleField.InnerText);
 
                 if (mm.ExtractActField(simpleField.Instruction, out recordType, out fieldName)
@@ -1512,8 +1500,6 @@ namespace IxviVex.OneClickMerge
 
         private void MergeFooterFields(ref IxviVex.OpenXML.WordXML wordDoc, MergingRecords ocm)
         {
-            SimpleField simpleField;
-
             string recordType, fieldName;
             string replacementValue;
 
@@ -1525,12 +1511,8 @@ namespace IxviVex.OneClickMerge
                 IEnumerable<FieldCode> fieldCodes = footer.RootElement.Descendants<FieldCode>();
                 IEnumerable<SimpleField> simpleFields;
 
-                FieldCode fieldCode;
-
-                foreach (FieldCode fc in fieldCodes.ToList())
+                foreach (FieldCode fieldCode in fieldCodes.ToList())  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
                 {
-                    fieldCode = fc;  //the underlying docX equiv of the placeholder 'Act.Contact.FirstName'
-
                     Logging.Write("Documents Fields: " + fieldCode.InnerText);
 
                     if (mm.ExtractActField(fieldCode.InnerText, out recordType, out fieldName)
@@ -1546,10 +1528,8 @@ namespace IxviVex.OneClickMerge
 
                 simpleFields = footer.RootElement.Descendants<SimpleField>();
 
-                foreach (SimpleField sf in simpleFields.ToList())
+                foreach (SimpleField simpleField in simpleFields.ToList())
                 {
-                    simpleField = sf;
-
                     Logging.Write("Simple Fields: " + simpleField.InnerText);
 
                     if (mm.ExtractActField(simpleField.Instruction, out recordType, out fieldName)
