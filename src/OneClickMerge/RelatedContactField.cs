@@ -1,6 +1,5 @@
 using Act.Framework.MutableEntities;
 using System;
-using System.Diagnostics;
 
 namespace IxviVex.OneClickMerge
 {
@@ -11,53 +10,11 @@ namespace IxviVex.OneClickMerge
     /// </summary>
     public class RelatedContactField
     {
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string label;
+        public string Label { get; set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string relationship;
+        public string Relationship { get; set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private MutableEntityFieldDescriptor fieldDescriptor;
-
-        public string Label
-        {
-            get
-            {
-                return this.label;
-            }
-
-            set
-            {
-                this.label = value;
-            }
-        }
-
-        public string Relationship
-        {
-            get
-            {
-                return this.relationship;
-            }
-
-            set
-            {
-                this.relationship = value;
-            }
-        }
-
-        public MutableEntityFieldDescriptor FieldDescriptor
-        {
-            get
-            {
-                return this.fieldDescriptor;
-            }
-
-            set
-            {
-                this.fieldDescriptor = value;
-            }
-        }
+        public MutableEntityFieldDescriptor FieldDescriptor { get; set; }
 
         public override string ToString()
         {
