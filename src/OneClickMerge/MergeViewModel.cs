@@ -133,9 +133,7 @@ namespace IxviVex.OneClickMerge
             {
                 // String comparison here is by value, so assigning an equal string raises nothing.
                 // Changing between null and empty does count as a change.
-                var changed = emailSubject != value;
-
-                if (!changed) return;
+                if (emailSubject == value) return;
 
                 emailSubject = value;
                 NotifyPropertyChanged("EmailSubject");
@@ -148,9 +146,7 @@ namespace IxviVex.OneClickMerge
             get { return emailTemplate; }
             set
             {
-                var changed = emailTemplate != value;
-
-                if (!changed) return;
+                if (emailTemplate == value) return;
 
                 emailTemplate = value;
                 NotifyPropertyChanged("EmailTemplate");
@@ -163,9 +159,7 @@ namespace IxviVex.OneClickMerge
             get { return attachmentTemplate; }
             set
             {
-                var changed = attachmentTemplate != value;
-
-                if (!changed) return;
+                if (attachmentTemplate == value) return;
 
                 attachmentTemplate = value;
                 NotifyPropertyChanged("AttachmentTemplate");
@@ -178,9 +172,7 @@ namespace IxviVex.OneClickMerge
             get { return loadedPreset; }
             set
             {
-                var changed = loadedPreset != value;
-
-                if (!changed) return;
+                if (loadedPreset == value) return;
 
                 loadedPreset = value;
                 NotifyPropertyChanged("LoadedPreset");
@@ -194,9 +186,7 @@ namespace IxviVex.OneClickMerge
             get { return bcc; }
             set
             {
-                var changed = bcc != value;
-
-                if (!changed) return;
+                if (bcc == value) return;
 
                 bcc = value;
                 NotifyPropertyChanged("Bcc");
@@ -265,9 +255,7 @@ namespace IxviVex.OneClickMerge
             get { return documentTemplate; }
             set
             {
-                var changed = documentTemplate != value;
-
-                if (!changed) return;
+                if (documentTemplate == value) return;
 
                 documentTemplate = value;
                 NotifyPropertyChanged("DocumentTemplate");
@@ -283,9 +271,7 @@ namespace IxviVex.OneClickMerge
             get { return taxType; }
             set
             {
-                var changed = taxType != value;
-
-                if (!changed) return;
+                if (taxType == value) return;
 
                 taxType = value;
                 NotifyPropertyChanged("TaxType");
@@ -315,9 +301,7 @@ namespace IxviVex.OneClickMerge
             get { return saveAsFilenameTemplate; }
             set
             {
-                var changed = saveAsFilenameTemplate != value;
-
-                if (!changed) return;
+                if (saveAsFilenameTemplate == value) return;
 
                 saveAsFilenameTemplate = value;
                 NotifyPropertyChanged("SaveAsFilenameTemplate");
