@@ -453,17 +453,15 @@ namespace IxviVex
         {
             decimal result;
 
-            bool flag;
             object value;
             if (_FieldDescriptor != null && _OppProduct != null)
             {
                 value = this.getProductField(_OppProduct, _FieldDescriptor);
-                flag = value != null;
-                if (flag && _FieldDescriptor.ACTFieldType == FieldDataType.Decimal && value is decimal)
+                if (value != null && _FieldDescriptor.ACTFieldType == FieldDataType.Decimal && value is decimal)
                 {
                     result = (decimal)value;
                 }
-                else if (flag && _FieldDescriptor.ACTFieldType == FieldDataType.Currency && value is decimal)
+                else if (value != null && _FieldDescriptor.ACTFieldType == FieldDataType.Currency && value is decimal)
                 {
                     result = Convert.ToDecimal(value);
                 }
@@ -483,9 +481,8 @@ namespace IxviVex
             if (_FieldDescriptor != null && _OppProduct != null)
             {
                 object value = _FieldDescriptor.GetValue(_OppProduct);
-                var flag = value != null;
-                if (flag && _FieldDescriptor.ACTFieldType == FieldDataType.Decimal && value is decimal) result = (decimal)value;
-                else if (flag && _FieldDescriptor.ACTFieldType == FieldDataType.Currency && value is decimal) result = Convert.ToDecimal(value);
+                if (value != null && _FieldDescriptor.ACTFieldType == FieldDataType.Decimal && value is decimal) result = (decimal)value;
+                else if (value != null && _FieldDescriptor.ACTFieldType == FieldDataType.Currency && value is decimal) result = Convert.ToDecimal(value);
                 else if (value == DBNull.Value) result = Decimal.Zero;
                 else if (value != null) result = (decimal)value;
                 else result = decimal.Zero;
@@ -503,20 +500,18 @@ namespace IxviVex
         /// </summary>
         public bool getProductField_Bool(OpportunityProduct _OppProduct, String _FieldName)
         {
-            bool flag;
+            bool retVal;
             if (!String.IsNullOrEmpty(_FieldName))
             {
                 CustomEntityFieldDescriptor fd = getProductFieldDescriptor(_FieldName);
                 var value = fd == null || _OppProduct == null ? null : fd.GetValue(_OppProduct);
 
-                var flag2 = value != null;
-
-                if (!flag2) flag = false;
-                else if (fd.ACTFieldType == FieldDataType.YesNo && value is bool) flag = (bool)value;
-                else flag = Boolean.TryParse(value.ToString(), out bool result) && result;
+                if (value == null) retVal = false;
+                else if (fd.ACTFieldType == FieldDataType.YesNo && value is bool) retVal = (bool)value;
+                else retVal = Boolean.TryParse(value.ToString(), out bool result) && result;
             }
-            else flag = false;
-            return flag;
+            else retVal = false;
+            return retVal;
         }
 
         public bool getProductField_Bool(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor)
@@ -525,8 +520,7 @@ namespace IxviVex
             if (_FieldDescriptor != null && _OppProduct != null)
             {
                 object value = _FieldDescriptor.GetValue(_OppProduct);
-                bool flag = value != null;
-                if (!flag) result = false;
+                if (value == null) result = false;
                 else if (_FieldDescriptor.ACTFieldType == FieldDataType.YesNo && value is bool) result = (bool)value;
                 else result = Boolean.TryParse(value.ToString(), out bool result2) && result2;
             }
@@ -613,9 +607,7 @@ namespace IxviVex
         {
             try
             {
-                bool flag = _FieldDescriptor != null;
-
-                if (flag)
+                if (_FieldDescriptor != null)
                 {
                     if (_FieldValue != null)
                     {
@@ -700,9 +692,7 @@ namespace IxviVex
                     return;
                 }
 
-                var flag2 = typeof(Int32) == _FieldValue.GetType();
-
-                if (flag2)
+                if (typeof(Int32) == _FieldValue.GetType())
                 {
                     // An int equal to int.MinValue or int.MaxValue is written as an empty value
                     // instead of the number, so neither extreme can ever be stored in a Number
@@ -831,8 +821,7 @@ namespace IxviVex
             printerOption.Price = _Price;
             printerOption.Quantity = _Quantity;
             printerOption.Discount = _Discount;
-            var flag = opportunity != null;
-            if (flag)
+            if (opportunity != null)
             {
                 printerOption.SetOpportunities(actfwk.Opportunities.GetOpportunityAsOpportunityList(opportunity));
                 printerOption.Update();
@@ -1054,19 +1043,17 @@ namespace IxviVex
         /// </summary>
         public string StatusNumberToString(int statusNumber)
         {
-            int number2 = statusNumber;
             string result;
-            switch (number2)
+            switch (statusNumber)
             {
                 case 0:
                 case 1:
                 case 2:
                 case 3:
                     {
-                        int num = number2;
-                        if (num != 0)
+                        if (statusNumber != 0)
                         {
-                            switch (num)
+                            switch (statusNumber)
                             {
                                 case 2:
                                     result = "Dead";
@@ -1134,9 +1121,7 @@ namespace IxviVex
 
         public OpportunityList getOpportunitiesByField(MutableEntityFieldDescriptor _SearchField, object _SearchValue)
         {
-            bool bFound = _SearchField != null;
-
-            if (bFound)
+            if (_SearchField != null)
             {
 
                 // Matches only on equality, and results come back sorted by creation date.
@@ -1179,12 +1164,9 @@ namespace IxviVex
             // When several contacts are linked, the first one by contact-name order is returned.
             contacts = _Opportunity.GetContacts(ac.Contacts.SortBy_ContactName);
 
-            bool flag = contacts != null;
-            if (flag)
+            if (contacts != null)
             {
-                bool flag2 = contacts.Count > 0;
-
-                if (flag2)
+                if (contacts.Count > 0)
                 {
                     result = contacts[0];
                     return result;
@@ -1200,12 +1182,10 @@ namespace IxviVex
         {
             // When several companies are linked, the first one by company-name order is returned.
             CompanyList companies = _Opportunity.GetCompanies(ac.Companies.SortBy_CompanyName);
-            bool flag = companies != null;
             Company result;
-            if (flag)
+            if (companies != null)
             {
-                bool flag2 = companies.Count > 0;
-                if (flag2)
+                if (companies.Count > 0)
                 {
                     result = companies[0];
                     return result;
