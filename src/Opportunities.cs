@@ -208,10 +208,10 @@ namespace IxviVex
                 }
                 else if (value != null && (value.GetType() == typeof(string)))
                 {
-                    DateTime maxdate;
-                    if (DateTime.TryParse(value.ToString(), out maxdate))
+                    DateTime parsedDate;
+                    if (DateTime.TryParse(value.ToString(), out parsedDate))
                     {
-                        result = maxdate;
+                        result = parsedDate;
                     }
                     else
                     {
@@ -444,9 +444,9 @@ namespace IxviVex
         public decimal getProductField_Decimal(OpportunityProduct _OppProduct, String _FieldName, decimal _DefaultValue)
         {
             CustomEntityFieldDescriptor fieldDescriptor = this.getProductFieldDescriptor(_FieldName);
-            decimal? decimal2 = this.getProductField_Decimal(_OppProduct, fieldDescriptor, _DefaultValue);
+            decimal? fieldValue = this.getProductField_Decimal(_OppProduct, fieldDescriptor, _DefaultValue);
 
-            return decimal2 == null ? _DefaultValue : decimal2.Value;
+            return fieldValue == null ? _DefaultValue : fieldValue.Value;
         }
 
         public decimal getProductField_Decimal(OpportunityProduct _OppProduct, CustomEntityFieldDescriptor _FieldDescriptor, decimal _DefaultValue)
@@ -643,12 +643,12 @@ namespace IxviVex
                 return;
             }
 
-            string property2 = _FieldValue.ToString();
+            string stringValue = _FieldValue.ToString();
             // The display name is checked before the field type, so this field always sets the
             // record manager and never stores its text; an unknown user name changes nothing.
             if (_FieldDescriptor.DisplayName == "Responsible Salesperson")
             {
-                User user = ac.Users.getUser(null, property2, false);
+                User user = ac.Users.getUser(null, stringValue, false);
                 if (user != null)
                 {
                     _Product.SetRecordManager(user);
@@ -657,11 +657,11 @@ namespace IxviVex
             }
             else if (_FieldDescriptor.ACTFieldType == FieldDataType.YesNo)
             {
-                if (bool.TryParse(property2, out bool result))
+                if (bool.TryParse(stringValue, out bool result))
                 {
                     _FieldDescriptor.SetValue(_Product, result);
                 }
-                else if (property2.ToLower() == "-1")
+                else if (stringValue.ToLower() == "-1")
                 {
                     _FieldDescriptor.SetValue(_Product, true);
                 }
@@ -675,18 +675,18 @@ namespace IxviVex
                 // The cast assumes every text field carries a StringSizeAttribute; values longer
                 // than its Size are cut to the first Size characters without notice.
                 var s = (StringSizeAttribute)_FieldDescriptor.Attributes[typeof(StringSizeAttribute)];
-                if (s.Size < property2.Length)
+                if (s.Size < stringValue.Length)
                 {
-                    _FieldDescriptor.SetValue(_Product, property2.Substring(0, s.Size));
+                    _FieldDescriptor.SetValue(_Product, stringValue.Substring(0, s.Size));
                 }
                 else
                 {
-                    _FieldDescriptor.SetValue(_Product, property2);
+                    _FieldDescriptor.SetValue(_Product, stringValue);
                 }
             }
             else if (_FieldDescriptor.ACTFieldType == FieldDataType.Number)
             {
-                if (property2 == "")
+                if (stringValue == "")
                 {
                     _FieldDescriptor.SetValue(_Product, "");
                     return;
@@ -711,12 +711,12 @@ namespace IxviVex
                 {
                     // Non-int input is parsed as a decimal after trailing "%" signs are trimmed,
                     // then truncated toward zero by the int cast, so "7.9%" is stored as 7.
-                    _FieldDescriptor.SetValue(_Product, (int)Convert.ToDecimal(property2.TrimEnd('%')));
+                    _FieldDescriptor.SetValue(_Product, (int)Convert.ToDecimal(stringValue.TrimEnd('%')));
                 }
             }
             else if (_FieldDescriptor.ACTFieldType == FieldDataType.Currency || _FieldDescriptor.ACTFieldType == FieldDataType.Decimal)
             {
-                if (property2 == "")
+                if (stringValue == "")
                 {
                     _FieldDescriptor.SetValue(_Product, "");
                     return;
@@ -733,7 +733,7 @@ namespace IxviVex
                 else
                 {
                     // "%" signs are removed, so "12.50%" is stored as 12.50.
-                    var value = property2.Replace("%", "").TrimEnd('%');
+                    var value = stringValue.Replace("%", "").TrimEnd('%');
                     _FieldDescriptor.SetValue(_Product, Convert.ToDecimal(value));
                 }
             }
@@ -763,7 +763,7 @@ namespace IxviVex
                     }
                     else
                     {
-                        DateTime? dateValue = ac.parseDate(property2);
+                        DateTime? dateValue = ac.parseDate(stringValue);
                         if (dateValue.HasValue)
                         {
                             _FieldDescriptor.SetValue(_Product, dateValue.Value);
@@ -787,12 +787,12 @@ namespace IxviVex
                 // "Table.Column", so the number is formatted for the country of the product's
                 // entity.
                 PhoneNumberFieldDescriptor phoneNumberFieldDescriptor = actfwk.PhoneManager.GetPhoneNumberFieldDescriptor(_FieldDescriptor.TableName + "." + _FieldDescriptor.ColumnName);
-                phoneNumberFieldDescriptor.SetValue(_Product, ac.formatPhone(property2, actfwk.PhoneManager.CountryNameFromEntity(_Product), false));
+                phoneNumberFieldDescriptor.SetValue(_Product, ac.formatPhone(stringValue, actfwk.PhoneManager.CountryNameFromEntity(_Product), false));
             }
             #endregion
             else
             {
-                _FieldDescriptor.SetValue(_Product, property2);
+                _FieldDescriptor.SetValue(_Product, stringValue);
             }
         }
 
@@ -814,19 +814,19 @@ namespace IxviVex
         /// </summary>
         public OpportunityProduct new_OpportunityProduct(String _Name, string _ItemNumber, decimal _Cost, decimal _Price, decimal _Quantity, decimal _Discount, Opportunity opportunity = null)
         {
-            OpportunityProduct printerOption = actfwk.Products.OpportunityProductManager.CreateCustomEntity();
-            printerOption.Name = _Name;
-            printerOption.ItemNumber = _ItemNumber;
-            printerOption.Cost = _Cost;
-            printerOption.Price = _Price;
-            printerOption.Quantity = _Quantity;
-            printerOption.Discount = _Discount;
+            OpportunityProduct product = actfwk.Products.OpportunityProductManager.CreateCustomEntity();
+            product.Name = _Name;
+            product.ItemNumber = _ItemNumber;
+            product.Cost = _Cost;
+            product.Price = _Price;
+            product.Quantity = _Quantity;
+            product.Discount = _Discount;
             if (opportunity != null)
             {
-                printerOption.SetOpportunities(actfwk.Opportunities.GetOpportunityAsOpportunityList(opportunity));
-                printerOption.Update();
+                product.SetOpportunities(actfwk.Opportunities.GetOpportunityAsOpportunityList(opportunity));
+                product.Update();
             }
-            return printerOption;
+            return product;
         }
         #endregion
         #region Func - add_OpportunityProduct
@@ -979,10 +979,10 @@ namespace IxviVex
             }
             else if (userValue != null && userValue.GetType() == typeof(string))
             {
-                DateTime maxdate;
-                if (DateTime.TryParse(userValue.ToString(), out maxdate))
+                DateTime parsedDate;
+                if (DateTime.TryParse(userValue.ToString(), out parsedDate))
                 {
-                    result = maxdate;
+                    result = parsedDate;
                 }
                 else
                 {
@@ -1252,12 +1252,11 @@ namespace IxviVex
             Stage[] stages = process.Stages;
             for (int i = 0; i < stages.Length; i++)
             {
-                Stage i2 = stages[i];
+                Stage stage = stages[i];
                 // Stage names are compared exactly, without trimming, unlike process names.
-                bool result = i2.Name == stageName;
-                if (result)
+                if (stage.Name == stageName)
                 {
-                    return i2;
+                    return stage;
                 }
             }
             throw new Exception($"Canjt get a stage by name: {process.Name} {stageName}");
@@ -1273,11 +1272,10 @@ namespace IxviVex
             Stage[] stages = process.Stages;
             for (int i = 0; i < stages.Length; i++)
             {
-                Stage i2 = stages[i];
-                bool result = i2.Number == stageNumber;
-                if (result)
+                Stage stage = stages[i];
+                if (stage.Number == stageNumber)
                 {
-                    return i2;
+                    return stage;
                 }
             }
             throw new Exception($"Can't find stage Name: {process.Name} {stageNumber}");
