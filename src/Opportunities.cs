@@ -806,7 +806,7 @@ namespace IxviVex
         public OpportunityProduct new_OpportunityProduct(String _Name, decimal _Cost, decimal _Price, decimal _Quantity, Opportunity opportunity = null)
         {
             // Passes an empty item number and a zero discount.
-            return this.new_OpportunityProduct(_Name, "", _Cost, _Price, _Quantity, (decimal)0, opportunity);
+            return this.new_OpportunityProduct(_Name, "", _Cost, _Price, _Quantity, 0, opportunity);
         }
         /// <summary>
         /// Creates the product and, when an opportunity is given, links it and saves it. Without an
@@ -848,7 +848,7 @@ namespace IxviVex
             {
                 try
                 {
-                    result = this.add_OpportunityProduct(_Opp, _Name, _ItemNumber, _Cost, _Price, _Quantity, (decimal)0);
+                    result = this.add_OpportunityProduct(_Opp, _Name, _ItemNumber, _Cost, _Price, _Quantity, 0);
                     break;
                 }
                 catch (Exception ex)
