@@ -207,7 +207,7 @@ namespace IxviVex
                     // Daylight saving is judged at the activity's start time, so an activity on
                     // the other side of a DST change gets the other zone name.
                     isDSTThis = myTimezone.IsDaylightSavingTime(activity.OccurTime);
-                    returnValue = isDSTThis ? (string)myTimezone.DaylightName : (string)myTimezone.StandardName;
+                    returnValue = isDSTThis ? myTimezone.DaylightName : myTimezone.StandardName;
                     break;
 
                 case "Timezone Abbreviation":
@@ -215,7 +215,7 @@ namespace IxviVex
                     isDSTThis = myTimezone.IsDaylightSavingTime(activity.OccurTime);
                     // Abbreviation is the initials of the chosen zone name, as produced by
                     // Converters.ToInitials.
-                    returnValue = isDSTThis ? Converters.ToInitials((string)myTimezone.DaylightName) : Converters.ToInitials((string)myTimezone.StandardName);
+                    returnValue = isDSTThis ? Converters.ToInitials(myTimezone.DaylightName) : Converters.ToInitials(myTimezone.StandardName);
                     break;
 
                 case "Is Daylight Savings Time":
@@ -893,7 +893,7 @@ namespace IxviVex
             ActivityAccessor _AccessorUser;
 
             // Deletes on behalf of the current user acting as delegation grantor.
-            _AccessorUser = (ActivityAccessor)actfwk.CalendarDelegates.UserAsDelegationGrantor();
+            _AccessorUser = actfwk.CalendarDelegates.UserAsDelegationGrantor();
 
             // Cleared activities are left in place. Only open ones are deleted.
             if (!ACTIVITY.IsCleared)
