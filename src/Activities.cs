@@ -339,7 +339,6 @@ namespace IxviVex
         public string GetContactNames(IActivity activity)
         {
             StringBuilder sb;
-            string contactName = string.Empty;
 
             sb = new StringBuilder();
 
@@ -348,9 +347,7 @@ namespace IxviVex
             {
                 // The separator goes only between names. Two contacts give "Ann Lee / Bob Ray",
                 // and none gives an empty string.
-                bool b = (sb.Length > 0);
-
-                if (b)
+                if (sb.Length > 0)
                 {
                     sb.Append(" / ");
                 }
@@ -358,9 +355,7 @@ namespace IxviVex
                 sb.Append(ac.FirstName + " " + ac.LastName);
             }
 
-            contactName = sb.ToString();
-
-            return contactName;
+            return sb.ToString();
         }
 
         public ActivityTemplate schedule_Meeting(Contact _C, DateTime _StartDateTime, int _DurationMinutes, string _Regarding, string _Details, User _ScheduleFor)
