@@ -477,18 +477,18 @@ namespace IxviVex
             else
             {
                 // The end time comes straight from _EndDateTime rather than from a duration.
-                ActivityTemplate Activity2 = this.actfwk.Activities.CreateActivity(_Type, _StartDateTime, _EndDateTime, _ScheduleFor.ID);
+                ActivityTemplate newActivity = this.actfwk.Activities.CreateActivity(_Type, _StartDateTime, _EndDateTime, _ScheduleFor.ID);
 
-                Activity2.ActivityContacts.Add(_C);
-                Activity2.Regarding = _Regarding;
-                Activity2.Details = _Details;
+                newActivity.ActivityContacts.Add(_C);
+                newActivity.Regarding = _Regarding;
+                newActivity.Details = _Details;
 
-                Activity2.IsTimeless = _isTimeless;
-                Activity2.IsAlarmed = _hasAlarm;
+                newActivity.IsTimeless = _isTimeless;
+                newActivity.IsAlarmed = _hasAlarm;
 
-                if (_hasAlarm) Activity2.LeadMinutes = _AlarmLeadMinutes;
+                if (_hasAlarm) newActivity.LeadMinutes = _AlarmLeadMinutes;
 
-                returnValue = Activity2;
+                returnValue = newActivity;
             }
 
             return returnValue;
