@@ -242,7 +242,7 @@ namespace IxviVex
 		{
 			// The phone descriptor is found by the "Table.Column" name built from the field
 			// descriptor.
-			return (PhoneNumberFieldDescriptor)actfwk.PhoneManager.GetPhoneNumberFieldDescriptor(string.Format("{0}.{1}", fd.TableName, fd.ColumnName));
+			return actfwk.PhoneManager.GetPhoneNumberFieldDescriptor(string.Format("{0}.{1}", fd.TableName, fd.ColumnName));
 		}
 
 		/// <summary>
@@ -940,7 +940,6 @@ namespace IxviVex
 		public string getField_String(MutableEntity entity, MutableEntityFieldDescriptor fd, bool returnListDescription)
 		{
             string s;
-            string returnVal;
             bool hasDropDown;
 			PickList pickList;
 			bool foundPickListEntry;
@@ -961,9 +960,7 @@ namespace IxviVex
                 }
             }
 
-            returnVal = s;
-
-            return returnVal;
+            return s;
 		}
 
 		public string getField_String_ToUpper(MutableEntity entity, string fieldName)
@@ -1177,10 +1174,8 @@ namespace IxviVex
                 countryName = getField_String(entity, (string.Concat(addressFieldPrefix, "COUNTRY")));
 
                 bool hasContents;
-                bool wantsCountryNames;
-                wantsCountryNames = includeCountry;
                 hasContents = !string.IsNullOrWhiteSpace(countryName) || includeBlankValues;
-                if (hasContents && wantsCountryNames)
+                if (hasContents && includeCountry)
                 {
                     addressBuilder.Append(countryName);
                     addressBuilder.Append(lineSeparator);
@@ -1481,11 +1476,10 @@ namespace IxviVex
 		{
 			string fieldAlias = fieldName;
 			FieldDescriptor fd = this.newFieldDescriptor(fieldName: fieldName, fieldAlias: fieldAlias, fieldType: fieldType, allowBlank: allowBlank, isPrimaryField: isPrimaryField, generateHistory: generateHistory);
-			FieldDataType fdType = fieldType;
 
 			// Only text types get a length, default, mask and pick list. Any other type is saved
 			// with none of these.
-			switch (fdType)
+			switch (fieldType)
 			{
 				case FieldDataType.Character:
 				case FieldDataType.InitialCaps:
@@ -1621,11 +1615,9 @@ namespace IxviVex
 												generateHistory: generateHistory
 			);
 
-			FieldDataType fdType = fieldType;
-
 			// Only Number fields get precision, default and pick list. Currency and other types
 			// are saved bare, so the currency default value is dropped.
-			switch (fdType)
+			switch (fieldType)
 			{
 				case FieldDataType.Number:
 					{
