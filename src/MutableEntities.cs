@@ -1786,7 +1786,7 @@ namespace IxviVex
 
 		/// <summary>
 		/// Only null values count as missing; empty text passes. The return value is true when no
-		/// fields are missing, despite the variable's name.
+		/// fields are missing.
 		/// </summary>
 		public bool check_AllPrimaryFieldsHaveValues(MutableEntity entity, out List<string> emptyFields)
 		{
@@ -1794,7 +1794,7 @@ namespace IxviVex
 
 			object primaryFieldValue;
 			MutableEntityFieldDescriptor PrimaryFD; 
-			bool hasMissingFields;
+			bool allHaveValues;
 
 			emptyFields = new List<string>();
 
@@ -1808,10 +1808,10 @@ namespace IxviVex
 					emptyFields.Add(PrimaryFD.DisplayName);
 			}
 
-			hasMissingFields = emptyFields.Count == 0;
+			allHaveValues = emptyFields.Count == 0;
 
 
-			return hasMissingFields;
+			return allHaveValues;
 		}
 
 		/// <summary>
@@ -1822,7 +1822,7 @@ namespace IxviVex
 		{
 			List<Guid> ids;
 			IEnumerator listEnumerator;
-			MutableEntity items;
+			MutableEntity entity;
 			ContactList retVal;
 
 			ids = new List<System.Guid>();
@@ -1831,8 +1831,8 @@ namespace IxviVex
 			{
 				while (listEnumerator.MoveNext())
 				{
-					items = (MutableEntity) listEnumerator.Current;
-					ids.Add(items.ID);
+					entity = (MutableEntity) listEnumerator.Current;
+					ids.Add(entity.ID);
 				}
 			}
 			finally
@@ -1880,23 +1880,23 @@ namespace IxviVex
         public GroupList ConvertToGroupList(MutableEntityList meList)
         {
             List<Guid> ids;
-            IEnumerator items;
-            MutableEntity groups;
+            IEnumerator listEnumerator;
+            MutableEntity entity;
             GroupList retVal;
 
             ids = new List<Guid>();
-            items =  ((IEnumerable)meList).GetEnumerator();
+            listEnumerator =  ((IEnumerable)meList).GetEnumerator();
 			try
             {
-                while (items.MoveNext())
+                while (listEnumerator.MoveNext())
                 {
-                    groups = (MutableEntity) items.Current;
-                    ids.Add(groups.ID);
+                    entity = (MutableEntity) listEnumerator.Current;
+                    ids.Add(entity.ID);
                 }
             }
             finally
             {
-                IDisposable disposable = items as IDisposable;
+                IDisposable disposable = listEnumerator as IDisposable;
 				disposable?.Dispose();
             }
             retVal = actfwk.Groups.GetGroupsByID(null, ids.ToArray());
@@ -1908,7 +1908,7 @@ namespace IxviVex
         {
             List<Guid> ids;
             IEnumerator listEnumerator;
-            MutableEntity items;
+            MutableEntity entity;
             OpportunityList retVal;
             
 			ids = new List<Guid>();
@@ -1918,8 +1918,8 @@ namespace IxviVex
 			{
 				while (listEnumerator.MoveNext())
 				{
-					items = (MutableEntity) listEnumerator.Current;
-					ids.Add(items.ID);
+					entity = (MutableEntity) listEnumerator.Current;
+					ids.Add(entity.ID);
 				}
 			}
 			finally
