@@ -233,8 +233,7 @@ namespace IxviVex
             // filename is not created.
             string path                         = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
 
-            bool pathExists                     = !System.IO.Directory.Exists(path);
-            if ( pathExists)
+            if ( !System.IO.Directory.Exists(path) )
             {
                 System.IO.Directory.CreateDirectory(path);
             }
@@ -615,15 +614,12 @@ namespace IxviVex
             }
 
             // An end date earlier than the start date gives 0 here, never a negative number.
-            double remainingMonths      = ( returnValue + (remainingDays / System.DateTime.DaysInMonth(endDateTime.Year, endDateTime.Month)) );
-            return ( remainingMonths );
+            return ( returnValue + (remainingDays / System.DateTime.DaysInMonth(endDateTime.Year, endDateTime.Month)) );
         }
 
         public bool isWeekend(System.DateTime _date)
         {
-            bool weekend                        = (_date.DayOfWeek == DayOfWeek.Sunday);
-
-            return ( weekend || (_date.DayOfWeek == DayOfWeek.Saturday));
+            return ( (_date.DayOfWeek == DayOfWeek.Sunday) || (_date.DayOfWeek == DayOfWeek.Saturday));
         }
 
         public bool isWorkDay(System.DateTime _date)
@@ -655,8 +651,7 @@ namespace IxviVex
         public static string Plural(int count, string singleSuffix = "", string puralSuffix = "s")
         {
             // With the defaults, a count of 1 gives "" and any other count, 0 included, gives "s".
-            string esc                      = count == 1 ? singleSuffix : puralSuffix;
-            return ( esc );
+            return ( count == 1 ? singleSuffix : puralSuffix );
         }
 
         #endregion
@@ -1365,10 +1360,9 @@ namespace IxviVex
         public string FormatHTMLDetails(string plainText)
         {
             // Blank or whitespace-only text gives an empty string, not an empty div.
-            bool        fullyParsed         = (System.String.IsNullOrWhiteSpace(plainText));
             string      formattedText       = "";
 
-            if ( !fullyParsed )
+            if ( !System.String.IsNullOrWhiteSpace(plainText) )
             {
                 // Splitting on both '\r' and '\n' while removing empty entries means a CRLF pair
                 // does not create a blank line, but intended blank lines are dropped too.
