@@ -415,18 +415,18 @@ namespace IxviVex
 
         public Act.Framework.Phones.PhoneNumber formatPhoneNumber(string rawNumber, string countryCodeString, bool removeCountryCode)
         {
-            Act.Framework.Phones.PhoneManager                   pm                      = ((Act.Framework.ActFramework)actfwk).PhoneManager;
+            Act.Framework.Phones.PhoneManager                   pm                      = actfwk.PhoneManager;
             Act.Framework.Phones.Mask                           phoneMask;
             string                                              strippedNumber;
 
             int                                                 countryCode;
 
             // Set up phone Manager & strip details
-            pm                                  = ((Act.Framework.ActFramework)actfwk).PhoneManager;
+            pm                                  = actfwk.PhoneManager;
             // A blank code defaults to 61. The text must fit in a 16-bit integer or Convert
             // throws.
             countryCode                         = (String.IsNullOrWhiteSpace(countryCodeString)) ? 61 : System.Convert.ToInt16(countryCodeString);
-            phoneMask                           = ((Act.Framework.ActFramework)actfwk).PhoneManager.GetDefaultMask(pm.GetCountryFromCountryCode((int)countryCode), true);
+            phoneMask                           = actfwk.PhoneManager.GetDefaultMask(pm.GetCountryFromCountryCode(countryCode), true);
             strippedNumber                      = rawNumber.TrimStart(' ');
 
             if ( removeCountryCode && strippedNumber.StartsWith(countryCode.ToString()) )
@@ -1437,7 +1437,7 @@ namespace IxviVex
 
             // One delegate list is fetched and shared by every user in the loop, so changes made
             // for one user are still in the array when the next user is processed.
-            currentCalendarDelegates                = (Act.Framework.CalendarDelegates.UserCalendarDelegate[])actfwk.CalendarDelegates.UserDelegateList();
+            currentCalendarDelegates                = actfwk.CalendarDelegates.UserDelegateList();
 
             for (var i = 0; i < USERS.Length; i++)
             {
