@@ -343,9 +343,8 @@ namespace IxviVex
         public static string Format_Phone(string PHONE)
         {
             System.Text.StringBuilder               digits                      = new System.Text.StringBuilder();
-            bool                                    processPhone                = !string.IsNullOrEmpty(PHONE);
 
-            if ( !processPhone )
+            if ( string.IsNullOrEmpty(PHONE) )
             {
                 return System.String.Empty;
             }
@@ -355,9 +354,8 @@ namespace IxviVex
             for (int i = 0; i < acceptedPhone.Length; i++)
             {
                 Char                     thisChar                = acceptedPhone[i];
-                Boolean                  validDigit              = Char.IsDigit(thisChar);
 
-                if(validDigit)
+                if ( Char.IsDigit(thisChar) )
                 {
                     digits.Append(thisChar);
                 }
