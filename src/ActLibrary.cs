@@ -1234,20 +1234,20 @@ namespace IxviVex
             // The local part and the domain must each start with a letter or digit and end with
             // one, and the top-level part is letters and dots ending with a letter.
             string                      emailAddressPattern     = @"^[a-zA-Z0-9]([\w\.-]*[a-zA-Z0-9])?@[a-zA-Z0-9][\w\.-]*[a-zA-Z0-9]\.[a-zA-Z][a-zA-Z\.]*[a-zA-Z]$";
-            bool                        validMatch              = false;
+            bool                        invalidAddress          = false;
 
             // Check the pattern
             if ( _EmailAddress != null && _EmailAddress.ToString() != string.Empty)
             {
                 Regex                           reg                     = new Regex(emailAddressPattern);
 
-                // validMatch is true when the pattern does NOT match, and in that case the method
+                // invalidAddress is true when the pattern does NOT match, and in that case the method
                 // returns false.
-                validMatch                      = !reg.IsMatch(_EmailAddress.ToString());
+                invalidAddress                  = !reg.IsMatch(_EmailAddress.ToString());
             }
 
             // If Does not match, return false.
-            if ( validMatch )
+            if ( invalidAddress )
             {
                 return ( false );
             }
