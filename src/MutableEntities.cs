@@ -118,24 +118,21 @@ namespace IxviVex
         /// </summary>
         public RecordType GetRecordType(string recordTypeName)
         {
-            string s;
             RecordType retval;
             
-			s = recordTypeName;
-
-			if (s == ScriptFunctions.RTNAMES_COMPANY)
+			if (recordTypeName == ScriptFunctions.RTNAMES_COMPANY)
             {
                 retval = RecordType.Companies;
 			}
-            else if (s == ScriptFunctions.RTNAMES_CONTACTS)
+            else if (recordTypeName == ScriptFunctions.RTNAMES_CONTACTS)
             {
                 retval = RecordType.Contacts;
 			}
-			else if (s == ScriptFunctions.RTNAMES_GROUP)
+			else if (recordTypeName == ScriptFunctions.RTNAMES_GROUP)
             {
                 retval = RecordType.Groups;
 			}
-			else if (s == ScriptFunctions.RTNAMES_OPPORTUNITY)
+			else if (recordTypeName == ScriptFunctions.RTNAMES_OPPORTUNITY)
             {
                 retval = RecordType.Opportunities;
 			}
