@@ -331,18 +331,15 @@ namespace IxviVex
                     _FieldDescriptor.ACTFieldType == FieldDataType.AnnualEvent) &&
                     value.GetType() == typeof(System.DateTime))
                 {
-                    DateTime o = (DateTime)value;
-                    result = o.ToShortDateString();
+                    result = ((DateTime)value).ToShortDateString();
                 }
                 else if (value != null && _FieldDescriptor.ACTFieldType == FieldDataType.Time && value is DateTime)
                 {
-                    DateTime o = (DateTime)value;
-                    result = o.ToShortTimeString();
+                    result = ((DateTime)value).ToShortTimeString();
                 }
                 else if (value != null && _FieldDescriptor.ACTFieldType == FieldDataType.DateTime && value is DateTime)
                 {
-                    DateTime o = (DateTime)value;
-                    result = o.ToString();
+                    result = ((DateTime)value).ToString();
                 }
                 else if (value != null && _FieldDescriptor.ACTFieldType == FieldDataType.Currency &&
                     value.GetType() == typeof(decimal))
