@@ -1200,14 +1200,13 @@ namespace IxviVex
             Process[] activeProcesses = actfwk.StageManager.ActiveProcesses;
             for (int ix = 0; ix < activeProcesses.Length; ix++)
             {
-                Process result = activeProcesses[ix];
+                Process process = activeProcesses[ix];
                 // Only the stored name is trimmed, and the comparison is case-sensitive, so a
                 // processName with extra spaces never matches. Throws when no active process
                 // matches.
-                bool isProcess = result.Name.Trim() == processName;
-                if (isProcess)
+                if (process.Name.Trim() == processName)
                 {
-                    return result;
+                    return process;
                 }
             }
             throw new Exception($"Could not get a process for the name: {processName}");
