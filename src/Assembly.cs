@@ -2,7 +2,6 @@ using System;
 using System.Runtime.InteropServices;
 using System.IO;
 using System.Reflection;
-using System.Diagnostics;
 
 
 namespace IxviVex
@@ -18,35 +17,17 @@ namespace IxviVex
 
         #region Properties
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int fi;
+        public int Major { get; private set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int fj;
+        public int Minor { get; private set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private int fk;
+        public int Revision { get; private set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string fl;
+        public string Version { get; private set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private string fm;
+        public string Name { get; private set; }
 
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Guid fn;
-
-        public int Major { get => fi; private set => fi = value; }
-
-        public int Minor { get => fj; private set => fj = value; }
-
-        public int Revision { get => fk; private set => fk = value; }
-
-        public string Version { get => fl; private set => fl = value; }
-
-        public string Name { get => fm; private set => fm = value; }
-
-        public Guid Id { get => fn; private set => fn = value; }
+        public Guid Id { get; private set; }
 
         private System.Reflection.Assembly myAssembly;
 
