@@ -172,10 +172,9 @@ namespace IxviVex
         }
         private void mnuMigrate(string urn)
         {
-            int quotes = 0;
             // The count is re-read rather than cached so the prompt reflects presets present right
             // now.
-            quotes = Quotes4ActConvert.GetPresetCount(al.templatepath);
+            int quotes = Quotes4ActConvert.GetPresetCount(al.templatepath);
 
             if (MessageBox.Show(string.Format("Would you like to migrate {0} settings preset{1} to OneClickMerge?",
              quotes, quotes == 1 ? "" : "s"), "Migrate... (MailMerge to OneClickMerge)", MessageBoxButton.OKCancel, MessageBoxImage.Question) != MessageBoxResult.OK)

@@ -43,7 +43,7 @@ namespace IxviVex
             return System.Reflection.Assembly.GetExecutingAssembly().Location;
         }
 
-        public static string GetExecutingPath() => (string)System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+        public static string GetExecutingPath() => System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
         public Assembly(string versionStr)
         {
@@ -122,10 +122,9 @@ namespace IxviVex
         {
             Guid guid;
             // Find "Guid" attribute value
-            object[] customAttributes = (object[])assembly.GetCustomAttributes(typeof(GuidAttribute), false);
+            object[] customAttributes = assembly.GetCustomAttributes(typeof(GuidAttribute), false);
             // Only the first GuidAttribute is used, and without one Id is Guid.Empty.
-            bool hasCustomAttributes = (customAttributes.Length > 0);
-            if (hasCustomAttributes)
+            if (customAttributes.Length > 0)
                 guid = new Guid(((GuidAttribute)customAttributes[0]).Value);
             else
                 guid = Guid.Empty;

@@ -34,10 +34,9 @@ namespace IxviVex
             // A null user means the signed-in user of the current session.
             if (user == null)
             {
-                user = (User)ac.actfwk.CurrentUser;
+                user = ac.actfwk.CurrentUser;
             }
-            Team[] teams = actfwk.Teams.GetUsersTeams(user);
-            return teams;   
+            return actfwk.Teams.GetUsersTeams(user);
         }
         public bool isUserInTeam(User _User,string _TeamName)
         {
@@ -52,8 +51,7 @@ namespace IxviVex
             {
                 return false;
             }
-            var b = team.ContainsUser(user);
-            return b;
+            return team.ContainsUser(user);
         }
     }
 }

@@ -25,14 +25,14 @@ namespace IxviVex
             // user's own contact record, or to null when no user is signed in.
             if (user==null && actfwk.CurrentUser != null)
             {
-                return GetMyRecord((User)actfwk.CurrentUser);
+                return GetMyRecord(actfwk.CurrentUser);
             }
             return user?.Contact;
         }
 
         public User getUser(Guid userId)
         {
-            return (User)actfwk.Users.GetUser(userId);
+            return actfwk.Users.GetUser(userId);
         }
         public User getUser(string loginName,string displayName=null, bool checkBothNames = false)
         {
@@ -59,8 +59,7 @@ namespace IxviVex
             {
                 return null;
             }
-            User _User = getUserFromDisplayName(displayName);
-            return _User;  
+            return getUserFromDisplayName(displayName);
         }
         private User getUserFromDisplayName(string displayName)
         {
@@ -70,18 +69,15 @@ namespace IxviVex
             }
             // Display names are matched ignoring case, and the first match is returned, so
             // duplicate display names resolve to whichever user the collection lists first.
-            var query = actfwk.Users.Users.FirstOrDefault(x => x.DisplayName != null &&
+            return actfwk.Users.Users.FirstOrDefault(x => x.DisplayName != null &&
                     x.DisplayName.Equals(displayName, StringComparison.OrdinalIgnoreCase));
-            return query;
         }
 
         public bool isAdimistrator(User user = null)
         {
             user = user ?? actfwk.CurrentUser;
-            Role role1 = user.Role;
-            var role2 = actfwk.Roles.Role_Administrator;
             // Roles are compared by reference, with no check on role name.
-            if(role1==role2)
+            if(user.Role==actfwk.Roles.Role_Administrator)
             {
                 return true;
             }
