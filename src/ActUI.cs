@@ -14,7 +14,6 @@ namespace IxviVex
 {
     public class ActUI : ActLibrary
     {
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private static ActUI currentApplication;
 
 		public static string URN_OpportunityProductList = Strings.e6ehhpDAp(24414);
@@ -123,8 +122,7 @@ namespace IxviVex
         {
             // Looks the control up on one bar and then sets it through a second lookup by address,
             // so a missing address is skipped silently while a missing bar throws.
-            bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21762)].ControlCollection[urn] != null;
-            if (flag)
+            if (actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21762)].ControlCollection[urn] != null)
             {
                 actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21796)].ControlCollection[urn].Enabled = enabled;
             }
@@ -132,8 +130,7 @@ namespace IxviVex
 
         public void HideMenuItem(string urn, bool visible = false)
         {
-            bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21830)].ControlCollection[urn] != null;
-            if (flag)
+            if (actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21830)].ControlCollection[urn] != null)
             {
                 actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21864)].ControlCollection[urn].IsVisible = visible;
             }
@@ -141,8 +138,7 @@ namespace IxviVex
 
         public void TickMenuItem(string urn, bool isChecked = true)
         {
-            bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21898)].ControlCollection[urn] != null;
-            if (flag)
+            if (actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21898)].ControlCollection[urn] != null)
             {
                 ((CommandBarButton)actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(21932)].ControlCollection[urn]).Checked = isChecked;
             }
@@ -175,8 +171,7 @@ namespace IxviVex
             // An existing item at the same address is removed first, so the bar never holds two
             // controls with one address and its old command is revoked before the new one is
             // registered.
-            bool flag = ExistsMenuItem(urn);
-            if (flag)
+            if (ExistsMenuItem(urn))
             {
                 RemoveMenuItem(urn);
             }
@@ -205,8 +200,7 @@ namespace IxviVex
 
         public bool CreateMenuItem(string urn, string text, string tooltipText = "", CommandHandler onClick = null, bool hasSeparatorAbove = false, Image icon = null, bool isEnabled = true, int position = -1)
         {
-            bool flag = ExistsMenuItem(urn);
-            if (flag)
+            if (ExistsMenuItem(urn))
             {
                 RemoveMenuItem(urn);
             }
@@ -257,8 +251,7 @@ namespace IxviVex
 
         public void RemoveMenuItem(string urn, string toolbarName = null)
         {
-            bool flag = ExistsMenuItem(urn);
-            if (!flag)
+            if (!ExistsMenuItem(urn))
             {
                 return;
             }
@@ -278,8 +271,7 @@ namespace IxviVex
             }
             // Toolbar copies are only removed when a toolbar name is given; that removal leaves
             // the command registered, since it was revoked above.
-            bool flag2 = !string.IsNullOrWhiteSpace(toolbarName);
-            if (flag2)
+            if (!string.IsNullOrWhiteSpace(toolbarName))
             {
                 RemoveToolbarItem(urn, toolbarName);
             }
@@ -337,8 +329,7 @@ namespace IxviVex
 
         public virtual CommandBarControl GetMenuItem(string urn)
         {
-            bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22280)].ControlCollection[urn] != null;
-            if (!flag)
+            if (actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22280)].ControlCollection[urn] == null)
             {
                 return null;
             }
@@ -372,8 +363,7 @@ namespace IxviVex
 
         public void RenameMenuItem(string urn, string newText)
         {
-            bool flag = actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22348)].ControlCollection[urn] != null;
-            if (flag)
+            if (actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22348)].ControlCollection[urn] != null)
             {
                 actapp.Explorer.CommandBarCollection[Strings.e6ehhpDAp(22382)].ControlCollection[urn].Text = newText;
             }
@@ -393,8 +383,7 @@ namespace IxviVex
 
         public void EnableToolBarButton(string urn, string toolbarName, bool isEnabled = true)
         {
-            bool flag = actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null;
-            if (flag)
+            if (actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null)
             {
                 actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn].Enabled = isEnabled;
             }
@@ -404,8 +393,7 @@ namespace IxviVex
         {
             try
             {
-                bool flag = actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null;
-                if (flag)
+                if (actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null)
                 {
                     actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn].Text = newText;
                 }
@@ -417,8 +405,7 @@ namespace IxviVex
 
         public void HideToolBarButton(string urn, string toolbarName, bool isVisible = false)
         {
-            bool flag = actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null;
-            if (flag)
+            if (actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null)
             {
                 actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn].IsVisible = isVisible;
             }
@@ -426,8 +413,7 @@ namespace IxviVex
 
         public virtual void RenameToolbarItem(string urn, string toolbarName, string newText)
         {
-            bool flag = actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] != null;
-            if (!flag)
+            if (actapp.Explorer.CommandBarCollection[toolbarName].ControlCollection[urn] == null)
             {
                 return;
             }
@@ -471,8 +457,7 @@ namespace IxviVex
         {
             try
             {
-                bool flag = ExistsToolbarItem(urn, toolbarName);
-                if (!flag)
+                if (!ExistsToolbarItem(urn, toolbarName))
                 {
                     return;
                 }
@@ -642,8 +627,8 @@ namespace IxviVex
 
         public LayoutFileInfo GetLayoutInfo(LayoutType layoutType, string layoutName)
         {
-            LayoutFileInfo[] array = actapp.UILayoutDesignerManager.GetAvailableLayouts(layoutType);
-            foreach (LayoutFileInfo layoutFileInfo in array)
+            LayoutFileInfo[] layouts = actapp.UILayoutDesignerManager.GetAvailableLayouts(layoutType);
+            foreach (LayoutFileInfo layoutFileInfo in layouts)
             {
                 if (layoutFileInfo.layoutName == layoutName)
                 {
@@ -659,24 +644,24 @@ namespace IxviVex
         {
             LayoutType layoutType = LayoutType.unknown;
             // CurrentView is not null-checked here, so calling this with no open view throws.
-            string text = actapp.CurrentView.InterfaceDisplayName();
-            if (string.IsNullOrEmpty(text))
+            string viewName = actapp.CurrentView.InterfaceDisplayName();
+            if (string.IsNullOrEmpty(viewName))
             {
                 return;
             }
-            if (text == Strings.e6ehhpDAp(22440))
+            if (viewName == Strings.e6ehhpDAp(22440))
             {
                 layoutType = LayoutType.contact;
             }
-            else if (text == Strings.e6ehhpDAp(22472))
+            else if (viewName == Strings.e6ehhpDAp(22472))
             {
                 layoutType = LayoutType.company;
             }
-            else if (text == Strings.e6ehhpDAp(22504))
+            else if (viewName == Strings.e6ehhpDAp(22504))
             {
                 layoutType = LayoutType.group;
             }
-            else if (text == Strings.e6ehhpDAp(22532))
+            else if (viewName == Strings.e6ehhpDAp(22532))
             {
                 layoutType = LayoutType.opportunity;
             }
@@ -686,9 +671,9 @@ namespace IxviVex
             {
                 return;
             }
-            LayoutFileInfo[] array = actapp.UILayoutDesignerManager.GetAvailableLayouts(layoutType);
+            LayoutFileInfo[] layouts = actapp.UILayoutDesignerManager.GetAvailableLayouts(layoutType);
             // A name that matches no available layout leaves the current layout unchanged.
-            foreach (LayoutFileInfo layoutInfo in array)
+            foreach (LayoutFileInfo layoutInfo in layouts)
             {
                 if (layoutInfo.layoutName == newLayoutName)
                 {
