@@ -54,7 +54,7 @@ namespace IxviVex
 		{
 			// The display name is compared ignoring case; when no secondary field matches, an
 			// exception is thrown rather than null returned.
-			foreach (ContactFieldDescriptor fd in (ContactFieldDescriptor[])actfwk.Contacts.GetSecondaryContactFieldDescriptors())
+			foreach (ContactFieldDescriptor fd in actfwk.Contacts.GetSecondaryContactFieldDescriptors())
 			{
 				if (fieldName.Equals(fd.DisplayName, StringComparison.InvariantCultureIgnoreCase))
 				{
@@ -108,9 +108,9 @@ namespace IxviVex
 
 		public string GetMiddleName(Contact c)
 		{
-			string MiddleNames = (string)c.FullName;
+			string MiddleNames = c.FullName;
 			bool hasFullName = !string.IsNullOrEmpty(MiddleNames);
-			bool hasFirstName = !string.IsNullOrEmpty((string)c.FirstName);
+			bool hasFirstName = !string.IsNullOrEmpty(c.FirstName);
 			string strMiddleNames;
 
 			if (hasFullName == false)
@@ -134,7 +134,7 @@ namespace IxviVex
 			// Remove the last name if it is included.
 			//
 
-			bool hasLastName = !string.IsNullOrEmpty((string)c.LastName);
+			bool hasLastName = !string.IsNullOrEmpty(c.LastName);
 
 			if (hasLastName == true)
 			{	// IndexOf cannot be used because the last name
@@ -175,9 +175,8 @@ namespace IxviVex
 
 			// Get all values, sorted by the last one
 			contacts = actfwk.Contacts.GetContacts(new Act.Shared.Collections.SortCriteria[] { new Act.Shared.Collections.SortCriteria(getFieldDescriptor(_FieldName), System.ComponentModel.ListSortDirection.Descending) });
-			bool hasValues = contacts != null && contacts.Count > 0;
 
-			if (hasValues == true)
+			if (contacts != null && contacts.Count > 0)
 			{
 				foreach (Contact cont in contacts)
 				{
@@ -273,8 +272,7 @@ namespace IxviVex
 					object value = searchValues[i];
 					nl.Add(new Criteria(LogicalOperator.Or, 0, 0, criteriaCol, searchOperation, value));
 				}
-				bool hasCriterias = nl.Count > 0;
-				if (hasCriterias == true)
+				if (nl.Count > 0)
 				{
 					// Every criterion is built with Or, so the last one is reset to None to end
 					// the chain; the result matches any one of the values.
@@ -302,9 +300,8 @@ namespace IxviVex
 								Act.Framework.Lookups.OperatorEnum searchOperation = OperatorEnum.Equals, Act.Shared.Collections.SortCriteria[] sortCriterias = null, bool includeUsers = true)
 		{
 			ContactList contacts = GetContacts(searchField, searchValue, searchOperation, sortCriterias, includeUsers);
-			bool hasContacts = contacts != null && contacts.Count > 0;
 
-			if (hasContacts == true)
+			if (contacts != null && contacts.Count > 0)
 				return contacts[0];
 
 			return null;
@@ -422,8 +419,7 @@ namespace IxviVex
 				if (lookupCriteria != null)
 				{
 					SortCriteria[] sortList = (sortByFieldName != null ? new SortCriteria[] { new SortCriteria(getFieldDescriptor(sortByFieldName), ListSortDirection.Ascending) } : SortBy_ContactName);
-					ContactList contacts = actfwk.Lookups.LookupContactsReplace(lookupCriteria, true, true).GetContacts(sortList);
-					return contacts;
+					return actfwk.Lookups.LookupContactsReplace(lookupCriteria, true, true).GetContacts(sortList);
 				}
 			}
 			return null;
@@ -457,9 +453,7 @@ namespace IxviVex
 				};
 
 				SortCriteria[] sortList = (sortByFieldName != null ? new SortCriteria[] { new SortCriteria(getFieldDescriptor(sortByFieldName), ListSortDirection.Ascending) } : SortBy_ContactName);
-				ContactList contacts = actfwk.Lookups.LookupContactsReplace(contactsCriteria, true, true).GetContacts(sortList);
-
-				return contacts;
+				return actfwk.Lookups.LookupContactsReplace(contactsCriteria, true, true).GetContacts(sortList);
 			}
 
 			return null;
@@ -504,7 +498,7 @@ namespace IxviVex
 		public Contact duplicateContact(Contact _Source)
 		{
 			Contact fdContact = actfwk.Contacts.CreateContact();
-			ContactFieldDescriptor[] contFields = (ContactFieldDescriptor[])actfwk.Contacts.GetContactFieldDescriptors();
+			ContactFieldDescriptor[] contFields = actfwk.Contacts.GetContactFieldDescriptors();
 
 			foreach (ContactFieldDescriptor fd in contFields)
 			{
@@ -520,7 +514,7 @@ namespace IxviVex
 				{
 					// Setting FullName lets the framework split it into the name parts rather than
 					// copying each part.
-					fdContact.FullName = (string)_Source.FullName;
+					fdContact.FullName = _Source.FullName;
 				}
 				else
 				{
@@ -569,8 +563,7 @@ namespace IxviVex
 			// Passing null asks for the contacts of all users; true means this contact is one of
 			// the user records.
 			ContactList users = actfwk.Contacts.GetContactsUsers(null);
-			bool IsMyRecord = users.Contains(CONTACT);
-			return IsMyRecord;
+			return users.Contains(CONTACT);
 		}
     }
 }
