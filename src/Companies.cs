@@ -72,9 +72,7 @@ namespace IxviVex
 			id = id + 1;
 			// PadLeft only adds characters: 42 with paddingCount 5 and '0' gives "00042"; a number
 			// already longer than paddingCount is returned unchanged.
-			var nextID = id.ToString().PadLeft(paddingCount, paddingCharacter);
-
-			return nextID;
+			return id.ToString().PadLeft(paddingCount, paddingCharacter);
 		}
 
 		public Company getCompanyBy_Id(string idStr)
@@ -170,8 +168,7 @@ namespace IxviVex
 					criteria[criteria.Count - 1].LogicalOperator = Act.Framework.Lookups.LogicalOperator.None;
 						
 					var sort = sortByFieldName == null ? SortBy_CompanyName : new SortCriteria[] { new SortCriteria(getFieldDescriptor(sortByFieldName), System.ComponentModel.ListSortDirection.Ascending), };
-					var result= actfwk.Lookups.LookupCompaniesReplace(criteria.ToArray()).GetCompanies(sort) as CompanyList;
-					return result;
+					return actfwk.Lookups.LookupCompaniesReplace(criteria.ToArray()).GetCompanies(sort) as CompanyList;
 				}
 			}
 

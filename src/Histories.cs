@@ -29,7 +29,6 @@ namespace IxviVex
     /// </summary>
     public class Histories
     {
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private ActLibrary _act;
 
         private Act.Framework.ActFramework actfwk;
@@ -757,11 +756,10 @@ namespace IxviVex
         public string GetField_String(History history, string fieldName)
         {
             string result = string.Empty;
-            string input = fieldName;
 
             // Names need a leading colon and are case-sensitive. An unknown name gives an empty
             // string. Dates and times use the current culture's short formats.
-            switch (input)
+            switch (fieldName)
             {
                 case ":Regarding":
                     {
@@ -795,30 +793,26 @@ namespace IxviVex
 
                 case ":CreateShortDate":
                     {
-                        var createDate = history.CreateDate;
-                        result = createDate.ToShortDateString();
+                        result = history.CreateDate.ToShortDateString();
 
                         break;
                     }
 
                 case ":EditShortDate":
                     {
-                        var editDate = history.EditDate;
-                        result = editDate.ToShortDateString();
+                        result = history.EditDate.ToShortDateString();
                         break;
                     }
 
                 case ":StartDate":
                     {
-                        var startDate = history.StartTime;
-                        result = startDate.ToShortDateString();
+                        result = history.StartTime.ToShortDateString();
                         break;
                     }
 
                 case ":StartTime":
                     {
-                        var startTime = history.StartTime;
-                        result = startTime.ToShortTimeString();
+                        result = history.StartTime.ToShortTimeString();
                         break;
                     }
 
@@ -826,15 +820,13 @@ namespace IxviVex
                     {
                         // The names mix start and end, but both :EndTime and :EndDate read
                         // EndTime.
-                        var startShortTime = history.EndTime;
-                        result = startShortTime.ToShortTimeString();
+                        result = history.EndTime.ToShortTimeString();
                         break;
                     }
 
                 case ":EndDate":
                     {
-                        var endStartDate = history.EndTime;
-                        result = endStartDate.ToShortDateString();
+                        result = history.EndTime.ToShortDateString();
                         break;
                     }
 
