@@ -27,10 +27,9 @@ namespace IxviVex
             // yields that value+1. Example: initialNumber 1, length 4, pad '0' gives "0001"; a
             // stored "PRJ0041" with prefix "PRJ" gives "PRJ0042".
             string s = initialNumber.ToString().PadLeft(valueLength, padChar); // Default id, used if no higher id is found
-            bool fieldParamMissing = fd == null;
 
             // fd is null here, so the name in the message is always empty.
-            if (fieldParamMissing)
+            if (fd == null)
                 throw new Exception("Group field '" + fd?.DisplayName + "' was not found.");
 
             // Create lookup criteria
@@ -41,23 +40,21 @@ namespace IxviVex
             // With an empty prefix every group is looked up; otherwise only groups whose field
             // starts with the prefix.
             GroupList groups = prefix != string.Empty
-                ? (GroupList)actfwk.Lookups.LookupGroupsReplace(prefix, OperatorEnum.StartsWith, fd).GetGroups(sortCriteria) // Lookup groups starting with the prefix
-                : (GroupList)actfwk.Lookups.LookupGroupsReplace(ValueEnum.Replace, OperatorEnum.Replace, (MutableEntityFieldDescriptor)fd).GetGroups(sortCriteria); // Lookup groups
-            bool groupsFound = groups.Count > 0;
+                ? actfwk.Lookups.LookupGroupsReplace(prefix, OperatorEnum.StartsWith, fd).GetGroups(sortCriteria) // Lookup groups starting with the prefix
+                : actfwk.Lookups.LookupGroupsReplace(ValueEnum.Replace, OperatorEnum.Replace, (MutableEntityFieldDescriptor)fd).GetGroups(sortCriteria); // Lookup groups
 
             // get next(build) id
             int highest = initialNumber - 1;
-            if (groupsFound)
+            if (groups.Count > 0)
             {
                 foreach (Group grp in groups)
                 {
                     string tmpStr = getField_String(grp, fd, null, "");
 
                     // Remove prefix from field value
-                    bool prefixFound = prefix != string.Empty;
                     // Every looked-up value starts with the prefix, so cutting prefix.Length
                     // characters leaves only the numeric part.
-                    if (prefixFound)
+                    if (prefix != string.Empty)
                         tmpStr = tmpStr.Substring(prefix.Length);
 
                     // Skip any value that contains non numeric characters
@@ -140,7 +137,7 @@ namespace IxviVex
         public Group getGroupBy_Id(Guid groupId)
         {
             // Looks up a single id, so at most the first match is used.
-            GroupList groups = (GroupList)actfwk.Groups.GetGroupsByID(null, new Guid[] { groupId });
+            GroupList groups = actfwk.Groups.GetGroupsByID(null, new Guid[] { groupId });
 
             if (groups != null && groups.Count > 0)
                 return groups[0];
@@ -205,11 +202,9 @@ namespace IxviVex
         /// </summary>
         public GroupList lookupGroups(GroupFieldDescriptor fd, object fieldValue, OperatorEnum operater = OperatorEnum.Matches, string sortByFieldName = null)
         {
-            bool fdFound = fd != null;
-
             Criteria[] crit;
 
-            if (fdFound)
+            if (fd != null)
                 crit = new[] { new Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, actfwk.Lookups.GetCriteriaColumn(fd), operater, fieldValue) };
             else
             {
@@ -223,9 +218,7 @@ namespace IxviVex
                 ;
 
             // Lookup and return the results
-            GroupList groups = (GroupList)actfwk.Lookups.LookupGroupsReplace(crit).GetGroups(sortBy);
-
-            return groups;
+            return actfwk.Lookups.LookupGroupsReplace(crit).GetGroups(sortBy);
         }
 
 
@@ -237,11 +230,9 @@ namespace IxviVex
         /// </summary>
         public GroupList lookupGroups_DateRange(GroupFieldDescriptor fd, DateTime? fromDate, DateTime? toDate, string sortByFieldName = null)
         {
-            bool fdFound = fd != null;
-
             Criteria[] crit;
 
-            if (fdFound)
+            if (fd != null)
             {
                 CriteriaColumn criteriaColumn = actfwk.Lookups.GetCriteriaColumn(fd);
 
@@ -280,9 +271,7 @@ namespace IxviVex
                 ;
 
             // Lookup and return the results
-            GroupList groups = actfwk.Lookups.LookupGroupsReplace(crit).GetGroups(sortBy);
-
-            return groups;
+            return actfwk.Lookups.LookupGroupsReplace(crit).GetGroups(sortBy);
         }
 
         /// <summary>
@@ -297,7 +286,7 @@ namespace IxviVex
         /// <summary>
         /// Only static membership is looked up, sorted by name.
         /// </summary>
-        public GroupList getContactsGroups(Contact c) => (GroupList)actfwk.Groups.GetGroupsByStaticContact(c, SortBy_Name);
+        public GroupList getContactsGroups(Contact c) => actfwk.Groups.GetGroupsByStaticContact(c, SortBy_Name);
 
 
         /// <summary>
