@@ -325,12 +325,10 @@ namespace IxviVex
         {
             object rVal;
             UIntPtr hKey;
-            bool canRead;
 
             rVal = null;
             hKey = RegOpenKey(hive, view, key, false);
-            canRead = hKey == System.UIntPtr.Zero;
-            if (!canRead)
+            if (hKey != System.UIntPtr.Zero)
             {
                 rVal = RegGetValue(hKey, name);
                 RegCloseKey(hKey);
@@ -347,14 +345,12 @@ namespace IxviVex
         {
             string[] rVal;
             UIntPtr hKey;
-            bool canRead;
 
             rVal = new string[0];
             hKey = RegOpenKey(hive, view, key, false);
-            canRead = hKey == System.UIntPtr.Zero;
-            if (!canRead)
+            if (hKey != System.UIntPtr.Zero)
             {
-                rVal = (string[])RegGetSubKeyNames(hKey);
+                rVal = RegGetSubKeyNames(hKey);
                 RegCloseKey(hKey);
             }
             return rVal;
