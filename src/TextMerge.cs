@@ -103,14 +103,11 @@ namespace IxviVex
 
         public string ReadTemplate(string filename)
         {
-            bool fileExists;
             string templateText;
 
             // A missing file yields an empty template, so merging it returns an empty string and
             // no exception is raised.
-            fileExists = File.Exists(filename);
-
-            if (fileExists)
+            if (File.Exists(filename))
                 templateText = File.ReadAllText(filename);
             else
                 templateText = string.Empty;
@@ -391,9 +388,7 @@ namespace IxviVex
                 }
             }
 
-            string mergedResult = final.ToString();
-
-            return mergedResult;
+            return final.ToString();
         }
 
         /// <summary>
@@ -417,9 +412,7 @@ namespace IxviVex
 
             // The owner record and the record manager are looked up in MergeText. With a contact
             // linked, the record manager comes from the contact rather than from the opportunity.
-            string result = MergeText(templateText, contact, company, group, opportunity);
-
-            return result;
+            return MergeText(templateText, contact, company, group, opportunity);
         }
 
         #endregion
