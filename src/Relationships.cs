@@ -13,25 +13,25 @@ namespace IxviVex
     /// </summary>
     public class Relationships
     {
-        private readonly ActLibrary al_dw;
+        private readonly ActLibrary ac;
 
         public Relationships(ActLibrary actLibrary)
         {
-            al_dw = actLibrary;
+            ac = actLibrary;
         }
 
         public bool relationshipExists(Contact _Contact, string _Role)
         {
-            AssociationManager _A = al_dw.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
+            AssociationManager _A = ac.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
             // Only associations where the input contact takes part are returned, and each loop
             // below reads the role from Field_3.
             Association[] collection = _A.GetAssociations(_Contact);/* Fetches the Associations belonging to the input Entity */
             foreach (Association c in collection)
             {
-                string _tmp_fld_3 = c.Fields[StandardField.Field_3] as string;
+                string role = c.Fields[StandardField.Field_3] as string;
                 // Exact, case-sensitive match; a null role matches an association whose Field_3 is
                 // null or not a string.
-                if (_tmp_fld_3 == _Role)
+                if (role == _Role)
                 {
                     return true;
                 }
@@ -46,9 +46,9 @@ namespace IxviVex
         {
             Association[] _sol = null;
             {
-                AssociationManager _etc212;
-                _etc212 = al_dw.actfwk.Associations.GetAssociationManager(_Contact, _Contact);
-                _sol = _etc212.GetAssociations(_Contact);
+                AssociationManager manager;
+                manager = ac.actfwk.Associations.GetAssociationManager(_Contact, _Contact);
+                _sol = manager.GetAssociations(_Contact);
             }
 
             return _sol;
@@ -62,7 +62,7 @@ namespace IxviVex
         /// </summary>
         public Contact getRelatedContact(Contact _Contact, string _Role2)
         {
-            AssociationManager _A = al_dw.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
+            AssociationManager _A = ac.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
             Association[] _As = _A.GetAssociations(_Contact);/* Fetches the Associations for an input entity. */
             Contact _ret = null;
             {
@@ -95,7 +95,7 @@ namespace IxviVex
         {
             List<Contact> _ret = new List<Contact>();
             {
-                AssociationManager _A = al_dw.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
+                AssociationManager _A = ac.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
                 Association[] _As = _A.GetAssociations(_Contact);/* Fetches the Associations for an input entity. */
                 foreach (Association a in _As)
                 {
@@ -123,7 +123,7 @@ namespace IxviVex
         {
             List<Association> _ret = new List<Association>();
             {
-                AssociationManager _A = al_dw.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
+                AssociationManager _A = ac.actfwk.Associations.GetAssociationManager(_Contact, _Contact);/* Fetches the Association Manager for the input entity. The input entity is used to ascertain both sides of the association collection. */
                 Association[] _As = _A.GetAssociations(_Contact);/* Fetches the Associations for an input entity. */
                 foreach (Association a in _As)
                 {
