@@ -40,7 +40,6 @@ namespace IxviVex {
     /// Every request asks for JSON through Accept. A null authHeader sends no Authorization header.
     /// </summary>
     private static async Task<HttpResponseMessage> GetHttpResponse(string url, AuthenticationHeaderValue authHeader, string additionalHeader = null, string additionalHeaderValue = null) {
-      HttpResponseMessage httpResponseMessage = null;
       // SecurityProtocol below is process-wide, so it affects every later connection in the
       // add-in, not just this request.
       var httpClient = new HttpClient();
@@ -59,8 +58,7 @@ namespace IxviVex {
 
       // SendAsync does not throw for 4xx or 5xx replies, so callers must check StatusCode
       // themselves. Network failures surface as exceptions from the awaited task.
-      httpResponseMessage = await httpClient.SendAsync(request);
-      return httpResponseMessage;
+      return await httpClient.SendAsync(request);
     }
 
     private static async Task<string> GetHttpResponseContent(string url, AuthenticationHeaderValue authHeader) {
@@ -79,9 +77,6 @@ namespace IxviVex {
     /// contentType as the media type.
     /// </summary>
     public static async Task<HttpResponseMessage> PostHttpResponse(string url, AuthenticationHeaderValue authHeader, string content, string contentType = "application/json", string additionalHeader = null, string additionalHeaderValue = null) {
-      HttpContent httpContent = null;
-      HttpResponseMessage httpResponseMessage = null;
-
       var httpClient = new HttpClient();
       var request = new HttpRequestMessage(HttpMethod.Post, url);
       request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -96,10 +91,9 @@ namespace IxviVex {
 
       // Set POST content
       if (!string.IsNullOrWhiteSpace(content))
-        request.Content = httpContent = new StringContent(content, Encoding.UTF8, contentType); /* stuff string into http content */
+        request.Content = new StringContent(content, Encoding.UTF8, contentType); /* stuff string into http content */
 
-      httpResponseMessage = await httpClient.SendAsync(request);
-      return httpResponseMessage;
+      return await httpClient.SendAsync(request);
     }
 
     private static async Task<string> PostHttpResponseContent(string url, AuthenticationHeaderValue authHeader, string content, string contentType = "application/json", string additionalHeader = null, string additionalHeaderValue = null) {
@@ -109,9 +103,6 @@ namespace IxviVex {
     }
 
     private static async Task<HttpResponseMessage> PutHttpResponse(string url, AuthenticationHeaderValue authHeader, string content, string contentType = "application/json", string additionalHeader = null, string additionalHeaderValue = null) {
-      HttpContent httpContent = null;
-      HttpResponseMessage httpResponseMessage = null;
-
       var httpClient = new HttpClient();
       var request = new HttpRequestMessage(HttpMethod.Put, url);
       request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -127,10 +118,9 @@ namespace IxviVex {
       // Whitespace-only or null content sends a PUT with no body at all, so contentType is then
       // ignored.
       if (!string.IsNullOrWhiteSpace(content))
-        request.Content = httpContent = new StringContent(content, Encoding.UTF8, contentType); /* stuff string into http content */
+        request.Content = new StringContent(content, Encoding.UTF8, contentType); /* stuff string into http content */
 
-      httpResponseMessage = await httpClient.SendAsync(request);
-      return httpResponseMessage;
+      return await httpClient.SendAsync(request);
     }
 
     public static async Task<string> PutHttpResponseContent(string url, AuthenticationHeaderValue authHeader, string content, string contentType = "application/json", string additionalHeader = null, string additionalHeaderValue = null) {
