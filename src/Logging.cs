@@ -79,9 +79,7 @@ namespace IxviVex
 
         public static void StartLogging(string fileName = null, bool OverwriteFile = false)
         {           
-            bool hasFileName = !string.IsNullOrWhiteSpace(fileName);
-
-            if (hasFileName)
+            if (!string.IsNullOrWhiteSpace(fileName))
                 SetFilename(fileName, addTimestamp: true);
 
             // Starting a session discards previously stored in-memory text.
@@ -138,8 +136,7 @@ namespace IxviVex
 
         private static void RemoveLogFiles(string currentLogFilename, string logFileNameTemplate, int OlderThanDays)
         {
-            bool hasFilePattern = !string.IsNullOrWhiteSpace(logFileNameTemplate);
-            if (!hasFilePattern) return;
+            if (string.IsNullOrWhiteSpace(logFileNameTemplate)) return;
 
             FileInfo info = new FileInfo(currentLogFilename);
             string mainPath = info.DirectoryName;
@@ -155,8 +152,7 @@ namespace IxviVex
                 // Age is judged by creation time in UTC against UtcNow; with OlderThanDays 7, a
                 // file created more than 7×24 hours ago is deleted, and 0 deletes everything
                 // created before now, including the current file.
-                bool toDelete = file.CreationTimeUtc < dateDeleteOlderThan;
-                if (toDelete)
+                if (file.CreationTimeUtc < dateDeleteOlderThan)
                     // Delete file
                     try {
                         file.Delete();
