@@ -13,21 +13,21 @@ namespace IxviVex
     {
         public int Compare(OpportunityProduct x, OpportunityProduct y)
         {
-            int _tmp_sol = 0;
+            int rVal = 0;
             {
                 // The non-short-circuit & is harmless here because both operands are plain null
                 // checks.
                 if (System.Object.ReferenceEquals(x, null) == true & System.Object.ReferenceEquals(y, null) == true)
                 {
-                    _tmp_sol = 0;
+                    rVal = 0;
                 }
                 else if (System.Object.ReferenceEquals(x, null) == true)
                 {
-                    _tmp_sol = -1;
+                    rVal = -1;
                  }
                 else if (System.Object.ReferenceEquals(y, null) == true)
                 {
-                    _tmp_sol = 1;
+                    rVal = 1;
                 }
                 else
                 {
@@ -35,10 +35,10 @@ namespace IxviVex
                     DateTime dty = y.CreateDate;
                     // Equal dates return 0, so products created at the same moment keep no
                     // guaranteed order under List.Sort.
-                    _tmp_sol = dtx.CompareTo(dty);/* Expected to fetch proudct according the earliest create date */
+                    rVal = dtx.CompareTo(dty);/* Expected to fetch proudct according the earliest create date */
                 }
             }
-            return _tmp_sol;
+            return rVal;
         }
 
     }
