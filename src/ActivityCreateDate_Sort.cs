@@ -34,9 +34,8 @@ namespace IxviVex
                 }
                 else
                 {
-                    var l = x.CreateDate;
                     // The comparison uses CreateDate's own CompareTo.
-                    rVal = l.CompareTo(y.CreateDate);
+                    rVal = x.CreateDate.CompareTo(y.CreateDate);
                 }
             }
             return rVal;
