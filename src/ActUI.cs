@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Reflection;
@@ -14,8 +13,6 @@ namespace IxviVex
 {
     public class ActUI : ActLibrary
     {
-		private static ActUI currentApplication;
-
 		public static string URN_OpportunityProductList = Strings.e6ehhpDAp(24414);
 
 		public static string URN_Lookup_ByExample_Contact = Strings.e6ehhpDAp(25476);
@@ -96,17 +93,7 @@ namespace IxviVex
             CurrentApplication = this;
         }
 
-        public static ActUI CurrentApplication
-        {
-            get
-			{
-				return currentApplication;
-			}
-			set
-			{
-				currentApplication = value;
-			}
-        }
+        public static ActUI CurrentApplication { get; set; }
 
         public bool IsEmailConfigured()
         {

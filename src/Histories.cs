@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 
@@ -29,8 +28,6 @@ namespace IxviVex
     /// </summary>
     public class Histories
     {
-        private ActLibrary _act;
-
         private Act.Framework.ActFramework actfwk;
 
         public Histories(ActLibrary actLibrary)
@@ -39,18 +36,7 @@ namespace IxviVex
             actfwk = actLibrary.actfwk;
         }
 
-        public ActLibrary act
-        {
-            get
-            {
-                return _act;
-            }
-
-            private set
-            {
-                _act = value;
-            }
-        }
+        public ActLibrary act { get; private set; }
 
         /// <summary>
         /// Create a new History
