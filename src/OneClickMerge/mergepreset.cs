@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using System.IO;
 using System.Text;
-using System.Diagnostics;
 using Act.Framework.MutableEntities;
 
 namespace IxviVex.OneClickMerge {
@@ -15,115 +14,76 @@ namespace IxviVex.OneClickMerge {
 	public class MergePreset : IDisposable {
 		public MergePreset() {
 		}
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _mergeRecord;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _mergeLookup;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _mergeSelection;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _mergeToEmail;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _mergeToDocument;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private List<string> _ToEmailFields;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private List<object> _ToEmailFieldDescriptors;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private List<string> _CCEmailFields;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private List<object> _CCEmailFieldDescriptors;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _emailSubject;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _emailTemplate;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _attachmentTemplate;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _bcc;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _pdfAttachment;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _wordAttachment;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _pdfDocument;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _wordDocument;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _documentTemplate;
 		/// <summary>
 		/// This placeholder replaces the local templates folder prefix in the saved file, so the
 		/// preset can move between machines.
 		/// </summary>
 		const string templateFolderTag = "{TEMPLATESFOLDER}";
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _taxType;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private decimal? _taxRate;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _openDocuments;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _addToDocumentLibrary;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _saveAsFilenameTemplate;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _SendImmediately;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _attachSelectedDocuments;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _singleDocument;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _singleAttachment;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool? _promptBeforeMerge;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private List<string> _AttachmentFiles;
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _FileName;
 		/// <summary>
 		/// Whether to schedule an activity
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private bool _ScheduleActivity;
 		/// <summary>
 		/// The type of activity
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityType;
 		/// <summary>
 		/// The Table name that the activity will regard
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityRegarding;
 		/// <summary>
 		/// A math expression that defines how many additional days before the activity should be started
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityOffset;
 		/// <summary>
 		/// A math expression that defines how many days the activity should run for
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityDuration;
 		/// <summary>
 		/// A math expression that defines when the alarm should sound
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityAlarm;
 		/// <summary>
 		/// A simple string that defines the Priority of the calculated activity
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityPriority;
 		/// <summary>
 		/// A simple string that defines the Location of the calculated activity
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityLocation;
 		/// <summary>
 		/// A simple string that defines the ScheduledFor of the calculated activity
 		/// </summary>
-		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 		private string _ActivityScheduledFor;
 		[DataMember()]	public bool? mergeRecord	{
 			get { return this._mergeRecord; }
