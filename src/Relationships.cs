@@ -44,14 +44,9 @@ namespace IxviVex
 
         public Association[] getRelatedContacts(Act.Framework.Contacts.Contact _Contact)
         {
-            Association[] _sol = null;
-            {
-                AssociationManager manager;
-                manager = ac.actfwk.Associations.GetAssociationManager(_Contact, _Contact);
-                _sol = manager.GetAssociations(_Contact);
-            }
+            AssociationManager manager = ac.actfwk.Associations.GetAssociationManager(_Contact, _Contact);
 
-            return _sol;
+            return manager.GetAssociations(_Contact);
 
         }
 

@@ -12,9 +12,6 @@ namespace IxviVex
         public int Compare(FileInfo x, FileInfo y)
         {
             int _ret = 0;
-            // This starting value is always overwritten before use, and only when both files are
-            // present.
-            var dt_x = new DateTime(1900, 1, 1);
 
             if (x != null)
             {
@@ -22,8 +19,7 @@ namespace IxviVex
                 if (y != null)
                 {
                     // UTC is used so daylight-saving shifts cannot reorder files.
-                    dt_x = x.LastWriteTimeUtc;
-                    _ret = dt_x.CompareTo(y.LastWriteTimeUtc);/* Expected to get the increasing dates. */
+                    _ret = x.LastWriteTimeUtc.CompareTo(y.LastWriteTimeUtc);/* Expected to get the increasing dates. */
                 }
                 else
                 {
