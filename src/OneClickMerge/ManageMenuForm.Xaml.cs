@@ -80,7 +80,7 @@ namespace IxviVex.OneClickMerge
         private void RemoveButton_Click(object sender, RoutedEventArgs e)
         {
             List<ManageMenuPreset> checkedItems;
-            bool whatToDo;
+            bool removalConfirmed;
 
             // Only the first root of the bound list is asked for checked items, so the root item
             // is expected to gather checked entries across the whole tree.
@@ -88,7 +88,7 @@ namespace IxviVex.OneClickMerge
 
             if (checkedItems.Count > 0)
             {
-                whatToDo = (MessageBox.Show($"You are about to permanently remove\n" +
+                removalConfirmed = (MessageBox.Show($"You are about to permanently remove\n" +
                   $"{checkedItems.Count} file{(checkedItems.Count == 1 ? "" : "s")}\n" +
                   "from your computer.   Are you sure that is what you want to do?\n\n Click OK to perform the removal" +
                   "or CANCEL to abort the operation.",
@@ -110,7 +110,7 @@ namespace IxviVex.OneClickMerge
 
             }
 
-            if (whatToDo)
+            if (removalConfirmed)
             {
                 IsEnabled = false;
 
