@@ -29,10 +29,10 @@ namespace IxviVex
             }
             Microsoft.Office.Interop.Word.Documents wordDocs;
             wordDocs = wordApp.Documents;
-            bool fileExists;
-            if (string.IsNullOrEmpty(filename)) fileExists = false;
-            else fileExists = !(!filename.ToLower().EndsWith(Constants.MicrosoftWordDocFileSuffix) && !editTemplate) || filename.ToLower().EndsWith(Constants.MicrosoftWordOtherDocFileSuffix);
-            if (fileExists)
+            bool openExisting;
+            if (string.IsNullOrEmpty(filename)) openExisting = false;
+            else openExisting = !(!filename.ToLower().EndsWith(Constants.MicrosoftWordDocFileSuffix) && !editTemplate) || filename.ToLower().EndsWith(Constants.MicrosoftWordOtherDocFileSuffix);
+            if (openExisting)
             {
                 object isVisible = false;
                 doc = wordDocs.Open(filename, isVisible, readOnly);
