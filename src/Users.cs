@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Act.Framework;
 using Act.Framework.Contacts;
-using Act.Framework.Roles;
 using Act.Framework.Teams;
 using Act.Framework.Users;
 
